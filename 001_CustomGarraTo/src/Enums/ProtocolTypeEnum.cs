@@ -1,0 +1,16 @@
+using System;
+
+namespace Custom.GarraTo.Enums
+{
+    /// <summary>
+    /// Enum di tipo di protocollo
+    /// </summary>
+    public  enum ProtocolTypeEnum
+    {
+        /// <summary>
+        /// Zero is the default value of an unset field.
+        /// </summary>
+        CustomDLL=0,
+        Custom = 1
+    }
+}

@@ -1,0 +1,616 @@
+using System;
+using UtilityRTLib;
+using UtilityRTLib.Dao;
+using UtilityRTLib.Db;
+using UtilityRTLib.Enum;
+using UtilityRTLib.RemoteControl;
+using UtilityRTLib.Utils;
+using System.ComponentModel;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.IO;
+using System.Threading;
+using System.Reflection;
+
+namespace UtilityRTLib
+{
+  [Obfuscation(Feature = "preserve-identity")]
+  public class ZSplash {
+    private PrinterApi printer;
+    private int actionType;
+    private int closureType;
+    private EnvironmentEnum environment;
+    private bool technicalMenuActive;
+    private bool esercenteMenuReport;
+    public bool dbPresentOnCreate;
+    private RemoteControlUpdateAction actionData;
+
+    public ZSplash(PrinterApi prn, int actType, int clsType, EnvironmentEnum env) {
+      this.printer = prn;
+      this.actionType = actType;
+      this.closureType = clsType;
+      this.environment = env;
+    }
+
+    /// <summary>
+    /// Runs the daily closure, optionally gated on a readable firmware version, then flushes any
+    /// pending or temporarily written lottery receipts. Returns the closure result, not the lottery
+    /// send result.
+    /// </summary>
+    public AEResponse initZSplash() {
+      AEResponse ar = new AEResponse();
+      dbPresentOnCreate = DBSqliteManager.dataBaseIsAlreadyPresent();
+      if (GlobalLibConst.fwModelVersionForceCkeck) {
+        ar = PerformDoProtocolCommand(1);
+        bool version_detected = false;
+        string v = "***";
+        try {
+          // Takes the first space-separated token containing a dot as the version, else the second
+          // token; a null response or fewer than two tokens throws and leaves the version
+          // undetected.
+          string[] s = ar.xmlResponse.Split(' ');
+          v = s[1];
+          for (int i = 0; i < s.Length; i++) {
+            if (s[i].Contains(".")) {
+              v = s[i];
+              break;
+            }
+          }
+          if (ar.xmlResponsePresent) {
+            version_detected = true;
+          }
+        } catch (Exception) {
+        }
+        // Without a firmware version in the response the closure is skipped entirely and the
+        // version query's response is returned.
+        if (!version_detected) {
+          return ar;
+        }
+        if (!this.dbPresentOnCreate) {
+          // On a freshly created database the certificate restore runs first; its result is
+          // overwritten by the closure result.
+          ar = PerformDoProtocolCommand(3);
+          ar = doZWork(this.actionType, this.closureType, this.environment);
+        }
+        else {
+          ar = doZWork(this.actionType, this.closureType, this.environment);
+        }
+      }
+      else {
+        ar = doZWork(this.actionType, this.closureType, this.environment);
+      }
+
+      DBSqliteManager dbman = new DBSqliteManager();
+      // Counts are read and the connection closed before sending, so the lottery sender works on
+      // its own connection.
+      int lotteryTmpCount = dbman.getCountLotteryRemoteSpool(LotterySpoolItem.TMP_WROTE);
+      int lotteryToSend = dbman.getLotteryRemoteSpool(0, LotterySpoolItem.TO_SEND).Count;
+      dbman.getLotterySendAfter();
+      dbman.closeConn();
+      if (lotteryTmpCount > 0 || lotteryToSend > 0) {
+        LotterySplash ls = new LotterySplash(this.printer, 0);
+        ls.forceSend();
+      }
+
+      return ar;
+    }
+
+    /// <summary>
+    /// Only action type 0 performs a closure; any other value returns an empty response. Exceptions
+    /// are turned into an error response instead of propagating.
+    /// </summary>
+    private AEResponse doZWork(int actionType, int closureType, EnvironmentEnum environment) {
+      AEResponse ar = new AEResponse();
+      try {
+        if (actionType == 0) {
+          ar = this.PerformZ(environment);
+        }
+      }
+      catch (Exception e) {
+        ar.errorPresent = true;
+        ar.errorDescription = e.Message;
+      }
+      return ar;
+    }
+
+    /// <summary>
+    /// Operation 1 reads the firmware version, 3 restores the certificate; 0, 2 and any other value
+    /// return an empty response.
+    /// </summary>
+    private AEResponse PerformDoProtocolCommand(int opertationType) {
+      AEResponse ar = new AEResponse();
+      if (opertationType != 0) {
+        if (opertationType == 1) {
+          ar = this.printer.PerformGetFWVersion();
+        }
+        else if (opertationType != 2 && opertationType == 3) {
+          ar = this.printer.performRestoreCert();
+        }
+      }
+      return ar;
+    }
+
+    /// <summary>
+    /// Sends the daily totals, then asks the server for firmware actions, downloads each one, and
+    /// flags the response when a downloaded update is waiting. An optional confirmation ticket is
+    /// printed last, whatever happened before.
+    /// </summary>
+    public AEResponse PerformZ(EnvironmentEnum env) {
+
+      AEResponse ar = new AEResponse();
+      ar = this.printer.performCorrispettivi(null, env, "", false);
+      bool flag1;
+
+        RemoteControlFunction rcfunc = new RemoteControlFunction(this.printer);
+        RemoteControlDeviceStatus dstatus = rcfunc.getPrinteRremoteStatus();
+        try {
+        // Any exception from here on is caught below and only sets the description if no error was
+        // already recorded, so the ticket still prints.
+        rcfunc.callServerPrinterSer(dstatus);
+        DBSqliteManager dbman = new DBSqliteManager();
+        List<RemoteControlUpdateAction> fw_actions = dbman.getRemoteControlUpdateActionByTypeIdAndStatus(RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE, RemoteControlSettings.REMOTE_ACTION_STATUS_SENT_BY_SERVER);
+        dbman.closeConn();
+        if (fw_actions != null && fw_actions.Count > 0) {
+          for (int i = 0; i < fw_actions.Count; i++) {
+            string downloadUrl = fw_actions[i].getDownloadUrl();
+            // A URL without "LZS" is treated as a folder and the default file name is appended,
+            // e.g. ".../fw/" becomes ".../fw/FUSION.LZS".
+            if (!downloadUrl.Contains("LZS"))
+              downloadUrl += "FUSION.LZS";
+            Directory.CreateDirectory(RemoteControlSettings.DownDir);
+            try {
+              // The local name is the version id zero-padded to eight digits, e.g. id 123 gives
+              // "FUSION_00000123.lzs"; the install methods rebuild this same name to find the
+              // file.
+              string local_filename = string.Format("FUSION_{0:00000000}.lzs", (object) fw_actions[i].getNewFwVersionId());
+              new WebClient().DownloadFile(downloadUrl, RemoteControlSettings.DownDir + local_filename);
+              DBSqliteManager db = new DBSqliteManager();
+              db.updateRemoteControlActionItem(fw_actions[i].getId(), RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD, "Aggiornamento Firmware Scaricato");
+              db.closeConn();
+            }
+            catch (Exception) {
+              ar.errorPresent = true;
+              ar.errorDescription = "Errore nello scaricamento dell'aggiornamento Firmware";
+              DBSqliteManager db = new DBSqliteManager();
+              db.updateRemoteControlActionItem(fw_actions[i].getId(), RemoteControlSettings.REMOTE_ACTION_STATUS_ERROR, "download_exc_error");
+              db.closeConn();
+            }
+          }
+        }
+        DBSqliteManager dbman2 = new DBSqliteManager();
+        List<int> actionIdList = dbman2.getRemoteControlActionIdList(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
+        dbman2.closeConn();
+        // Reports an update only when the device status was read and at least one action is in the
+        // downloaded state.
+        if (dstatus != null && actionIdList.Count > 0) {
+          DBSqliteManager dbman3 = new DBSqliteManager();
+          RemoteControlUpdateAction fw_action = dbman3.getRemoteControlUpdateActionByStatus(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
+          dbman3.closeConn();
+          try {
+            int.Parse(dstatus.getFw_rel());
+          }
+          catch (Exception) {
+          }
+          // The version description travels in errorDescription with errorPresent false; callers
+          // read it through updatePresent.
+          if (!ar.errorPresent) {
+            ar.errorPresent = false;
+            ar.errorDescription = fw_action.getNewFwVersionDescription();
+            ar.updatePresent = true;
+          }
+        }
+      }
+      catch (Exception ex) {
+        if (!ar.containsErrors()) {
+          ar.errorDescription = ex.Message;
+        }
+      }
+      DBSqliteManager dbMan2 = new DBSqliteManager();
+      flag1 = dbMan2.getPreferenceBool(DBPreferences.DllCloseTicket);
+      dbMan2.closeConn();
+      if (flag1) {
+        if (ar.containsErrors())
+          this.printTicket("CHIUSURA FISCALE - ERRORE", "La chiusura fiscale non e' andata a buon fine a causa di un errore", "Errore: " + ar.errorDescription);
+        else
+          this.printTicket("CHIUSURA FISCALE - COMPLETATA", "Chiusura fiscale eseguita correttamente");
+      }
+      return ar;
+    }
+
+    private void printTicket(string message, string subtitle) {
+      this.printTicket(message, subtitle, "");
+    }
+
+    /// <summary>
+    /// Prints a non-fiscal coupon with a title, a subtitle and an optional third line, each
+    /// followed by a blank row. The short pauses space out consecutive commands to the printer.
+    /// </summary>
+    private void printTicket(string message, string subtitle, string thirdLine) {
+      this.printer.sendCommand(CommandList.CMD_OPEN_NF_COUPON);
+      // Text over 44 characters is sent in 43-character chunks with length field "44"; the rest
+      // goes with its own two-digit length, e.g. 50 characters give one 43-character row and a row
+      // of length "07".
+      while (message.Length > 44) {
+        string str = message.Substring(0, 43);
+        message = message.Substring(43);
+        // The leading digit of the row command differs between the title ("4") and the other lines
+        // ("1").
+        this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "444" + str);
+      }
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "4" + string.Format("{0:D2}", (object) message.Length) + message);
+      Thread.Sleep(50);
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
+      Thread.Sleep(50);
+      while (subtitle.Length > 44) {
+        string str = subtitle.Substring(0, 43);
+        subtitle = subtitle.Substring(43);
+        this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + str);
+      }
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", (object) subtitle.Length) + subtitle);
+      Thread.Sleep(50);
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
+      if (!thirdLine.Equals("")) {
+        Thread.Sleep(50);
+        while (thirdLine.Length > 44) {
+          string str = thirdLine.Substring(0, 43);
+          thirdLine = thirdLine.Substring(43);
+          this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + str);
+        }
+        this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", (object) thirdLine.Length) + thirdLine);
+      }
+      Thread.Sleep(50);
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
+      Thread.Sleep(50);
+      this.printer.sendCommand(CommandList.CMD_CLOSE_NF_DOC);
+    }
+
+    public RemoteControlUpdateAction getRemoteControlActionData()
+    {
+      return this.actionData;
+    }
+
+    /// <summary>
+    /// Installs the already downloaded firmware for the pending action: verifies the signature,
+    /// strips the header, computes the checksum, streams the body in 50-byte blocks, loads it,
+    /// waits for the printer to return, then records the technician activity. Returns null when no
+    /// status, action or file is found.
+    /// </summary>
+    public AEResponse PerformFwLocalUpdate(BackgroundWorker bw)
+    {
+      int progressCount = 0;
+      AEResponse aeResponse1 = (AEResponse) null;
+      bw.ReportProgress(progressCount);
+      RemoteControlFunction rcfunc = new RemoteControlFunction(this.printer);
+      RemoteControlDeviceStatus dstatus = rcfunc.getPrinteRremoteStatus();
+      DBSqliteManager dbman1 = new DBSqliteManager();
+      List<int> actionIdList = dbman1.getRemoteControlActionIdList(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
+      dbman1.closeConn();
+      if (dstatus != null && actionIdList.Count > 0)
+      {
+        DBSqliteManager dbman2 = new DBSqliteManager();
+        RemoteControlUpdateAction fw_action = dbman2.getRemoteControlUpdateActionByStatus(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
+        dbman2.closeConn();
+        progressCount = 2;
+        bw.ReportProgress(progressCount);
+        // Kept so callers can read the installed action through getRemoteControlActionData after
+        // the update.
+        this.actionData = fw_action;
+        bool flag1 = false;
+        string path2_1;
+        string path1_1 = path2_1 = "";
+        string local_filename = string.Format("FUSION_{0:00000000}.lzs", (object) this.actionData.getNewFwVersionId());
+        string fw_to_update_file = RemoteControlSettings.DownDir + local_filename;
+        if (File.Exists(fw_to_update_file))
+        {
+          path2_1 = fw_to_update_file;
+          path1_1 = path2_1;
+          flag1 = true;
+        }
+        if (flag1)
+        {
+          byte[] buffer1 = (byte[]) null;
+          byte[] buffer2 = (byte[]) null;
+          long length = new FileInfo(path1_1).Length;
+          try
+          {
+            buffer1 = new byte[length];
+            buffer1 = File.ReadAllBytes(path1_1);
+          }
+          catch (Exception ex)
+          {
+          }
+          // The signature is checked over the whole file, header included; only the part after the
+          // header is sent.
+          if (this.printer.verifyUpgFileSignature(buffer1))
+          {
+            buffer2 = new byte[buffer1.Length - GlobalLibConst.LZS_HEADER_LENGTH];
+            Array.Copy((Array) buffer1, GlobalLibConst.LZS_HEADER_LENGTH, (Array) buffer2, 0, buffer2.Length);
+            long checksum = 0;
+            // Progress rises by one for each fifth of the bytes summed, then by one for each
+            // ninetieth of the blocks sent, ending with fixed steps 98, 99 and 100.
+            int factor1 = buffer2.Length / 5;
+            int progMin1 = factor1;
+            for (int index = 0; index < buffer2.Length; ++index)
+            {
+              if (index > progMin1)
+              {
+                ++progressCount;
+                bw.ReportProgress(progressCount);
+                progMin1 += factor1;
+              }
+              checksum += (long) GeneralFunctions.byteToInteger(buffer2[index]);
+            }
+            // The checksum is the plain sum of the byte values, cut to 32 bits for the close
+            // command.
+            long checksumValue = checksum & (long) uint.MaxValue;
+            int sendBytecount = 50;
+            // Full 50-byte blocks go in the loop and any remainder in one last shorter block, e.g.
+            // 1234 bytes give 24 blocks of 50 and one of 34.
+            int num1 = buffer2.Length / sendBytecount;
+            int num2 = buffer2.Length % sendBytecount;
+            aeResponse1 = this.printer.PerformFwLocalUpdateOpenFile(buffer2.Length);
+            int factor2 = num1 / 90;
+            int progMin2 = factor2;
+            // The loop stops at the first block the printer rejects; the remainder block is then
+            // skipped too.
+            for (int index = 0; index < num1; ++index)
+            {
+              if (!aeResponse1.containsErrors())
+              {
+                if (index > progMin2)
+                {
+                  ++progressCount;
+                  bw.ReportProgress(progressCount);
+                  progMin2 += factor2;
+                }
+                aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, index * sendBytecount), (index + 1) * sendBytecount - index * sendBytecount)), sendBytecount);
+              }
+              else
+                break;
+            }
+            bw.ReportProgress(98);
+            if (!aeResponse1.containsErrors() && num2 > 0)
+              aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, num1 * sendBytecount), num2)), num2);
+            // Close is sent even after a failed transfer and its response replaces the earlier
+            // error.
+            aeResponse1 = this.printer.PerformFwLocalUpdateCloseFile(checksumValue);
+            try {
+              Thread.Sleep(250);
+            }
+            catch (Exception ex) {
+            }
+            if (!aeResponse1.containsErrors())
+              aeResponse1 = this.printer.PerformFwLocalUpdateLoadFirmware();
+            if (!aeResponse1.containsErrors())
+            {
+              try {
+                // Waits while the printer restarts on the new firmware, then polls the version up
+                // to 30 times a second apart; the result of the polling is not checked afterwards.
+                Thread.Sleep(25000);
+              }
+              catch (Exception ex) {
+              }
+
+              bool stt = true;
+              AEResponse aeResponse2;
+              for (int index = 0; stt && index < 30; ++index) {
+                aeResponse2 = this.printer.PerformGetFWVersion();
+                if (!aeResponse2.containsErrors() && aeResponse2.xmlResponsePresent && aeResponse2.xmlResponse.Length > 0)
+                  stt = false;
+                try {
+                  Thread.Sleep(1000);
+                }
+                catch (Exception ex) {
+                }
+              }
+              try
+              {
+                byte[] fwBuffer = new byte[12];
+                Array.Copy((Array) buffer1, 28, (Array) fwBuffer, 0, 12);
+                string str1 = "aaaa/nnnnnn";
+                string str2 = "aaaa-mm-gg";
+                string.Format("Aggiornamento del Firmware Fiscale - Versione {0} del 20{1}{2}-{3}{4}-{5}{6} - Provvedimento n.{7} del {8}", (object) this.actionData.getNewFwVersionDescription(), (object) fwBuffer[6], (object) fwBuffer[7], (object) fwBuffer[3], (object) fwBuffer[4], (object) fwBuffer[0], (object) fwBuffer[1], (object) str1, (object) str2);
+              }
+              catch (Exception ex) {
+              }
+              bw.ReportProgress(99);
+              List<AETechActivity> techActivity = AETechActivity.getTechActivity();
+              // Index 5 of the technical activity list is used, or index 6 when the totals version
+              // is 7.
+              AETechActivity aetechActivity = techActivity[5];
+              if (GlobalLibConst.versioneCorr == 7)
+              {
+                aetechActivity = techActivity[6];
+
+                // The stored info is expected as "version|release"; a value without '|' throws
+                // here.
+                if (this.actionData.getTechActInfo() != null && !this.actionData.getTechActInfo().Equals(""))
+                {
+                  aetechActivity.setSwVers(this.actionData.getTechActInfo().Split('|')[0]);
+                  aetechActivity.setdRelease(this.actionData.getTechActInfo().Split('|')[1]);
+                }
+              }
+              aetechActivity.setCFTecnico(this.actionData.getAgentData1());
+              aetechActivity.setPIVALaboratorio(this.actionData.getAgentData2());
+              aetechActivity.setDescription(this.actionData.getFileName());
+              aetechActivity.setUserDescriptionRequired(true);
+              Thread.Sleep(2000);
+              // The new firmware is recorded by sending totals with the technician activity; if
+              // this fails the message states the update is still installed.
+              aeResponse1 = this.printer.performCorrispettivi(aetechActivity, EnvironmentEnum.nothing, "", true);
+              if (aeResponse1.containsErrors())
+                aeResponse1.errorDescription = "Errore Invio corrispettivi\nL'aggiornamento è comunque correttamente installato";
+            }
+            bw.ReportProgress(100);
+          }
+          else
+          {
+            aeResponse1 = new AEResponse();
+            aeResponse1.printerError = true;
+            aeResponse1.printerErrorMessage = "_file_not_valid";
+          }
+        }
+      }
+      return aeResponse1;
+    }
+
+    /// <summary>
+    /// Same install sequence as PerformFwLocalUpdate but from a given file path, with the
+    /// technician codes passed in and the version and release read back from the printer after the
+    /// restart.
+    /// </summary>
+    public AEResponse PerformFwUpdate(BackgroundWorker bw, string path, string fCode, string pIva)
+    {
+      int progressCount = 0;
+      AEResponse aeResponse1 = (AEResponse) null;
+      bw.ReportProgress(progressCount);
+      progressCount = 2;
+      bw.ReportProgress(progressCount);
+      bool flag1 = false;
+      string path1_1;
+      string path2_1 = path1_1 = "";
+      string str = path;
+      if (File.Exists(str)) {
+        path1_1 = str;
+        path2_1 = path1_1;
+        flag1 = true;
+      }
+      if (flag1)
+      {
+        byte[] buffer1 = (byte[]) null;
+        byte[] buffer2 = (byte[]) null;
+        long length = new FileInfo(path2_1).Length;
+        try
+        {
+          buffer1 = new byte[length];
+          buffer1 = File.ReadAllBytes(path2_1);
+        }
+        catch (Exception ex)
+        {
+        }
+        if (this.printer.verifyUpgFileSignature(buffer1))
+        {
+          buffer2 = new byte[buffer1.Length - GlobalLibConst.LZS_HEADER_LENGTH];
+          Array.Copy((Array) buffer1, GlobalLibConst.LZS_HEADER_LENGTH, (Array) buffer2, 0, buffer2.Length);
+          long checksum = 0;
+          int factor1 = buffer2.Length / 5;
+          int progMin1 = factor1;
+          for (int index = 0; index < buffer2.Length; ++index)
+          {
+            if (index > progMin1)
+            {
+              ++progressCount;
+              bw.ReportProgress(progressCount);
+              progMin1 += factor1;
+            }
+            checksum += (long) GeneralFunctions.byteToInteger(buffer2[index]);
+          }
+          long checksumValue = checksum & (long) uint.MaxValue;
+          int sendBytecount = 50;
+          int num1 = buffer2.Length / sendBytecount;
+          int num2 = buffer2.Length % sendBytecount;
+          aeResponse1 = this.printer.PerformFwLocalUpdateOpenFile(buffer2.Length);
+          int factor2 = num1 / 90;
+          int progMin2 = factor2;
+          for (int index = 0; index < num1; ++index)
+          {
+            if (!aeResponse1.containsErrors())
+            {
+              if (index > progMin2)
+              {
+                ++progressCount;
+                bw.ReportProgress(progressCount);
+                progMin2 += factor2;
+              }
+              aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, index * sendBytecount), (index + 1) * sendBytecount - index * sendBytecount)), sendBytecount);
+            }
+            else
+              break;
+          }
+          bw.ReportProgress(98);
+          if (!aeResponse1.containsErrors() && num2 > 0)
+            aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, num1 * sendBytecount), num2)), num2);
+          aeResponse1 = this.printer.PerformFwLocalUpdateCloseFile(checksumValue);
+          try {
+            Thread.Sleep(250);
+          }
+          catch (Exception ex) {
+          }
+          if (!aeResponse1.containsErrors())
+            aeResponse1 = this.printer.PerformFwLocalUpdateLoadFirmware();
+          if (!aeResponse1.containsErrors())
+          {
+            try {
+              Thread.Sleep(25000);
+            }
+            catch (Exception ex) {
+            }
+            bool stt = true;
+            AEResponse aeResponse2;
+            for (int index = 0; stt && index < 30; ++index) {
+              aeResponse2 = this.printer.PerformGetFWVersion();
+              if (!aeResponse2.containsErrors() && aeResponse2.xmlResponsePresent && aeResponse2.xmlResponse.Length > 0)
+                stt = false;
+              try {
+                Thread.Sleep(1000);
+              }
+              catch (Exception ex) {
+              }
+            }
+            try
+            {
+              byte[] fwBuffer = new byte[12];
+              Array.Copy((Array) buffer1, 28, (Array) fwBuffer, 0, 12);
+            }
+            catch (Exception ex)
+            {
+            }
+            bw.ReportProgress(99);
+            List<AETechActivity> techActivity = AETechActivity.getTechActivity();
+            string xmlResponse = this.printer.PerformGetFWVersionExtended().xmlResponse;
+            // Takes a fixed-length window right after the first space-separated token; a shorter
+            // response throws out of this method.
+            string swVersion = xmlResponse.Substring(xmlResponse.Split(' ')[0].Length + 1, xmlResponse.Split(' ')[0].Length + 1 + 17);
+            AETechActivity aetechActivity;
+            if (GlobalLibConst.versioneCorr < 7)
+            {
+              aetechActivity = techActivity[5];
+            }
+            else
+            {
+              aetechActivity = techActivity[6];
+              aetechActivity.setSwVers(swVersion.Split(' ')[0]);
+              // The release date is rewritten in ISO form with 'T' between date and time, e.g.
+              // "2021-03-05T10:20:00".
+              DateTime dateTime = DateTime.Parse(swVersion.Split(' ')[1]);
+              string str1 = dateTime.ToString("yyyy-MM-dd HH:mm:ss");
+              string str2 = " ";
+              string newValue = "T";
+              string str3 = str1.Replace(str2, newValue);
+              aetechActivity.setdRelease(str3);
+            }
+            aetechActivity.setCFTecnico(fCode);
+            aetechActivity.setPIVALaboratorio(pIva);
+            // The description is cut from fixed positions of the extended version response; its
+            // layout has to keep these offsets.
+            aetechActivity.setDescription(string.Format("Aggiornamento del Software Non Fiscale - Versione {0} del {1}/{2}/20{3} - Dichiarazione n. {4} del {5}", (object) swVersion.Split(' ')[0], (object) swVersion.Split(' ')[1].Substring(0, 2), (object) swVersion.Split(' ')[1].Substring(3, 2), (object) swVersion.Split(' ')[1].Substring(6, 2), (object) xmlResponse.Substring(73, 4), (object) xmlResponse.Substring(79, 10)));
+            aetechActivity.setUserDescriptionRequired(true);
+            Thread.Sleep(2000);
+            aeResponse1 = this.printer.performCorrispettivi(aetechActivity, EnvironmentEnum.nothing, "", true);
+            if (aeResponse1.containsErrors())
+              aeResponse1.errorDescription = "Errore Invio corrispettivi\nL'aggiornamento è comunque correttamente installato";
+          }
+          bw.ReportProgress(100);
+        }
+        else
+        {
+          aeResponse1 = new AEResponse();
+          aeResponse1.printerError = true;
+          aeResponse1.printerErrorMessage = "_file_not_valid";
+        }
+      }
+      return aeResponse1;
+    }
+  }
+}
