@@ -33,7 +33,20 @@ namespace UtilityRTLib
 
         public DBSqliteManager()
         {
+            // The first use on a new machine creates the database; updateDB() then brings it to
+            // the current version.
+            bool newDB = !dataBaseIsAlreadyPresent();
+            if (newDB)
+            {
+                Directory.CreateDirectory(GlobalLibConst.USER_DATA_FILES);
+                createEmptyDB();
+            }
             DBSqliteManager.openConn();
+            if (newDB)
+            {
+                createAllTables();
+                createLotterySpool();
+            }
         }
 
         public static void openConn()

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UtilityRTLib.Enum;
+
+namespace UtilityRTLib.Utils
+{
+    /// <summary>
+    /// Library-wide settings and shared state. Values that differ per machine are read once from
+    /// environment variables, with a plain default.
+    /// </summary>
+    [Obfuscation(Feature = "preserve-identity")]
+    public static class GlobalLibConst
+    {
+        /// <summary>
+        /// Folder of utilityrt.sqlite and Log\ (setting UTILITYRT_DATA_FILES), by default the
+        /// program's Documents\UtilityRT.
+        /// </summary>
+        public static string USER_DATA_FILES = Setting("UTILITYRT_DATA_FILES",
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "UtilityRT"));
+
+        /// <summary>
+        /// Busy flag of the shared SQLite connection (DBSqliteManager.openConn/closeConn).
+        /// </summary>
+        public static volatile bool dbOccupied = false;
+
+        public static EnvironmentEnum ENVIRONMENT = EnvironmentEnum.Production;
+        public static PrinterModelEnum PRINTER_MODEL = PrinterModelEnum.FUSION;
+        public static string factoryType = "CUSTOM";
+
+        /// <summary>
+        /// Version of the daily totals' XML (6 or 7), updated from the printer.
+        /// </summary>
+        public static int versioneCorr = 6;
+        public static int printerColumnNumber = 44;
+        public static string googleHost = Setting("UTILITYRT_PING_HOST", "www.google.com");
+        public static bool fwModelVersionForceCkeck = true;
+        /// <summary>
+        /// Header of a .LZS firmware file: signature, then the version at bytes 28-39.
+        /// </summary>
+        public static int LZS_HEADER_LENGTH = 40;
+
+        public static string SSL_DIR_SENT_CERT_OK = "mmc:0:\\SSL\\SENT\\CERT_OK";
+        public static string SSL_DIR_SENT_CERT_FAIL = "mmc:0:\\SSL\\SENT\\CERT_FAIL";
+        public static string SSL_DIR_SENT_CORR_OK = "mmc:0:\\SSL\\SENT\\CORR_OK";
+        public static string SSL_DIR_SENT_CORR_FAIL = "mmc:0:\\SSL\\SENT\\CORR_FAIL";
+        public static string SSL_DIR_SENT_CORR_NORESP = "mmc:0:\\SSL\\SENT\\CORR_NORESP";
+        public static string SSL_DIR_SENT_CORR_EXPORT = "mmc:0:\\SSL\\SENT\\CORR_EXPORT";
+
+        /// <summary>
+        /// Reads a setting from the environment, or gives the default.
+        /// </summary>
+        public static string Setting(string name, string defaultValue)
+        {
+            string value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(value) ? defaultValue : value;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace UtilityRTLib.Utils
+{
+    public class KeyValueGeneric
+    {
+        public string key { get; set; }
+        public string value { get; set; }
+    }
+}
