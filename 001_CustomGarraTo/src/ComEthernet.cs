@@ -245,15 +245,14 @@ namespace Custom.GarraTo
         {
             bool isAck = false;
             List<byte> returnQueue = new List<byte>();
-            // Starts from 8000 ms. The Min/Max pair below always gives 8000, whatever the
-            // command's own timeout is.
+            // Starts from 8000 ms; a command whose own timeout is longer gets that instead.
             int timeoutMilliseconds = MINIMUM_TIMEOUT;
 
             ProtocolCommand pc = ProtocolCommandList.GetPotocolCommand(command);
             bool responseOnTimeout = false;
             if (pc!=null)
             {
-                timeoutMilliseconds = Math.Min(MINIMUM_TIMEOUT, Math.Max(MINIMUM_TIMEOUT, pc.Timeout * 1000));
+                timeoutMilliseconds = Math.Max(MINIMUM_TIMEOUT, pc.Timeout * 1000);
                 responseOnTimeout = pc.ResponseOnTimeout;
             }
             // A positive caller timeout replaces the value from the command table. Zero or less
@@ -322,9 +321,9 @@ namespace Custom.GarraTo
                     throw new Exception("Error reading port");
                 }
             }
-            else if (prot == ProtocolTypeEnum.Cashlogy)
+            else if (prot == ProtocolTypeEnum.Standard || prot == ProtocolTypeEnum.Cashlogy)
             {
-                // Protocols other than Custom and Cashlogy return only the first byte.
+                // Protocols other than Custom and Standard/Cashlogy return only the first byte.
                 int readChars = 0;
                 int readTimeouts = 0;
                 if (isAck)
@@ -338,6 +337,7 @@ namespace Custom.GarraTo
                         {
                             if (netStream.DataAvailable)
                             {
+                                readTimeouts = 0;
                                 int newChar = CustomEncoding.GetIntFromByte(netStream.ReadByte());      //read 1 character.
                                 readChars++;
                                 returnQueue.Add(Convert.ToByte(newChar));
@@ -384,8 +384,7 @@ namespace Custom.GarraTo
                     {
                         if (netStream.DataAvailable)
                         {
-                            // Any byte that arrives resets the count of empty polls, unlike the
-                            // branch that follows an acknowledgement.
+                            // Any byte that arrives resets the count of empty polls.
                             readTimeouts = 0;
                             int newChar = CustomEncoding.GetIntFromByte(netStream.ReadByte());      //read 1 character.
                             readChars++;

@@ -357,7 +357,7 @@ namespace Custom.GarraTo
             
             if (protCommand != null)
             {
-                TIMEOUT = Math.Min(MINIMUM_TIMEOUT, Math.Max(MINIMUM_TIMEOUT, protCommand.Timeout * 1000));
+                TIMEOUT = Math.Max(MINIMUM_TIMEOUT, protCommand.Timeout * 1000);
                 isInfinite = protCommand.ResponseOnTimeout;                
             }
 
@@ -421,7 +421,7 @@ namespace Custom.GarraTo
                 if (!protocolFinised)
                     throw new System.Exception("Error reading port");
             }
-            else if (prot == ProtocolTypeEnum.Standard)
+            else if (prot == ProtocolTypeEnum.Standard || prot == ProtocolTypeEnum.Cashlogy)
             {
                 // read the rest of the message                
                 int byteRead = 0;
@@ -489,7 +489,7 @@ namespace Custom.GarraTo
                 }
             }
 
-            // For protocols other than Custom and Standard, only the first byte is returned.
+            // For protocols other than Custom and Standard/Cashlogy, only the first byte is returned.
             return buffRead.ToArray();
         }
     }

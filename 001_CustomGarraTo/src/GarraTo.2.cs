@@ -72,6 +72,11 @@ namespace Custom.GarraTo.ProtocolCommands
     /// </summary>
     public class ProtocolCommand
     {
+        public const byte STX = 0x02;
+        public const byte ETX = 0x03;
+        public const byte ACK = 0x06;
+        public const byte NACK = 0x15;
+
         private string command = null;
         private int responseLength = 0;
         private bool responseOnTimeout = false;
@@ -293,7 +298,7 @@ namespace Custom.GarraTo.ProtocolCommands
             // assembly, so the working directory at first use decides which file, if any, is read.
             // It is read only once, in the static constructor. Later changes to the file take
             // effect only in a new process.
-            string filePath = string.Format ( "{0}\\{1}", Directory.GetCurrentDirectory () , COMMANDS_FILE_NAME );
+            string filePath = Path.Combine ( Directory.GetCurrentDirectory () , COMMANDS_FILE_NAME );
             if ( File.Exists ( filePath ) == true )
             {
                 string[] fileLines = File.ReadAllLines ( filePath );

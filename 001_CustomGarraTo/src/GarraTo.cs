@@ -580,9 +580,9 @@ namespace Custom.GarraTo
         /// <returns>Error code, 0 if the response has been received</returns>
         public int CEFRead(string command, out string commandResponse)
         {
-            // Uses 8000 ms. A positive rxTimeout overrides the timeout worked out from the
-            // command.
-            return CEFRead(command, out commandResponse, MINIMUM_RX_TIMEOUT);
+            // Uses the command's own timeout, at least 8000 ms. A positive rxTimeout overrides
+            // the timeout worked out from the command.
+            return CEFRead(command, out commandResponse, -1);
         }
         /// <summary>
         /// CEFRead gets data from the already opened port. If port is not already open, this function will return an error code
