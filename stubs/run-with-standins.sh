@@ -51,6 +51,9 @@ pty_to_printer() {
   PIDS+=($!)
 }
 
+# UtilityRTLib's data folder (database, log) for the run, removed at the end
+export UTILITYRT_DATA_FILES="$TMPD/data"
+
 start_standin printer PrinterStandIn RT_PRINTER_PORT
 export RT_PRINTER_HOST=127.0.0.1
 

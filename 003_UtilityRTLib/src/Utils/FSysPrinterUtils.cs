@@ -1284,7 +1284,7 @@ namespace UtilityRTLib.Utils
                 // The read covers the 4 prefix bytes plus the payload, because FMReadBufferRaw
                 // starts at the same offset as the header. The copy below then drops those 4
                 // bytes.
-                byte[] rawBuffer = this.FMReadBufferRaw(offset, iLenToRead + 4);
+                byte[] rawBuffer = fail ? null : this.FMReadBufferRaw(offset, iLenToRead + 4);
                 if (rawBuffer != null)
                 {
                     //skip the length prefix
@@ -1354,7 +1354,7 @@ namespace UtilityRTLib.Utils
                             }
                             else
                             {
-                                fail = false;
+                                fail = true;
                             }
                         }
                         else
@@ -1384,7 +1384,7 @@ namespace UtilityRTLib.Utils
                             }
                             else
                             {
-                                fail = false;
+                                fail = true;
                             }
                         }
                         else
@@ -1493,7 +1493,7 @@ namespace UtilityRTLib.Utils
 
                 if (responseRead.printerResponse.Contains("ERR") || responseRead.printerResponse == null)
                 {
-                    isDone = true;
+                    fail = true;
                 }
 
 
