@@ -321,7 +321,7 @@ namespace Custom.GarraTo
             {
                 result = ErrorCodesEnum.ERROR_CONNECTION;
             }
-            AppLog.LogMessageOnFile(string.Format("CEFOpen exit with value {0}", result));
+            AppLog.LogMessageOnFile(string.Format("CEFOpenUnSafe exit with value {0}", result));
             return result;
         }
 
@@ -352,7 +352,7 @@ namespace Custom.GarraTo
             {
                 CEFClose();
             }
-            AppLog.LogMessageOnFile(string.Format("CEFOpen exit with value {0}", result));
+            AppLog.LogMessageOnFile(string.Format("CEFOpenEth exit with value {0}", result));
 
             return result;
         }
@@ -512,7 +512,7 @@ namespace Custom.GarraTo
             else
             {
                 int value = ErrorCodesEnum.ERROR_CHANNELNOTINIT;
-                AppLog.LogMessageOnFile(string.Format("CEFWriteRaw exit with value"));
+                AppLog.LogMessageOnFile(string.Format("CEFWriteRaw exit with value {0}", value));
                 return value;
             }
 
@@ -525,7 +525,7 @@ namespace Custom.GarraTo
             {
                 result = ErrorCodesEnum.ERROR_CONNECTION;
             }
-            AppLog.LogMessageOnFile(string.Format("CEFWrite exit with value {0}", result));
+            AppLog.LogMessageOnFile(string.Format("CEFWriteRaw exit with value {0}", result));
 
             // REMEMBER: You may give some time to the printer to elaborate the command
             System.Threading.Thread.Sleep(10);
