@@ -20,8 +20,10 @@ namespace Custom.GarraTo.PrinterCodePages
     /// </summary>
     internal static class CustomEncoding
     {
-        private static List<CodePageItem> codePage;
-        private static Dictionary<int, byte> charToByte;
+        /// <summary>
+        /// The current table's rows by Unicode value.
+        /// </summary>
+        private static Dictionary<int, CodePageItem> codePage;
 
         static CustomEncoding()
         {
@@ -53,18 +55,14 @@ namespace Custom.GarraTo.PrinterCodePages
                     break;
             }
             Encoding encoding = Encoding.GetEncoding(codePageNumber);
-            List<CodePageItem> items = new List<CodePageItem>();
-            Dictionary<int, byte> map = new Dictionary<int, byte>();
+            Dictionary<int, CodePageItem> table = new Dictionary<int, CodePageItem>();
             for (int b = 0; b < 256; b++)
             {
                 char c = encoding.GetChars(new byte[] { (byte)b })[0];
-                if (c == '\uFFFD' || map.ContainsKey(c))
-                    continue;
-                items.Add(new CodePageItem(c, (byte)b));
-                map[c] = (byte)b;
+                if (c != '\uFFFD' && !table.ContainsKey(c))
+                    table[c] = new CodePageItem(c, (byte)b);
             }
-            codePage = items;
-            charToByte = map;
+            codePage = table;
         }
 
         /// <summary>
@@ -72,8 +70,8 @@ namespace Custom.GarraTo.PrinterCodePages
         /// </summary>
         internal static byte GetByteFromChar(char c)
         {
-            byte b;
-            return charToByte.TryGetValue(c, out b) ? b : (byte)'?';
+            CodePageItem item;
+            return codePage.TryGetValue(c, out item) ? item.AsciiValue : (byte)'?';
         }
 
         internal static byte[] GetBytesFromString(string text)
