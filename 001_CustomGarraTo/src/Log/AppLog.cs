@@ -26,7 +26,7 @@ namespace Custom.GarraTo.Log
         {
             try
             {
-                LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CustomGarraTo", "Log");
+                LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "CustomGarraTo", "Log");
                 fileName = Path.Combine(LogPath, LOG_FILENAME + LOG_FILEEXT);
                 fileNameOLD = Path.Combine(LogPath, LOG_FILENAME + "_OLD" + LOG_FILEEXT);
             }
