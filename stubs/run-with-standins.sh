@@ -1,5 +1,5 @@
 #!/bin/bash
-# Starts the stand-ins, exposes the printer stand-in as the serial port /dev/ttyRT0 and as the USB
+# Starts the stand-ins, exposes the printer stand-in as the serial port /dev/ttyRT<pid> and as the USB
 # printer node /dev/usb/lp0, exports where they are, runs the command given, then ends all it started.
 #   stubs/run-with-standins.sh dotnet test UtilityRT.sln
 # Exports: RT_PRINTER_HOST, RT_PRINTER_PORT (printer stand-in, TCP), RT_SERIAL (serial port name),
@@ -54,14 +54,16 @@ pty_to_printer() {
 start_standin printer PrinterStandIn RT_PRINTER_PORT
 export RT_PRINTER_HOST=127.0.0.1
 
-pty_to_printer /dev/ttyRT0
-export RT_SERIAL=/dev/ttyRT0
+# A name of this run's own, so that runs side by side do not share the terminal
+export RT_TTY=ttyRT$$
+pty_to_printer /dev/$RT_TTY
+export RT_SERIAL=/dev/$RT_TTY
 pty_to_printer "$TMPD/lp0"
 export RT_USB=RTSTANDIN0001 RT_USB_DEVICE=/dev/usb/lp0
 [ -d /dev/usb ] || { mkdir /dev/usb && MADE_DEV_USB=1; }
 
 # In a mount namespace of its own: /sys/class as a tmpfs holding the real class folders again
-# (bound) except tty, where only ttyRT0 is listed, and usbmisc, where only lp0 (the stand-in) is;
+# (bound) except tty, where only this run's terminal is listed, and usbmisc, where only lp0 (the stand-in) is;
 # /dev/usb as a tmpfs holding lp0.
 unshare -m bash -c '
   set -e
@@ -71,7 +73,7 @@ unshare -m bash -c '
     n=${d##*/}
     [ "$n" = tty ] || [ "$n" = usbmisc ] || { mkdir "/sys/class/$n"; mount --bind "$d" "/sys/class/$n"; }
   done
-  mkdir -p /sys/class/tty/ttyRT0/device/tty /sys/class/usbmisc/lp0/device
+  mkdir -p /sys/class/tty/$RT_TTY/device/tty /sys/class/usbmisc/lp0/device
   echo 0000 >/sys/class/usbmisc/lp0/idVendor
   echo 0000 >/sys/class/usbmisc/lp0/idProduct
   echo "$RT_USB" >/sys/class/usbmisc/lp0/serial
