@@ -57,8 +57,8 @@ namespace UtilityRT.Tests
             Assert.Equal(ErrorCodesEnum.NO_ERROR, g.CEFWrite("1512"));
             string reply;
             Assert.Equal(ErrorCodesEnum.NO_ERROR, g.CEFRead("1512", out reply));
-            // counter 01 (the open's probe took 00), '0', the command echoed, no data, checksum 346 -> 46
-            Assert.Equal("0101512" + "46", reply);
+            // counter 01 (the open's probe took 00), '0', the command echoed, data "1", checksum 395 -> 95
+            Assert.Equal("0101512" + "1" + "95", reply);
             Assert.Equal(ErrorCodesEnum.NO_ERROR, g.CEFClose());
             Assert.False(g.SerialPortIsOpened || g.EthernetPortIsOpened || g.USBPortIsOpened);
         }
