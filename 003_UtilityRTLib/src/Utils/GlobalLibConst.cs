@@ -36,9 +36,12 @@ namespace UtilityRTLib.Utils
         public static string googleHost = Setting("UTILITYRT_PING_HOST", "www.google.com");
         public static bool fwModelVersionForceCkeck = true;
         /// <summary>
-        /// Header of a .LZS firmware file: signature, then the version at bytes 28-39.
+        /// Header of a .LZS firmware file, the body follows: 0-27 name (ASCII, zero-padded); 28-39
+        /// release, bytes of value 0-9 and 0-99: 28-29 day, 31-32 month, 34-35 year (2 digits),
+        /// 36-38 version v1 v2 v3, 30/33/39 zero; 40-71 signature, the SHA-256 of bytes 0-39
+        /// followed by the body.
         /// </summary>
-        public static int LZS_HEADER_LENGTH = 40;
+        public static int LZS_HEADER_LENGTH = 72;
 
         public static string SSL_DIR_SENT_CERT_OK = "mmc:0:\\SSL\\SENT\\CERT_OK";
         public static string SSL_DIR_SENT_CERT_FAIL = "mmc:0:\\SSL\\SENT\\CERT_FAIL";
