@@ -11,7 +11,7 @@ namespace UtilityRTLib
     /// The operations the printer carries out by itself (versions and state, service life, journal
     /// and files, reports and VAT, firmware). Each sends its command and fills AEResponse: the reply
     /// in xmlResponse (xmlResponsePresent when not empty); a printer error "ERRnn" sets printerError,
-    /// printerErrorMessage (the reply), printerErrorCommand (the command sent), errorCode (nn) and
+    /// printerErrorMessage (the reply), printerErrorCommand (its code), errorCode (nn) and
     /// errorDescription; a link error sets errorPresent, errorCode and errorDescription.
     /// </summary>
     public partial class PrinterApi
@@ -69,7 +69,7 @@ namespace UtilityRTLib
                 int code;
                 ae.printerError = true;
                 ae.printerErrorMessage = read.printerResponse;
-                ae.printerErrorCommand = command;
+                ae.printerErrorCommand = command.Substring(0, 4);
                 ae.errorCode = read.printerResponse.Substring(3);
                 ae.errorDescription = Errors.getErrorDesc(Int32.TryParse(ae.errorCode, out code) ? code : -1);
                 return null;

@@ -161,7 +161,7 @@ namespace UtilityRT.Tests
                 Assert.True(wrongSum.containsErrors());
                 Assert.True(wrongSum.printerError);
                 Assert.Equal("ERR12", wrongSum.printerErrorMessage);
-                Assert.Equal("50130000000004", wrongSum.printerErrorCommand);
+                Assert.Equal("5013", wrongSum.printerErrorCommand);
                 Assert.Equal("12", wrongSum.errorCode);
                 Assert.Equal(Errors.getErrorDesc(12), wrongSum.errorDescription);
             });
