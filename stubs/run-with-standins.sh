@@ -3,7 +3,8 @@
 # printer node /dev/usb/lp0, exports where they are, runs the command given, then ends all it started.
 #   stubs/run-with-standins.sh dotnet test UtilityRT.sln
 # Exports: RT_PRINTER_HOST, RT_PRINTER_PORT (printer stand-in, TCP), RT_SERIAL (serial port name),
-#          RT_USB (the USB printer's label, its serial number), RT_USB_DEVICE (its device node).
+#          RT_USB (the USB printer's label, its serial number), RT_USB_DEVICE (its device node),
+#          RT_AGENCY_PORT, RT_AGENCY_URL, RT_AGENCY_SANDBOX_URL (tax agency replacement, HTTP base URL).
 # Needs root (mount namespace), socat, python3.
 set -u
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
@@ -53,6 +54,8 @@ pty_to_printer() {
 
 start_standin printer PrinterStandIn RT_PRINTER_PORT
 export RT_PRINTER_HOST=127.0.0.1
+start_standin agency AgencyStandIn RT_AGENCY_PORT
+export RT_AGENCY_URL=http://127.0.0.1:$RT_AGENCY_PORT/ RT_AGENCY_SANDBOX_URL=http://127.0.0.1:$RT_AGENCY_PORT/
 
 pty_to_printer /dev/ttyRT0
 export RT_SERIAL=/dev/ttyRT0
