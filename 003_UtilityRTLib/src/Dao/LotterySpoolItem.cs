@@ -13,6 +13,10 @@ namespace UtilityRTLib.Dao
         public const int TO_SEND = 2;
         public const int EXPORT_PACKAGE = 3;
         public const int PROCESSING = 4;
+        /// <summary>
+        /// Answered by the lottery service: ResponseCode holds the receipt's outcome.
+        /// </summary>
+        public const int SENT = 5;
 
         private string signedXML = "";
         private string unsignedXML = "";

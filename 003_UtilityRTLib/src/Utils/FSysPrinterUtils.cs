@@ -2275,9 +2275,10 @@ namespace UtilityRTLib.Utils
             }
             finally
             {
-                // The file is closed in finally even if opening or writing failed.
+                // The file is closed in finally even if opening or writing failed; its reply is read,
+                // or the next command would take it for its own.
                 sCommand = "7408";
-                printer.sendCommand(sCommand);
+                printer.sendCommandAndResponse(sCommand);
             }
 
             if (!fail)
