@@ -34,15 +34,15 @@ namespace AgencyStandIn
                         code = "SC";
                         description = "Scontrino gia' ricevuto";
                     }
-                    else if (!Devices.ContainsKey(device))
-                    {
-                        code = "LT02";
-                        description = "Dispositivo non censito";
-                    }
                     else if (!Regex.IsMatch((string)doc["codiceLotteria"] ?? "", "^[A-Z0-9]{8}$"))
                     {
                         code = "LT01";
                         description = "Codice lotteria non valido";
+                    }
+                    else if (!Devices.ContainsKey(device))
+                    {
+                        code = "LT02";
+                        description = "Dispositivo non censito";
                     }
                     allAccepted &= code == "AC" || code == "SC";
                     if (code != "SC")

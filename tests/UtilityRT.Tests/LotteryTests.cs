@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
 using UtilityRTLib;
 using UtilityRTLib.Dao;
 using UtilityRTLib.Utils;
@@ -14,15 +13,6 @@ namespace UtilityRT.Tests
     /// </summary>
     public class LotteryTests
     {
-        static PrinterApi Open()
-        {
-            PrinterApi printer = new PrinterApi();
-            printer.InitLibrary();
-            Assert.Equal(0, printer.OpenConnection(57600, 8, StopBits.One, Parity.None, LinkTests.Env("RT_SERIAL"),
-                Handshake.None, false, false).errorCode);
-            return printer;
-        }
-
         static List<LotterySpoolItem> Spool()
         {
             DBSqliteManager db = new DBSqliteManager();
@@ -40,11 +30,11 @@ namespace UtilityRT.Tests
         [Fact]
         public void TestReceiptsAreReadSentAndRemovedAsAccepted()
         {
-            PrinterApi printer = Open();
+            PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
-                printer.performKeyGeneration();
-                printer.performRealCensimento("RSSMRA80A01H501U", "01234567890");
+                Assert.False(printer.performKeyGeneration().containsErrors());
+                Assert.False(printer.performRealCensimento("RSSMRA80A01H501U", "12345678903").containsErrors());
                 LotterySplash lottery = new LotterySplash(printer, 0);
                 lottery.clearFS();
                 lottery.setLotteryCode("TSTXYZ01");
@@ -76,7 +66,7 @@ namespace UtilityRT.Tests
         [Fact]
         public void ARefusedReceiptIsKeptWithItsCode()
         {
-            PrinterApi printer = Open();
+            PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
                 LotterySplash lottery = new LotterySplash(printer, 0);
@@ -108,7 +98,7 @@ namespace UtilityRT.Tests
         [Fact]
         public void LotteryIsProgrammedAtADateEnabledAndDisabled()
         {
-            PrinterApi printer = Open();
+            PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
                 LotterySplash lottery = new LotterySplash(printer, 0);
@@ -134,7 +124,7 @@ namespace UtilityRT.Tests
         [Fact]
         public void ForceSendWithNothingToSendAndWithNoAnswer()
         {
-            PrinterApi printer = Open();
+            PrinterApi printer = LibraryTests.OpenPrinter();
             string server = LotterySplash.LOTTERY_SERVER;
             try
             {
