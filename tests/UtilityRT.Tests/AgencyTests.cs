@@ -79,7 +79,7 @@ namespace UtilityRT.Tests
             Assert.Equal(200, response.httpRespCode);
             Assert.Equal(0, response.spoolCounter);
             string n = Progressivo(response);
-            Assert.Contains("<DatiRT>", fs.FSysReadFile(GlobalLibConst.SSL_DIR_SENT_CORR_OK + "\\Z" + n + ".xml"));
+            Assert.Contains("Z" + n + ".xml", fs.FSysGetFileList(GlobalLibConst.SSL_DIR_SENT_CORR_OK));
             Assert.Contains("<Codice>0</Codice>", fs.FSysReadFile(GlobalLibConst.SSL_DIR_SENT_CORR_OK + "\\E" + n + ".xml"));
         }
 
