@@ -58,8 +58,7 @@ namespace UtilityRTLib
                 return response;
             if (!new FSysPrinterUtils(this).FMWriteBuffer(new byte[0], FM_OFFSET_CERT))
             {
-                response.printerError = true;
-                response.printerErrorMessage = Errors.PrinterErrorFMWrite;
+                agencyPrinterError(response, Errors.PrinterErrorFMWrite);
             }
             if (File.Exists(agencyCertFile()))
                 File.Delete(agencyCertFile());
@@ -75,8 +74,7 @@ namespace UtilityRTLib
             byte[] cert = new FSysPrinterUtils(this).FMReadBuffer(FM_OFFSET_CERT);
             if (cert == null)
             {
-                response.printerError = true;
-                response.printerErrorMessage = Errors.error_read_cert;
+                agencyPrinterError(response, Errors.error_read_cert);
                 return response;
             }
             try
@@ -85,8 +83,7 @@ namespace UtilityRTLib
             }
             catch (Exception)
             {
-                response.errorPresent = true;
-                response.errorDescription = Errors.error_cert;
+                agencyError(response, "", Errors.error_cert);
                 return response;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(agencyCertFile()));
@@ -133,14 +130,12 @@ namespace UtilityRTLib
             DateTime data = DateTime.Today;
             if (!GeneralFunctions.controllaCF(cfEsercente) && !GeneralFunctions.ControllaPIVA(cfEsercente))
             {
-                response.errorPresent = true;
-                response.errorDescription = Errors.error_cf_invalid;
+                agencyError(response, "", Errors.error_cf_invalid);
                 return response;
             }
             if (dataMessaInServizio != "" && !DateTime.TryParseExact(dataMessaInServizio, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out data))
             {
-                response.errorPresent = true;
-                response.errorDescription = Errors.error_input_parameter;
+                agencyError(response, "", Errors.error_input_parameter);
                 return response;
             }
             string request = agencyPrinterCommand(CMD_CERT_REQUEST, response);
@@ -154,8 +149,7 @@ namespace UtilityRTLib
             byte[] cert = Convert.FromHexString(agencyEsito(answer, "Certificato"));
             if (!new FSysPrinterUtils(this).FMWriteBuffer(cert, FM_OFFSET_CERT))
             {
-                response.printerError = true;
-                response.printerErrorMessage = Errors.PrinterErrorFMWrite;
+                agencyPrinterError(response, Errors.PrinterErrorFMWrite);
                 return response;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(agencyCertFile()));
@@ -179,8 +173,7 @@ namespace UtilityRTLib
             List<string> parts = fs.FSysReadFileZAsXML();
             if (parts.Count < 7)
             {
-                response.printerError = true;
-                response.printerErrorMessage = Errors.FileCertError;
+                agencyPrinterError(response, Errors.FileCertError);
                 return response;
             }
             if (interventoTecnico && techActivity != null)
@@ -196,8 +189,7 @@ namespace UtilityRTLib
             string file = GlobalLibConst.SSL_DIR_SENT_CORR_NORESP + "\\Z" + zNumber + ".xml";
             if (!fs.FSysWriteFile(file, doc))
             {
-                response.printerError = true;
-                response.printerErrorMessage = "Errore scrittura file " + file;
+                agencyPrinterError(response, "Errore scrittura file " + file);
                 return response;
             }
             return agencySendSpool(environment, response);
@@ -236,8 +228,7 @@ namespace UtilityRTLib
                 string source = GlobalLibConst.SSL_DIR_SENT_CORR_FAIL + "\\" + name;
                 if (fs.FSysCopyFile(source, GlobalLibConst.SSL_DIR_SENT_CORR_EXPORT + "\\" + name) != 0 || !fs.FSysDeleteFile(source))
                 {
-                    response.printerError = true;
-                    response.printerErrorMessage = "Errore scrittura file " + name;
+                    agencyPrinterError(response, "Errore scrittura file " + name);
                     break;
                 }
                 exported.Add(name);
@@ -257,8 +248,7 @@ namespace UtilityRTLib
             AEEvent aeEvent = AEEvent.getEvent(eventCode);
             if (aeEvent == null || !aeEvent.isReasonCode(codice))
             {
-                response.errorPresent = true;
-                response.errorDescription = Errors.error_input_parameter;
+                agencyError(response, "", Errors.error_input_parameter);
                 return response;
             }
             string doc = "<Evento><Tipo>" + eventCode + "</Tipo><Codice>" + codice + "</Codice><Descrizione>" + descrizione + "</Descrizione><DataOra>"
@@ -291,11 +281,7 @@ namespace UtilityRTLib
                 response.xmlResponse = sent.xmlResponse;
                 response.xmlResponsePresent = sent.xmlResponsePresent;
                 if (sent.containsErrors())
-                {
-                    response.errorPresent = true;
-                    response.errorCode = sent.errorCode;
-                    response.errorDescription = sent.errorDescription;
-                }
+                    agencyError(response, sent.errorCode, sent.errorDescription);
                 if (answer == null)
                     break;
                 string folder = sent.containsErrors() ? GlobalLibConst.SSL_DIR_SENT_CORR_FAIL : GlobalLibConst.SSL_DIR_SENT_CORR_OK;
@@ -331,8 +317,7 @@ namespace UtilityRTLib
         {
             if (File.Exists(agencyCertFile()))
                 return File.ReadAllBytes(agencyCertFile());
-            response.errorPresent = true;
-            response.errorDescription = Errors.error_read_cert;
+            agencyError(response, "", Errors.error_read_cert);
             return null;
         }
 
@@ -344,12 +329,11 @@ namespace UtilityRTLib
         private static bool agencyCheckTecnico(string cfTecnico, string pIvaLab, AEResponse response)
         {
             if (!GeneralFunctions.controllaCF(cfTecnico))
-                response.errorDescription = Errors.error_cf_invalid;
+                agencyError(response, "", Errors.error_cf_invalid);
             else if (!GeneralFunctions.ControllaPIVA(pIvaLab))
-                response.errorDescription = Errors.error_piva_invalid;
+                agencyError(response, "", Errors.error_piva_invalid);
             else
                 return true;
-            response.errorPresent = true;
             return false;
         }
 
@@ -362,10 +346,35 @@ namespace UtilityRTLib
             APIReadResponse read = sendCommandAndResponse(command);
             if (read.errorCode == 0 && !read.printerResponse.StartsWith("ERR"))
                 return read.printerResponse;
-            response.printerError = true;
-            response.printerErrorMessage = read.errorCode != 0 ? read.errorDesc : read.printerResponse;
+            int code;
+            agencyPrinterError(response, read.errorCode != 0 ? read.errorDesc : read.printerResponse);
             response.printerErrorCommand = command.Substring(0, 4);
+            response.errorCode = read.errorCode != 0 ? read.errorCode.ToString() : read.printerResponse.Substring(3);
+            if (read.errorCode == 0)
+                response.errorDescription = Errors.getErrorDesc(int.TryParse(response.errorCode, out code) ? code : -1);
             return null;
+        }
+
+        /// <summary>
+        /// An error on the printer's side: the message where the pages read it.
+        /// </summary>
+        private static void agencyPrinterError(AEResponse response, string message)
+        {
+            response.printerError = true;
+            response.printerErrorMessage = message;
+            response.errorDescription = message;
+        }
+
+        /// <summary>
+        /// An error of the exchange with the agency: code and description, the description also
+        /// where the pages show the printer's message.
+        /// </summary>
+        private static void agencyError(AEResponse response, string code, string description)
+        {
+            response.errorPresent = true;
+            response.errorCode = code;
+            response.errorDescription = description;
+            response.printerErrorMessage = description;
         }
 
         /// <summary>
@@ -402,20 +411,13 @@ namespace UtilityRTLib
             }
             catch (Exception ex)
             {
-                response.errorPresent = true;
-                response.errorDescription = ex.Message;
+                agencyError(response, "", ex.Message);
                 return null;
             }
             response.xmlResponse = answer;
             response.xmlResponsePresent = true;
             if (response.httpRespCode / 100 != 2)
-            {
-                response.errorPresent = true;
-                response.errorCode = agencyEsito(answer, "Codice");
-                response.errorDescription = agencyEsito(answer, "Descrizione");
-                if (response.errorDescription == "")
-                    response.errorDescription = answer;
-            }
+                agencyError(response, agencyEsito(answer, "Codice"), agencyEsito(answer, "Descrizione") == "" ? answer : agencyEsito(answer, "Descrizione"));
             return answer;
         }
 
