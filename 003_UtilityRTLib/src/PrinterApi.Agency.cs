@@ -120,14 +120,14 @@ namespace UtilityRTLib
 
         /// <summary>
         /// Activates the registered device for the retailer; the agency's certificate goes to the
-        /// printer's memory and the data folder. dataMessaInServizio is dd/MM/yyyy or "".
+        /// printer's memory and the data folder. dataMessaInServizio is dd/MM/yyyy or "" (none).
         /// </summary>
         public AEResponse PerformAttivazione(string cfTecnico, string pIvaLab, string cfEsercente, string dataMessaInServizio, bool forza)
         {
             AEResponse response = new AEResponse();
             if (!agencyCheckTecnico(cfTecnico, pIvaLab, response))
                 return response;
-            DateTime data = DateTime.Today;
+            DateTime data = DateTime.MinValue;
             if (!GeneralFunctions.controllaCF(cfEsercente) && !GeneralFunctions.ControllaPIVA(cfEsercente))
             {
                 agencyError(response, "", Errors.error_cf_invalid);
@@ -142,7 +142,7 @@ namespace UtilityRTLib
             if (request == null)
                 return response;
             string answer = agencyPost(AGENCY_URL_PROD, "attivazione", "<Attivazione><CFTecnico>" + cfTecnico + "</CFTecnico><PIVALaboratorio>" + pIvaLab
-                + "</PIVALaboratorio><CFEsercente>" + cfEsercente + "</CFEsercente><DataMessaInServizio>" + data.ToString("yyyy-MM-dd")
+                + "</PIVALaboratorio><CFEsercente>" + cfEsercente + "</CFEsercente><DataMessaInServizio>" + (dataMessaInServizio == "" ? "" : data.ToString("yyyy-MM-dd"))
                 + "</DataMessaInServizio><Forza>" + (forza ? "1" : "0") + "</Forza><CSR>" + request + "</CSR></Attivazione>", response);
             if (answer == null || response.containsErrors())
                 return response;
