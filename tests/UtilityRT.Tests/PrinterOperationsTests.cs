@@ -181,5 +181,16 @@ namespace UtilityRT.Tests
             Assert.False(printer.verifyUpgFileSignature(file.Take(50).ToArray()));
             Assert.False(printer.verifyUpgFileSignature(null));
         }
+        [Fact]
+        public void CheckDayOpenFollowsThePrinter()
+        {
+            Run(printer =>
+            {
+                new LotterySplash(printer, 0).testScontrino();          // a sale opens the day
+                Assert.True(printer.checkDayOpen());
+                printer.performCorrispettivi(null, EnvironmentEnum.nothing, "", false);   // the closure
+                Assert.False(printer.checkDayOpen());
+            });
+        }
     }
 }
