@@ -188,7 +188,7 @@ namespace UtilityRT.Tests
             {
                 new LotterySplash(printer, 0).testScontrino();          // a sale opens the day
                 Assert.True(printer.checkDayOpen());
-                printer.performCorrispettivi(null, EnvironmentEnum.nothing, "", false);   // the closure
+                printer.sendCommandAndResponse("8004");   // the printer's daily closure, nothing sent
                 Assert.False(printer.checkDayOpen());
             });
         }
