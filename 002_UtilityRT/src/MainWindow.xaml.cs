@@ -191,6 +191,9 @@ namespace UtilityRT
             // The order matters: everything is reset first, then only the clicked entry is
             // highlighted and its page shown. Every page handler below follows this same pattern.
             CloseBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            // Each page is built the first time its entry is clicked, so constructors that read the
+            // printer or the database run only then, with the connection already set up.
+            if (ChiusuraPage.Content == null) ChiusuraPage.Content = new Pages.ChiusuraPage();
             ChiusuraPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -200,6 +203,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             UtilityFunctionBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (UtilitaPage.Content == null) UtilitaPage.Content = new Pages.UtilitaPage();
             UtilitaPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -258,6 +262,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             GenerateKeyBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (GeneraChiavePage.Content == null) GeneraChiavePage.Content = new Pages.GeneraChiavePage();
             GeneraChiavePage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -267,6 +272,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             CensimentoBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (CensimentoPage.Content == null) CensimentoPage.Content = new Pages.CensimentoPage();
             CensimentoPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -276,6 +282,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ActivationBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (AttivazionePage.Content == null) AttivazionePage.Content = new Pages.AttivazionePage();
             AttivazionePage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -285,6 +292,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             InServizioBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (InServizioPage.Content == null) InServizioPage.Content = new Pages.InServizioPage();
             InServizioPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -294,6 +302,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             IntTecnicoBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (InterventoTecnicoPage.Content == null) InterventoTecnicoPage.Content = new Pages.InterventoTecnicoPage();
             InterventoTecnicoPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -303,6 +312,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             EventBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (EventoPage.Content == null) EventoPage.Content = new Pages.EventoPage();
             EventoPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -312,6 +322,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             XMLBrowserBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (XMLBrowserPage.Content == null) XMLBrowserPage.Content = new Pages.XMLBrowserPage();
             XMLBrowserPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -339,6 +350,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ForzaInvioBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (ForzaInvioPage.Content == null) ForzaInvioPage.Content = new Pages.ForzaInvioPage();
             ForzaInvioPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -348,6 +360,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ExportXMLBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (EsportaXMLPage.Content == null) EsportaXMLPage.Content = new Pages.EsportaXML();
             EsportaXMLPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -357,6 +370,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             PrintReportBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (StampaReportPage.Content == null) StampaReportPage.Content = new Pages.StampaReportPage();
             StampaReportPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -366,6 +380,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             AnagraphicBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (AnagraficaPage.Content == null) AnagraficaPage.Content = new Pages.AnagraficaPage();
             AnagraficaPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -375,6 +390,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             RegressioneBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (RegressionePage.Content == null) RegressionePage.Content = new Pages.RegressionePage();
             RegressionePage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -384,6 +400,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ProgressioneBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (ProgressionePage.Content == null) ProgressionePage.Content = new Pages.ProgressionePage();
             ProgressionePage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -393,6 +410,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             GestioneFirmwareBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (GestioneFirmwarePage.Content == null) GestioneFirmwarePage.Content = new Pages.GestioneFirmwarePage();
             GestioneFirmwarePage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -402,6 +420,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ConfigurazioneIvaBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (ConfigurazioneIvaPage.Content == null) ConfigurazioneIvaPage.Content = new Pages.ConfigurazioneIvaPage();
             ConfigurazioneIvaPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -411,6 +430,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             TestLotteriaButtonContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (TestLotteriaPage.Content == null) TestLotteriaPage.Content = new Pages.TestLotteriaPage();
             TestLotteriaPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -420,6 +440,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ConfigurazioneLotteriaBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (ConfigurazioneLotteriaPage.Content == null) ConfigurazioneLotteriaPage.Content = new Pages.ConfigurazioneLotteriaPage();
             ConfigurazioneLotteriaPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -429,6 +450,7 @@ namespace UtilityRT
         {
             RemoveBackgroundMenuItems();
             ArrotondamentoBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+            if (ArrotondamentoPage.Content == null) ArrotondamentoPage.Content = new Pages.ArrotondamentoPage();
             ArrotondamentoPage.Visibility = Visibility.Visible;
         }
         /// <summary>
@@ -491,6 +513,7 @@ namespace UtilityRT
 					}
 					if (ConfigurazioneLotteriaBtnContainer.Visibility != Visibility.Collapsed) {
 						ConfigurazioneLotteriaBtnContainer.Visibility = Visibility.Collapsed;
+						EsercenteBtnFunctions.RowDefinitions.RemoveAt(4);
 					}
 				}
             }
@@ -612,6 +635,7 @@ namespace UtilityRT
                             {
                                 RemoveBackgroundMenuItems();
                                 MemoryBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));
+                                if (MemoryManagementPage.Content == null) MemoryManagementPage.Content = new Pages.MemoryManagementPage();
                                 MemoryManagementPage.Visibility = Visibility.Visible;
                             }
                             else

@@ -69,7 +69,7 @@ namespace UtilityRT
                 {
                     if (newPassword.Equals(newPasswordChack))
                     {
-                        if (CustomMessage.ShowYesNo(this, "Conferma cambio Password", "Si desidera effettuare il cambio password?") == MessageBoxResult.Yes)
+                        if (CustomMessage.ShowYesNo(this, "Conferma cambio Password", "Si desidera effettuare il cambio password?") == CustomMessageResult.Yes)
                         {
                             /* aggiorno la password nella memoria locale */
                             DBSqliteManager dbManager = new DBSqliteManager();

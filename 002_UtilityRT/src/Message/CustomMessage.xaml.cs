@@ -12,6 +12,8 @@ namespace UtilityRT.Message
     {
         public const int ERROR = 0;
         public const int WARNING = 1;
+        public const int CUSTOM_MESSAGE_ERR = ERROR;
+        public const int CUSTOM_MESSAGE_WARN = WARNING;
         private const int CHOOSE = 2;
 
         /// <summary>

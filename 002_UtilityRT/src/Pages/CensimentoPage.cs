@@ -188,8 +188,8 @@ namespace UtilityRT.Pages
 
                     if (threatAsDuplication)
                     {
-                        MessageBoxResult askResult = CustomMessage.ShowYesNo(Window.GetWindow(this), "Errore", "E' necessario ripetere la procedura di generazione chiave privata e censimento.\nSi desidera proseguire?");
-                        if (askResult == MessageBoxResult.Yes)
+                        CustomMessageResult askResult = CustomMessage.ShowYesNo(Window.GetWindow(this), "Errore", "E' necessario ripetere la procedura di generazione chiave privata e censimento.\nSi desidera proseguire?");
+                        if (askResult == CustomMessageResult.Yes)
                         {
                             GeneraChiavePage gcp = new GeneraChiavePage();
                             gcp.GeneratePrivateKey();

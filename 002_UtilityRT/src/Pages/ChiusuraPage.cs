@@ -119,8 +119,8 @@ namespace UtilityRT.Pages
                     newFwVersion = resp.errorDescription;
                     String text = "E' stata trovata una nuova versione del Firmware della stampante" + "\n" + "Si desidera installare la versione " + newFwVersion + "?";
                     String title = "Aggiornamento Firmware";
-                    MessageBoxResult result = CustomMessage.ShowYesNo(Window.GetWindow(this), title, text);
-                    if (result == MessageBoxResult.Yes)
+                    CustomMessageResult result = CustomMessage.ShowYesNo(Window.GetWindow(this), title, text);
+                    if (result == CustomMessageResult.Yes)
                         doUpgradeFW();
                 }
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using UtilityRT.Model;
 using UtilityRTLib.Model;
 using UtilityRT.Utils;
 using UtilityRT.Message;
@@ -11,7 +10,6 @@ using System.IO;
 using UtilityRTLib.Eventi;
 using UtilityRTLib.Libri;
 using System.Globalization;
-using UtilityRT.Custom_Control;
 using UtilityRTLib.Enum;
 using System;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using UtilityRT.Model;
 using UtilityRT.Message;
 
 namespace UtilityRT.Pages

@@ -18,7 +18,6 @@ using UtilityRTLib.Utils;
 using UtilityRTLib.DataTypes;
 using UtilityRTLib.Printer;
 using UtilityRTLib.RemoteControl;
-using UtilityRT.Controls;
 using Microsoft.Win32;
 
 namespace UtilityRT.Pages

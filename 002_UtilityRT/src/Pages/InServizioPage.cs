@@ -3,7 +3,6 @@ using System.Windows.Controls;
 
 using System.ComponentModel;
 using UtilityRTLib.Utils;
-using UtilityRT.PropertySettings;
 using UtilityRT.Message;
 using UtilityRT.Log;
 using UtilityRT.Utils;

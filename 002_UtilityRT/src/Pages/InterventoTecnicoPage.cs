@@ -12,11 +12,8 @@ using System.Windows.Threading;
 using UtilityRT.Utils;
 using UtilityRT.Message;
 using UtilityRT.Log;
-using UtilityRT.PropertySettings;
-using UtilityRT.Pages.Controls;
 using UtilityRTLib.PrinterUtilities.PrinterUtilities;
 using System.Windows.Ink;
-using UtilityRT.Printers;
 using UtilityRTLib.Utils;
 using System.Net;
 

@@ -9,8 +9,6 @@ using System.Windows.Threading;
 using UtilityRT.Utils;
 using UtilityRT.Message;
 using UtilityRT.Log;
-using UtilityRT.PropertySettings;
-using UtilityRT.Printers;
 
 using UtilityRTLib.ResponseApi;
 using System.Windows.Interop;
