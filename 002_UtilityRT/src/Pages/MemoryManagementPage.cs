@@ -38,7 +38,7 @@ namespace UtilityRT.Pages
                 res = GlobalConst.printer.sendCommandAndResponse(UtilityRTLib.CommandList.CMD_DISACTIVATE_MEMORY_ACCESS);
             else
                 res = GlobalConst.printer.sendCommandAndResponse(UtilityRTLib.CommandList.CMD_ACTIVATE_MEMORY_ACCESS);
-            if (!res.errorDesc.Contains("ERR"))
+            if (!res.printerResponse.Contains("ERR"))
             {
                 memoryAccessFree = !memoryAccessFree;
                 // The label names the action the next click will perform, the opposite of the
