@@ -4,7 +4,8 @@
 #   stubs/run-with-standins.sh dotnet test UtilityRT.sln
 # Exports: RT_PRINTER_HOST, RT_PRINTER_PORT (printer stand-in, TCP), RT_SERIAL (serial port name),
 #          RT_USB (the USB printer's label, its serial number), RT_USB_DEVICE (its device node),
-#          RT_AGENCY_PORT, RT_AGENCY_URL, RT_AGENCY_SANDBOX_URL (tax agency replacement, HTTP base URL).
+#          RT_AGENCY_PORT, RT_AGENCY_URL, RT_AGENCY_SANDBOX_URL (tax agency replacement, HTTP base URL),
+#          RT_MAKER_PORT, RT_MAKER_URL, RT_MAKER_TEST_URL (maker's remote-control server stand-in, HTTP base URL).
 # Needs root (mount namespace), socat, python3.
 set -u
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
@@ -56,6 +57,8 @@ start_standin printer PrinterStandIn RT_PRINTER_PORT
 export RT_PRINTER_HOST=127.0.0.1
 start_standin agency AgencyStandIn RT_AGENCY_PORT
 export RT_AGENCY_URL=http://127.0.0.1:$RT_AGENCY_PORT/ RT_AGENCY_SANDBOX_URL=http://127.0.0.1:$RT_AGENCY_PORT/
+start_standin maker MakerServerStandIn RT_MAKER_PORT
+export RT_MAKER_URL=http://127.0.0.1:$RT_MAKER_PORT/ RT_MAKER_TEST_URL=http://127.0.0.1:$RT_MAKER_PORT/
 
 # A name of this run's own, so that runs side by side do not share the terminal
 export RT_TTY=ttyRT$$
