@@ -569,9 +569,9 @@ namespace UtilityRTLib
             bw.ReportProgress(99);
             List<AETechActivity> techActivity = AETechActivity.getTechActivity();
             string xmlResponse = this.printer.PerformGetFWVersionExtended().xmlResponse;
-            // Takes a fixed-length window right after the first space-separated token; a shorter
-            // response throws out of this method.
-            string swVersion = xmlResponse.Substring(xmlResponse.Split(' ')[0].Length + 1, xmlResponse.Split(' ')[0].Length + 1 + 17);
+            // Takes a fixed-length window of 17 characters right after the first space-separated
+            // token; a shorter response throws out of this method.
+            string swVersion = xmlResponse.Substring(xmlResponse.Split(' ')[0].Length + 1, 17);
             AETechActivity aetechActivity;
             if (GlobalLibConst.versioneCorr < 7)
             {
