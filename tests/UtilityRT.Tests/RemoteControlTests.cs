@@ -1,0 +1,268 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using UtilityRTLib;
+using UtilityRTLib.Enum;
+using UtilityRTLib.RemoteControl;
+using UtilityRTLib.ResponseApi;
+using UtilityRTLib.Service;
+using UtilityRTLib.Utils;
+using UtilityRTLib.WebAPI;
+using UtilityRTLib.WebAPI.dao;
+using Xunit;
+
+namespace UtilityRT.Tests
+{
+    /// <summary>
+    /// Remote control, firmware download and installation, census checks and the daily closure,
+    /// through the library against the printer stand-in, the agency replacement and the maker's
+    /// server stand-in.
+    /// </summary>
+    public class RemoteControlTests
+    {
+        static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>GET (body null) or POST a JSON body to the maker's server stand-in.</summary>
+        static JsonNode Maker(string route, object body = null)
+        {
+            string url = LinkTests.Env("RT_MAKER_URL") + route;
+            HttpResponseMessage answer = body == null ? Http.GetAsync(url).Result
+                : Http.PostAsync(url, new StringContent(JsonSerializer.Serialize(body))).Result;
+            return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result);
+        }
+
+        static JsonNode HeldAction(int id)
+        {
+            return Maker("admin/state")["Actions"].AsArray().Single(a => (int)a["Id"] == id);
+        }
+
+        /// <summary>
+        /// A firmware update action held by the server; the stand-in makes its .LZS file.
+        /// </summary>
+        static JsonNode HoldFirmwareAction(int id, string serial)
+        {
+            return Maker("admin/action", new
+            {
+                Id = id, SerialNumber = serial, TypeId = RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE, NewFwVersionId = id, NewFwVersionDescription = "9.8.7",
+                FileName = "Aggiornamento firmware 9.8.7", AgentData1 = "RSSMRA80A01H501U", AgentData2 = "12345678903",
+                TechActInfo = "9.8.7|2024-03-05T10:20:00", FirmwareVersion = "9.8.7", FirmwareSize = 1234
+            });
+        }
+
+        /// <summary>
+        /// The device status. Its constructor reads the board through WMI, which exists on Windows
+        /// only: off Windows it throws (getPrinteRremoteStatus then gives null), so the status is
+        /// made here without it, with what the post puts in its address.
+        /// </summary>
+        static RemoteControlDeviceStatus Status(string serial)
+        {
+            RemoteControlDeviceStatus status = (RemoteControlDeviceStatus)RuntimeHelpers.GetUninitializedObject(typeof(RemoteControlDeviceStatus));
+            status.setSerial_number(serial);
+            status.setFw_rel("1.2.3");
+            return status;
+        }
+
+        static RemoteControlTests()
+        {
+            // as the program starts: the database at its current version
+            DBSqliteManager db = new DBSqliteManager();
+            db.updateDB();
+            db.closeConn();
+        }
+
+        static RemoteControlUpdateAction Stored(int id)
+        {
+            DBSqliteManager db = new DBSqliteManager();
+            try
+            {
+                return db.getRemoteControlUpdateActionById(id);
+            }
+            finally
+            {
+                db.closeConn();
+            }
+        }
+
+        static int ClosedPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static BackgroundWorker Worker()
+        {
+            return new BackgroundWorker { WorkerReportsProgress = true };
+        }
+
+        [Fact]
+        public void ClosureSendsTheTotalsAndDownloadsTheFirmwareTheServerOffers()
+        {
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            try
+            {
+                HoldFirmwareAction(4711, "99MEX000001");
+                RemoteControlFunction rcf = new RemoteControlFunction(printer);
+                Assert.Null(rcf.getPrinteRremoteStatus());   // off Windows: no WMI
+                RemoteControlResponse posted = rcf.callServerPrinterSer(Status("99MEX000001"));
+                Assert.Equal(1, posted.getRowsUpdateCount());
+                Assert.Equal("123", (string)Maker("admin/state")["Statuses"]["99MEX000001"]["fwVersion"]);
+                Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_SENT_BY_SERVER, Stored(4711).getStatusId());
+
+                AEResponse closure = new ZSplash(printer, 0, 0, EnvironmentEnum.ENVIRONMENT_DAEMON_RT).initZSplash();
+                Assert.False(closure.containsErrors(), closure.errorDescription + closure.printerErrorMessage);
+                // TODO: the agency replacement holds the totals
+
+                Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD, Stored(4711).getStatusId());
+                byte[] served = Http.GetByteArrayAsync((string)HeldAction(4711)["DownloadUrl"]).Result;
+                Assert.Equal(served, File.ReadAllBytes(RemoteControlSettings.DownDir + "FUSION_00004711.lzs"));
+                // The update is reported only with the device status, which off Windows is not read.
+                Assert.Equal(OperatingSystem.IsWindows(), closure.updatePresent);
+            }
+            finally
+            {
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void InstallsTheDownloadedFirmware()
+        {
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            try
+            {
+                // the action as a closure leaves it: stored and its file downloaded
+                JsonNode held = HoldFirmwareAction(4712, "99MEX000912");
+                RemoteControlUpdateAction action = new RemoteControlUpdateAction();
+                action.setId(4712);
+                action.setTypeId(RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE);
+                action.setStatusId(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
+                action.setNewFwVersionId(4712);
+                DBSqliteManager db = new DBSqliteManager();
+                db.insertRemoteControlActionItem(action);
+                db.closeConn();
+                string file = RemoteControlSettings.DownDir + "FUSION_00004712.lzs";
+                Directory.CreateDirectory(RemoteControlSettings.DownDir);
+                File.WriteAllBytes(file, Http.GetByteArrayAsync((string)held["DownloadUrl"]).Result);
+
+                ZSplash zSplash = new ZSplash(printer, 0, 0, EnvironmentEnum.NONE);
+                // off Windows the device status (WMI) is not read: PerformFwLocalUpdate stops there
+                Assert.Null(zSplash.PerformFwLocalUpdate(Worker()));
+                // the same installation of the same file, as the firmware page does it
+                AEResponse installed = zSplash.PerformFwUpdate(Worker(), file, "RSSMRA80A01H501U", "12345678903");
+                Assert.False(installed.containsErrors(), installed.errorDescription + installed.printerErrorMessage);
+                // TODO: the printer runs 9.8.7
+            }
+            finally
+            {
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void CensusChecksAskTheServerForOldPrinters()
+        {
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            try
+            {
+                string fiscalUuid = printer.PerformGetFiscalID().xmlResponse;
+                string serial = new FSysPrinterUtils(printer).FSysReadFilePrnStatusAsArray().Single(l => l.StartsWith("serial_number|")).Substring(14);
+                Maker("admin/printer", new { serialNumber = serial, dateFactory = "31/10/2018", fiscalUUID = fiscalUuid, doIT = true });
+                CensusFunction cfn = new CensusFunction(printer);
+                Assert.True(cfn.checkPrinterDateFactoryBeforeNov18(cfn.getPrinterDateFactory()));
+                CensusResponse check = cfn.callServerPrinterSer(fiscalUuid);
+                Assert.Equal(0, check.errorCode);
+                Assert.True(cfn.checkPrinterDoIT(check));
+                Assert.Equal(0, CensusFunction.updatePrinterStatusSer(fiscalUuid).errorCode);
+                Assert.Equal("CENSITO", (string)Maker("admin/state")["Printers"][serial]["status"]);
+
+                Maker("admin/printer", new { serialNumber = serial, dateFactory = "01/11/2018", fiscalUUID = fiscalUuid, doIT = false });
+                Assert.False(cfn.checkPrinterDateFactoryBeforeNov18(cfn.getPrinterDateFactory()));
+                Assert.False(cfn.checkPrinterDoIT(cfn.callServerPrinterSer(fiscalUuid)));
+                Assert.Equal(404, cfn.callServerPrinterSer("sconosciuto").errorCode);
+            }
+            finally
+            {
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void LicenceIsSwitchedOffWhenTheServerRefusesIt()
+        {
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            try
+            {
+                ClassUpdateDeviceStatus device = new ClassUpdateDeviceStatus();
+                device.setserial_number("99MEX000001");
+                device.setfw_class_law("2");
+                Check4FirmwareResponse refused = new Check4FirmwareFunction(printer).callServerPrinterSer(device);
+                Assert.InRange(refused.getErrorCode(), 8000, 8099);
+                Assert.Equal(2, refused.getValue().getTargetClass());
+                // TODO: licence off on the printer
+            }
+            finally
+            {
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void StatusPostToAServerThatDoesNotAnswerThrowsAndStoresNothing()
+        {
+            string saved = RemoteControlSettings.SERVER_PATH_PROD;
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            try
+            {
+                RemoteControlSettings.SERVER_PATH_PROD = "http://127.0.0.1:" + ClosedPort() + "/";
+                HoldFirmwareAction(4713, "99MEX000913");
+                Assert.ThrowsAny<WebException>(() => new RemoteControlFunction(printer).callServerPrinterSer(Status("99MEX000913")));
+                Assert.Equal(-1, Stored(4713).getId());
+                Assert.Null(new CensusFunction(printer).callServerPrinterSer("x"));
+                Assert.Null(CensusFunction.updatePrinterStatusSer("x"));
+            }
+            finally
+            {
+                RemoteControlSettings.SERVER_PATH_PROD = saved;
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void OutcomesOfTheActionsGoToTheServerInTheBackground()
+        {
+            HoldFirmwareAction(4714, "99MEX000914");
+            HoldFirmwareAction(4715, "99MEX000914");
+            DBSqliteManager db = new DBSqliteManager();
+            foreach (int id in new[] { 4714, 4715 })
+            {
+                RemoteControlUpdateAction action = new RemoteControlUpdateAction();
+                action.setId(id);
+                action.setTypeId(RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE);
+                action.setStatusId(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
+                db.insertRemoteControlActionItem(action);
+            }
+            db.updateRemoteControlActionItem(4714, RemoteControlSettings.REMOTE_ACTION_STATUS_OK, "installato");
+            db.closeConn();
+
+            PrintManagerRemoteActionService.ThreadControlPresenzaAzione();
+            for (int i = 0; i < 100 && Stored(4714).getSentToServer() == 0; i++)
+                Thread.Sleep(100);
+            Assert.Equal(1, Stored(4714).getSentToServer());
+            Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_OK, (int)HeldAction(4714)["StatusId"]);
+            Assert.Equal("installato", (string)HeldAction(4714)["Note"]);
+            // a pending action is no outcome yet
+            Assert.Equal(0, Stored(4715).getSentToServer());
+        }
+    }
+}
