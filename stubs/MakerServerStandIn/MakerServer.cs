@@ -24,7 +24,7 @@ namespace MakerServerStandIn
     class MakerServer
     {
         const int LICENCE_REFUSED = 8001;
-        const int LZS_HEADER_LENGTH = 40;
+        const int LZS_HEADER_LENGTH = 72;
 
         /// <summary>Last status posted by each serial number.</summary>
         readonly JsonObject Statuses = new JsonObject();
@@ -187,15 +187,27 @@ namespace MakerServerStandIn
         }
 
         /// <summary>
-        /// A firmware file in the .LZS layout the library checks (PrinterApi.verifyUpgFileSignature,
-        /// verifyUpgFileVersion): a LZS_HEADER_LENGTH-byte header, then the body.
+        /// A firmware file in the .LZS layout the library checks (GlobalLibConst.LZS_HEADER_LENGTH,
+        /// PrinterApi.verifyUpgFileSignature/verifyUpgFileVersion): 0-27 name, 28-39 release day,
+        /// month, year digits and version v1 v2 v3, 40-71 SHA-256 of bytes 0-39 and the body; the body.
         /// </summary>
         static byte[] MakeLzs(string version, int size)
         {
             byte[] file = new byte[LZS_HEADER_LENGTH + size];
+            Encoding.ASCII.GetBytes("FUSION " + version).CopyTo(file, 0);
+            string date = DateTime.Today.ToString("ddMMyy");
+            int[] at = { 28, 29, 31, 32, 34, 35 };
+            for (int i = 0; i < 6; i++)
+                file[at[i]] = (byte)(date[i] - '0');
+            string[] v = version.Split('.');
+            for (int i = 0; i < 3; i++)
+                file[36 + i] = byte.Parse(v[i]);
             for (int i = 0; i < size; i++)
                 file[LZS_HEADER_LENGTH + i] = (byte)(i * 31 % 251);
-            // TODO header per printer4's layout
+            byte[] signed = new byte[40 + size];
+            Array.Copy(file, signed, 40);
+            Array.Copy(file, LZS_HEADER_LENGTH, signed, 40, size);
+            SHA256.HashData(signed).CopyTo(file, 40);
             return file;
         }
     }

@@ -100,6 +100,14 @@ namespace UtilityRT.Tests
             return port;
         }
 
+        /// <summary>New keys, census and activation: a device whose totals the agency accepts.</summary>
+        static void ActiveDevice(PrinterApi printer)
+        {
+            Assert.False(printer.performKeyGeneration().containsErrors());
+            Assert.False(printer.performRealCensimento("RSSMRA80A01H501U", "12345678903").containsErrors());
+            Assert.False(printer.PerformAttivazione("RSSMRA80A01H501U", "12345678903", "BNCLRA85M41F205C", "01/02/2024", false).containsErrors());
+        }
+
         static BackgroundWorker Worker()
         {
             return new BackgroundWorker { WorkerReportsProgress = true };
@@ -119,9 +127,10 @@ namespace UtilityRT.Tests
                 Assert.Equal("123", (string)Maker("admin/state")["Statuses"]["99MEX000001"]["fwVersion"]);
                 Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_SENT_BY_SERVER, Stored(4711).getStatusId());
 
+                ActiveDevice(printer);
                 AEResponse closure = new ZSplash(printer, 0, 0, EnvironmentEnum.ENVIRONMENT_DAEMON_RT).initZSplash();
                 Assert.False(closure.containsErrors(), closure.errorDescription + closure.printerErrorMessage);
-                // TODO: the agency replacement holds the totals
+                Assert.Equal(200, closure.httpRespCode);   // the totals, accepted by the agency
 
                 Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD, Stored(4711).getStatusId());
                 byte[] served = Http.GetByteArrayAsync((string)HeldAction(4711)["DownloadUrl"]).Result;
@@ -159,9 +168,14 @@ namespace UtilityRT.Tests
                 // off Windows the device status (WMI) is not read: PerformFwLocalUpdate stops there
                 Assert.Null(zSplash.PerformFwLocalUpdate(Worker()));
                 // the same installation of the same file, as the firmware page does it
+                ActiveDevice(printer);
                 AEResponse installed = zSplash.PerformFwUpdate(Worker(), file, "RSSMRA80A01H501U", "12345678903");
                 Assert.False(installed.containsErrors(), installed.errorDescription + installed.printerErrorMessage);
-                // TODO: the printer runs 9.8.7
+                // the totals that follow tell the technician's activity, cut from the extended version
+                string x = installed.xmlResponse;
+                string z = int.Parse(x.Substring(x.IndexOf("<Progressivo>") + 13, x.IndexOf("</Progressivo>") - x.IndexOf("<Progressivo>") - 13)).ToString("0000");
+                Assert.Contains("Versione 01.00.05 del 05/03/2021 - Dichiarazione n. 0123 del 05/03/2021",
+                    new FSysPrinterUtils(printer).FSysReadFile(GlobalLibConst.SSL_DIR_SENT_CORR_OK + "\\Z" + z + ".xml"));
             }
             finally
             {
@@ -206,10 +220,11 @@ namespace UtilityRT.Tests
                 ClassUpdateDeviceStatus device = new ClassUpdateDeviceStatus();
                 device.setserial_number("99MEX000001");
                 device.setfw_class_law("2");
+                Assert.Equal(0, printer.PerformFwLicenceSet(1));
                 Check4FirmwareResponse refused = new Check4FirmwareFunction(printer).callServerPrinterSer(device);
                 Assert.InRange(refused.getErrorCode(), 8000, 8099);
                 Assert.Equal(2, refused.getValue().getTargetClass());
-                // TODO: licence off on the printer
+                Assert.Equal('0', printer.performGetRTStatus(false).xmlResponse[3]);   // the licence bit
             }
             finally
             {
