@@ -27,12 +27,15 @@ namespace PrinterStandIn
             // "8003" + SHA-256 hash (hex): its signature (hex, r|s)
             Handlers["8003"] = message => DeviceKey == null || message.Length != 4 + 64 ? "ERR12"
                 : Convert.ToHexString(DeviceKey.SignHash(Convert.FromHexString(message.Substring(4))));
-            // daily closure: the Z file, the day closed, the closure number (4 digits)
+            // daily closure: the Z file, the day closed, a technical intervention ended, the closure
+            // number (4 digits)
             Handlers["8004"] = message =>
             {
                 ZNumber++;
                 DayOpen = false;
+                InterventionRunning = false;
                 Files[Z_FILE] = Encoding.Latin1.GetBytes(ZFileText());
+                WriteStatusFile();
                 return ZNumber.ToString("0000");
             };
         }
