@@ -79,7 +79,7 @@ namespace UtilityRTLib.Service
                     continue;
 
                 string host = GlobalLibConst.ENVIRONMENT == EnvironmentEnum.Production ? RemoteControlSettings.SERVER_PATH_PROD : RemoteControlSettings.SERVER_PATH_TEST;
-                RemoteControlResponse resMsg = JsonConvert.DeserializeObject<RemoteControlResponse>(postRequest(host + "RemoteControl/UpdateActionStatus", JsonConvert.SerializeObject(action)));
+                RemoteControlResponse resMsg = JsonConvert.DeserializeObject<RemoteControlResponse>(RemoteControlFunction.postRequest(host + "RemoteControl/UpdateActionStatus", JsonConvert.SerializeObject(action)));
                 AppLog.LogMessageOnFile("Esito azione " + action.getId() + " inviato al server: " + resMsg.getRowsUpdateCount());
                 if (resMsg.getRowsUpdateCount() == 1)
                 {
@@ -94,26 +94,6 @@ namespace UtilityRTLib.Service
                     }
                 }
             }
-        }
-
-        private static String postRequest(string url, string postData)
-        {
-            HttpWebRequest httpWReq = (HttpWebRequest)WebRequest.Create(url);
-            var byteData = Encoding.ASCII.GetBytes(postData);
-            var base64Key = Convert.ToBase64String(Encoding.ASCII.GetBytes(RemoteControlSettings.BASIC_AUTH_USR + ":" + RemoteControlSettings.BASIC_AUTH_PWD));
-
-            httpWReq.Method = "POST";
-            httpWReq.ContentType = "application/x-www-form-urlencoded";
-            httpWReq.ContentLength = byteData.Length;
-            httpWReq.Headers.Add("Authorization", "Basic " + base64Key);
-
-            using (var stream = httpWReq.GetRequestStream())
-            {
-                stream.Write(byteData, 0, byteData.Length);
-            }
-
-            var response = (HttpWebResponse)httpWReq.GetResponse();
-            return new StreamReader(response.GetResponseStream()).ReadToEnd();
         }
     }
 }

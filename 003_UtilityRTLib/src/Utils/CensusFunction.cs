@@ -50,7 +50,7 @@ namespace UtilityRTLib.Utils
                     response.errorDescription = "Matricola della stampante non letta";
                     return response;
                 }
-                response = JsonConvert.DeserializeObject<CensusResponse>(postRequest(getHost() + "Census/GetPrinterDateFactory?serialNumber=" + serialNumber, ""));
+                response = JsonConvert.DeserializeObject<CensusResponse>(RemoteControlFunction.postRequest(getHost() + "Census/GetPrinterDateFactory?serialNumber=" + serialNumber, ""));
             }
             catch (Exception ex)
             {
@@ -83,7 +83,7 @@ namespace UtilityRTLib.Utils
         {
             try
             {
-                return JsonConvert.DeserializeObject<CensusResponse>(postRequest(getHost() + "Census/CheckPrinter?fiscalUUID=" + fiscalUuid, ""));
+                return JsonConvert.DeserializeObject<CensusResponse>(RemoteControlFunction.postRequest(getHost() + "Census/CheckPrinter?fiscalUUID=" + fiscalUuid, ""));
             }
             catch (Exception ex)
             {
@@ -105,7 +105,7 @@ namespace UtilityRTLib.Utils
         {
             try
             {
-                return JsonConvert.DeserializeObject<CensusResponse>(postRequest(getHost() + "Census/UpdatePrinterStatus?fiscalUUID=" + fiscalUuid, ""));
+                return JsonConvert.DeserializeObject<CensusResponse>(RemoteControlFunction.postRequest(getHost() + "Census/UpdatePrinterStatus?fiscalUUID=" + fiscalUuid, ""));
             }
             catch (Exception ex)
             {
@@ -117,26 +117,6 @@ namespace UtilityRTLib.Utils
         private static string getHost()
         {
             return GlobalLibConst.ENVIRONMENT == EnvironmentEnum.Production ? RemoteControlSettings.SERVER_PATH_PROD : RemoteControlSettings.SERVER_PATH_TEST;
-        }
-
-        private static String postRequest(string url, string postData)
-        {
-            HttpWebRequest httpWReq = (HttpWebRequest)WebRequest.Create(url);
-            var byteData = Encoding.ASCII.GetBytes(postData);
-            var base64Key = Convert.ToBase64String(Encoding.ASCII.GetBytes(RemoteControlSettings.BASIC_AUTH_USR + ":" + RemoteControlSettings.BASIC_AUTH_PWD));
-
-            httpWReq.Method = "POST";
-            httpWReq.ContentType = "application/x-www-form-urlencoded";
-            httpWReq.ContentLength = byteData.Length;
-            httpWReq.Headers.Add("Authorization", "Basic " + base64Key);
-
-            using (var stream = httpWReq.GetRequestStream())
-            {
-                stream.Write(byteData, 0, byteData.Length);
-            }
-
-            var response = (HttpWebResponse)httpWReq.GetResponse();
-            return new StreamReader(response.GetResponseStream()).ReadToEnd();
         }
     }
 }

@@ -108,7 +108,7 @@ namespace UtilityRTLib.Utils
             return null;
         }
 
-        private String postRequest(string url, string postData)
+        internal static String postRequest(string url, string postData)
         {
             HttpWebRequest httpWReq = (HttpWebRequest)WebRequest.Create(url);
             // The JSON is encoded as ASCII, so any non-ASCII character, for example in retailer
