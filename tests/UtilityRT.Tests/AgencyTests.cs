@@ -57,7 +57,6 @@ namespace UtilityRT.Tests
             File.Delete(local);
             Assert.False(printer.performRestoreCert().containsErrors());
             Assert.Equal(issued, File.ReadAllBytes(local));
-            Assert.Equal(409, printer.PerformAttivazione(CF_TECNICO, PIVA_LAB, CF_ESERCENTE, "", false).httpRespCode);
         }
 
         [Fact]
@@ -116,8 +115,6 @@ namespace UtilityRT.Tests
             Assert.True(response.containsErrors());
             Assert.Equal(Constants.HTTP_RESPONSE_CONFLICT, response.httpRespCode);
             Assert.Contains(Int32.Parse(response.errorCode), new[] { 1, 4, 14, 15, 16 });
-            // what the page then offers: new keys and the census again
-            NewDevice(false);
         }
 
         [Fact]

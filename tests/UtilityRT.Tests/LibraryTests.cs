@@ -101,10 +101,11 @@ namespace UtilityRT.Tests
         {
             string saved = GlobalLibConst.USER_DATA_FILES;
             GlobalLibConst.USER_DATA_FILES = Path.Combine(saved, "new-" + Guid.NewGuid().ToString("N"));
+            DBSqliteManager db = null;
             try
             {
                 Assert.False(DBSqliteManager.dataBaseIsAlreadyPresent());
-                DBSqliteManager db = new DBSqliteManager();
+                db = new DBSqliteManager();
                 Assert.True(DBSqliteManager.dataBaseIsAlreadyPresent());
                 db.updateDB();
                 Assert.Equal("6", db.getPreference("DbVer"));
@@ -139,10 +140,11 @@ namespace UtilityRT.Tests
                 LotterySpoolItem spooled = db.getLotteryRemoteSpool(0, LotterySpoolItem.TO_SEND).Single();
                 Assert.Equal("12", spooled.getNumTicket());
                 Assert.Equal(LotteryTicketType.REFUND, spooled.getOperationType());
-                db.closeConn();
             }
             finally
             {
+                if (db != null)
+                    db.closeConn();
                 GlobalLibConst.USER_DATA_FILES = saved;
             }
         }

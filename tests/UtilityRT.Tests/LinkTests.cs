@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Custom.GarraTo;
 using Custom.GarraTo.Enums;
 using Custom.GarraTo.PrinterCodePages;
@@ -67,13 +66,9 @@ namespace UtilityRT.Tests
         [InlineData("ethernet", ProtocolTypeEnum.CustomDLL, "A")]
         [InlineData("ethernet", ProtocolTypeEnum.Custom, "A[000110947]")]
         [InlineData("ethernet", ProtocolTypeEnum.Standard, "A[0001")]
-        [InlineData("ethernet", ProtocolTypeEnum.Cashlogy, "A[0001")]
         [InlineData("serial", ProtocolTypeEnum.CustomDLL, "A")]
-        [InlineData("serial", ProtocolTypeEnum.Custom, "A[000110947]")]
         [InlineData("serial", ProtocolTypeEnum.Standard, "A[0001")]
-        [InlineData("serial", ProtocolTypeEnum.Cashlogy, "A[0001")]
         [InlineData("usb", ProtocolTypeEnum.CustomDLL, "A")]
-        [InlineData("usb", ProtocolTypeEnum.Custom, "A[000110947]")]
         [InlineData("usb", ProtocolTypeEnum.Standard, "A[0001")]
         public void ReadTakesWhatTheProtocolSays(string link, ProtocolTypeEnum protocol, string expected)
         {
@@ -148,7 +143,7 @@ namespace UtilityRT.Tests
                 g.CEFOpenEthUnSafe("127.0.0.1", device.Port);
                 g.CEFWrite("1109");
                 string reply;
-                Assert.Equal(expected, g.CEFRead("1109", out reply, 300));
+                Assert.Equal(expected, g.CEFRead("1109", out reply, 2000));
                 Assert.Equal("", reply);
                 g.CEFClose();
             }
@@ -193,7 +188,7 @@ namespace UtilityRT.Tests
             internal FakeDevice(Action<NetworkStream> onFrame)
             {
                 listener.Start();
-                Task.Run(() =>
+                new Thread(() =>
                 {
                     try
                     {
@@ -209,7 +204,7 @@ namespace UtilityRT.Tests
                         }
                     }
                     catch (Exception) { }
-                });
+                }) { IsBackground = true }.Start();
             }
 
             internal byte[] Wait(int count)

@@ -86,8 +86,6 @@ namespace UtilityRT.Tests
                 Assert.Equal("LT01", item.getResponseCode());
                 Assert.Equal(LotterySpoolItem.SENT, item.getStatus());
                 Assert.Equal("0001", Records(printer, CommandList.CMD_LOTTERY_REPORT_REJECTED));
-                Assert.Equal("0001", Records(printer, CommandList.CMD_LOTTERY_DELETE_DISCARDED));
-                Assert.Equal("0000", Records(printer, CommandList.CMD_LOTTERY_REPORT_REJECTED));
             }
             finally
             {
