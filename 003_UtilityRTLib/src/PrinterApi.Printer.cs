@@ -62,6 +62,7 @@ namespace UtilityRTLib
                 ae.errorPresent = true;
                 ae.errorCode = read.errorCode.ToString();
                 ae.errorDescription = read.errorDesc;
+                ae.printerErrorMessage = read.errorDesc;
                 return null;
             }
             if (read.printerResponse.StartsWith("ERR"))
@@ -211,6 +212,7 @@ namespace UtilityRTLib
             {
                 ae.errorPresent = true;
                 ae.errorDescription = Errors.FileCertError;
+                ae.printerErrorMessage = Errors.FileCertError;
             }
             return ae;
         }
@@ -227,6 +229,7 @@ namespace UtilityRTLib
             {
                 ae.errorPresent = true;
                 ae.errorDescription = Errors.FileCertError;
+                ae.printerErrorMessage = Errors.FileCertError;
             }
             return ae;
         }

@@ -84,7 +84,7 @@ namespace UtilityRT.Tests
             Run(printer =>
             {
                 Assert.False(printer.PerformInitEJDir().containsErrors());
-                AEResponse list = printer.PerformGetFileList("mmc:0:\\SSL\\SENT");
+                AEResponse list = printer.PerformGetFileList("mmc:0:\\XML\\SSL\\SENT");
                 Assert.False(list.errorPresent);
                 Assert.Equal(new object[] { ".", "..", "CERT_FAIL", "CERT_OK", "CORR_EXPORT", "CORR_FAIL", "CORR_NORESP", "CORR_OK" }, (object[])list.data);
                 Assert.True(printer.PerformGetFileList("mmc:0:\\NONE").errorPresent);

@@ -191,8 +191,7 @@ namespace UtilityRT.Pages
                         CustomMessageResult askResult = CustomMessage.ShowYesNo(Window.GetWindow(this), "Errore", "E' necessario ripetere la procedura di generazione chiave privata e censimento.\nSi desidera proseguire?");
                         if (askResult == CustomMessageResult.Yes)
                         {
-                            GeneraChiavePage gcp = new GeneraChiavePage();
-                            gcp.GeneratePrivateKey();
+                            GlobalConst.printer.performKeyGeneration();
                             // Restarting re-reads the text fields and re-checks the connection, so
                             // values edited meanwhile are the ones used.
                             censimentoClicked();

@@ -43,12 +43,12 @@ namespace UtilityRTLib.Utils
         /// </summary>
         public static int LZS_HEADER_LENGTH = 72;
 
-        public static string SSL_DIR_SENT_CERT_OK = "mmc:0:\\SSL\\SENT\\CERT_OK";
-        public static string SSL_DIR_SENT_CERT_FAIL = "mmc:0:\\SSL\\SENT\\CERT_FAIL";
-        public static string SSL_DIR_SENT_CORR_OK = "mmc:0:\\SSL\\SENT\\CORR_OK";
-        public static string SSL_DIR_SENT_CORR_FAIL = "mmc:0:\\SSL\\SENT\\CORR_FAIL";
-        public static string SSL_DIR_SENT_CORR_NORESP = "mmc:0:\\SSL\\SENT\\CORR_NORESP";
-        public static string SSL_DIR_SENT_CORR_EXPORT = "mmc:0:\\SSL\\SENT\\CORR_EXPORT";
+        public static string SSL_DIR_SENT_CERT_OK = "mmc:0:\\XML\\SSL\\SENT\\CERT_OK";
+        public static string SSL_DIR_SENT_CERT_FAIL = "mmc:0:\\XML\\SSL\\SENT\\CERT_FAIL";
+        public static string SSL_DIR_SENT_CORR_OK = "mmc:0:\\XML\\SSL\\SENT\\CORR_OK";
+        public static string SSL_DIR_SENT_CORR_FAIL = "mmc:0:\\XML\\SSL\\SENT\\CORR_FAIL";
+        public static string SSL_DIR_SENT_CORR_NORESP = "mmc:0:\\XML\\SSL\\SENT\\CORR_NORESP";
+        public static string SSL_DIR_SENT_CORR_EXPORT = "mmc:0:\\XML\\SSL\\SENT\\CORR_EXPORT";
 
         /// <summary>
         /// Reads a setting from the environment, or gives the default.
