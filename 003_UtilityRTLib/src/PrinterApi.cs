@@ -53,11 +53,11 @@ namespace UtilityRTLib
         }
 
         /// <summary>
-        /// Sends a command without reading its reply.
+        /// Sends a command and drops its reply, so that the next command reads its own.
         /// </summary>
         public void sendCommand(string command)
         {
-            garraTo.CEFWrite(command);
+            sendCommandAndResponse(command);
         }
 
         /// <summary>

@@ -48,6 +48,21 @@ namespace UtilityRT.Tests
         }
 
         [Fact]
+        public void CommandSentWithoutResponseLeavesTheNextCommandItsOwnReply()
+        {
+            PrinterApi printer = OpenPrinter();
+            try
+            {
+                printer.sendCommand("1003");
+                Assert.Equal("1", printer.sendCommandAndResponse("1512").printerResponse);
+            }
+            finally
+            {
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
         public void FileSystemListsWritesReadsCopiesAndDeletes()
         {
             PrinterApi printer = OpenPrinter();
