@@ -35,7 +35,8 @@ namespace UtilityRTLib
 
     /// <summary>
     /// Runs the daily closure, optionally gated on a readable firmware version, then flushes any
-    /// pending or temporarily written lottery receipts. Returns the closure result, not the lottery
+    /// pending or temporarily written lottery receipts, and with "send after the closure" on also
+    /// the printer's new ones. Returns the closure result, not the lottery
     /// send result.
     /// </summary>
     public AEResponse initZSplash() {
@@ -86,9 +87,9 @@ namespace UtilityRTLib
       // its own connection.
       int lotteryTmpCount = dbman.getCountLotteryRemoteSpool(LotterySpoolItem.TMP_WROTE);
       int lotteryToSend = dbman.getLotteryRemoteSpool(0, LotterySpoolItem.TO_SEND).Count;
-      dbman.getLotterySendAfter();
+      bool sendAfter = dbman.getLotterySendAfter();
       dbman.closeConn();
-      if (lotteryTmpCount > 0 || lotteryToSend > 0) {
+      if (sendAfter || lotteryTmpCount > 0 || lotteryToSend > 0) {
         LotterySplash ls = new LotterySplash(this.printer, 0);
         ls.forceSend();
       }

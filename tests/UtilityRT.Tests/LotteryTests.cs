@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UtilityRTLib;
 using UtilityRTLib.Dao;
+using UtilityRTLib.Enum;
 using UtilityRTLib.Utils;
 using Xunit;
 
@@ -59,6 +60,38 @@ namespace UtilityRT.Tests
             }
             finally
             {
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void WithSendAfterTheClosureOnTheClosureSendsThePrintersNewReceipts()
+        {
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            DBSqliteManager db;
+            try
+            {
+                RemoteControlTests.ActiveDevice(printer);
+                LotterySplash lottery = new LotterySplash(printer, 0);
+                lottery.clearFS();
+                lottery.setLotteryCode("TSTXYZ02");
+                lottery.testScontrino();
+                lottery.testScontrino();
+                db = new DBSqliteManager();
+                db.updLotterySendAfter(true);
+                db.closeConn();
+
+                AEResponse closure = new ZSplash(printer, 0, 0, EnvironmentEnum.ENVIRONMENT_DAEMON_RT).initZSplash();
+                Assert.False(closure.containsErrors(), closure.errorDescription + closure.printerErrorMessage);
+                Assert.Equal(2, Spool().Count);
+                Assert.All(Spool(), item => Assert.Equal("AC", item.getResponseCode()));
+                Assert.Equal("0002", Records(printer, CommandList.CMD_LOTTERY_REPORT_ACCEPTED));
+            }
+            finally
+            {
+                db = new DBSqliteManager();
+                db.updLotterySendAfter(false);
+                db.closeConn();
                 printer.CloseConnection();
             }
         }

@@ -101,7 +101,7 @@ namespace UtilityRT.Tests
         }
 
         /// <summary>New keys, census and activation: a device whose totals the agency accepts.</summary>
-        static void ActiveDevice(PrinterApi printer)
+        internal static void ActiveDevice(PrinterApi printer)
         {
             Assert.False(printer.performKeyGeneration().containsErrors());
             Assert.False(printer.performRealCensimento("RSSMRA80A01H501U", "12345678903").containsErrors());

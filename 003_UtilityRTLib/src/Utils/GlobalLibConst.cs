@@ -24,7 +24,11 @@ namespace UtilityRTLib.Utils
         /// </summary>
         public static volatile bool dbOccupied = false;
 
-        public static EnvironmentEnum ENVIRONMENT = EnvironmentEnum.Production;
+        /// <summary>
+        /// Production or TEST (setting RT_ENVIRONMENT, Production by default): TEST chooses the
+        /// maker's test server and shows the lottery test screen.
+        /// </summary>
+        public static EnvironmentEnum ENVIRONMENT = System.Enum.Parse<EnvironmentEnum>(Setting("RT_ENVIRONMENT", "Production"));
         public static PrinterModelEnum PRINTER_MODEL = PrinterModelEnum.FUSION;
         public static string factoryType = "CUSTOM";
 
