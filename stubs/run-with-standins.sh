@@ -72,7 +72,8 @@ export RT_USB=RTSTANDIN0001 RT_USB_DEVICE=/dev/usb/lp0
 [ -d /dev/usb ] || { mkdir /dev/usb && MADE_DEV_USB=1; }
 
 # In a mount namespace of its own: /sys/class as a tmpfs holding the real class folders again
-# (bound) except tty, where only this run's terminal is listed, and usbmisc, where only lp0 (the stand-in) is;
+# (bound) except tty, where only this run's terminal is listed, and usbmisc, where only lp0 (the stand-in) is,
+# laid out as the kernel does;
 # /dev/usb as a tmpfs holding lp0.
 unshare -m bash -c '
   set -e
@@ -82,10 +83,16 @@ unshare -m bash -c '
     n=${d##*/}
     [ "$n" = tty ] || [ "$n" = usbmisc ] || { mkdir "/sys/class/$n"; mount --bind "$d" "/sys/class/$n"; }
   done
-  mkdir -p /sys/class/tty/$RT_TTY/device/tty /sys/class/usbmisc/lp0/device
-  echo 0000 >/sys/class/usbmisc/lp0/idVendor
-  echo 0000 >/sys/class/usbmisc/lp0/idProduct
-  echo "$RT_USB" >/sys/class/usbmisc/lp0/serial
+  mkdir -p /sys/class/tty/$RT_TTY/device/tty /sys/class/usbmisc
+  # as the kernel lays it out: lp0 a link into the USB interface folder, its device link pointing
+  # back at that interface, the attributes in the USB device folder above it
+  usb="$TMPD/usb/1-1"
+  mkdir -p "$usb/1-1:1.0/usbmisc/lp0"
+  ln -s "$usb/1-1:1.0/usbmisc/lp0" /sys/class/usbmisc/lp0
+  ln -s ../../../1-1:1.0 "$usb/1-1:1.0/usbmisc/lp0/device"
+  echo 0000 >"$usb/idVendor"
+  echo 0000 >"$usb/idProduct"
+  echo "$RT_USB" >"$usb/serial"
   mount -t tmpfs none /dev/usb
   ln -s "$(readlink -f "$TMPD/lp0")" /dev/usb/lp0
   exec "$@"' bash "$@"

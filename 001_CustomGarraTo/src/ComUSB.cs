@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
 using Custom.GarraTo.Enums;
 using Custom.GarraTo.Log;
 using Custom.GarraTo.PrinterCodePages;
@@ -30,6 +31,8 @@ namespace Custom.GarraTo
         private static extern IntPtr read(int fd, byte[] buf, IntPtr count);
         [DllImport("libc", SetLastError = true)]
         private static extern IntPtr write(int fd, byte[] buf, IntPtr count);
+        [DllImport("libc", SetLastError = true)]
+        private static extern IntPtr realpath(string path, byte[] resolved);
 
         private int fd = -1;
         private readonly Queue<byte> received = new Queue<byte>();
@@ -63,7 +66,7 @@ namespace Custom.GarraTo
                     foreach (string entry in entries)
                     {
                         string name = Path.GetFileName(entry);
-                        string usbDevice = Path.Combine(entry, "device", "..");
+                        string usbDevice = RealPath(Path.Combine(entry, "device", ".."));
                         USBDevice device = new USBDevice();
                         device.VID = ReadAttribute(usbDevice, "idVendor");
                         device.PID = ReadAttribute(usbDevice, "idProduct");
@@ -80,6 +83,18 @@ namespace Custom.GarraTo
             }
             printerList = list;
             return list.Count;
+        }
+
+        /// <summary>
+        /// The path with its links followed, as the kernel does: "lpN/device/.." is the folder above
+        /// the device link's target (.NET would drop "device/.." before following it).
+        /// </summary>
+        private static string RealPath(string path)
+        {
+            byte[] resolved = new byte[4096];
+            if (realpath(path, resolved) == IntPtr.Zero)
+                return path;
+            return Encoding.UTF8.GetString(resolved, 0, Array.IndexOf(resolved, (byte)0));
         }
 
         private static string ReadAttribute(string folder, string name)
