@@ -10,10 +10,13 @@
 // For tests: POST /admin/action holds an action (JSON of its fields; "FirmwareVersion" "v1.v2.v3"
 // and "FirmwareSize" make the stand-in produce its .LZS file and DownloadUrl), POST /admin/printer
 // holds a printer for the census checks (serialNumber, dateFactory dd/MM/yyyy, fiscalUUID, doIT),
-// GET /admin/state gives back all it keeps.
+// GET /admin/state gives back all it keeps. A census status update for a fiscal id it does not know
+// adds that printer (under its fiscal id). The body of a .LZS file it makes begins with the name and
+// release of its header, as a firmware image carries its own.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -146,6 +149,9 @@ namespace MakerServerStandIn
                 case "POST /Census/CheckPrinter":
                 case "POST /Census/UpdatePrinterStatus":
                 {
+                    // a census status update for a printer not known yet: kept under its fiscal id
+                    if (route.EndsWith("UpdatePrinterStatus") && !Printers.Any(p => (string)p.Value["fiscalUUID"] == fiscalUuid))
+                        Printers[fiscalUuid] = new JsonObject { ["fiscalUUID"] = fiscalUuid };
                     foreach (KeyValuePair<string, JsonNode> p in Printers)
                     {
                         if ((string)p.Value["fiscalUUID"] != fiscalUuid)
@@ -204,6 +210,8 @@ namespace MakerServerStandIn
                 file[36 + i] = byte.Parse(v[i]);
             for (int i = 0; i < size; i++)
                 file[LZS_HEADER_LENGTH + i] = (byte)(i * 31 % 251);
+            // the firmware image begins with its own header: name and release, as above
+            Array.Copy(file, 0, file, LZS_HEADER_LENGTH, Math.Min(40, size));
             byte[] signed = new byte[40 + size];
             Array.Copy(file, signed, 40);
             Array.Copy(file, LZS_HEADER_LENGTH, signed, 40, size);

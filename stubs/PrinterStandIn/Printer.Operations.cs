@@ -10,7 +10,9 @@
 //      2030 + type + dates prints a report. 2040 VAT ventilation "0"/"1", 2041 switches it.
 // 3001-3003 non-fiscal document (open, row attr+length(2)+text, close) into the journal.
 // 5010 + 0/1 licence; 5011 + length(10) opens the firmware upload, 5012 + length(3) + hex adds a
-//      block, 5013 + sum(10) closes it ("ERR12" when the byte sum differs), 5014 loads it.
+//      block, 5013 + sum(10) closes it ("ERR12" when the byte sum differs), 5014 loads it: an image
+//      that begins with a .LZS header's name ("FUSION ...") and release brings its version (1003, 1101,
+//      status file).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -169,6 +171,12 @@ namespace PrinterStandIn
             Handlers["5014"] = message =>
             {
                 Firmware = FwUpload.ToArray();
+                // an image that begins with its own header (name, release v1 v2 v3 at 36-38) runs its version
+                if (Firmware.Length >= 40 && Encoding.ASCII.GetString(Firmware, 0, 7) == "FUSION ")
+                {
+                    FirmwareVersion = string.Format("{0}.{1:00}.{2:00}", Firmware[36], Firmware[37], Firmware[38]);
+                    WriteStatusFile();
+                }
                 return "";
             };
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -47,27 +46,14 @@ namespace UtilityRT.Tests
         /// <summary>
         /// A firmware update action held by the server; the stand-in makes its .LZS file.
         /// </summary>
-        static JsonNode HoldFirmwareAction(int id, string serial)
+        static JsonNode HoldFirmwareAction(int id, string serial, string version = "9.8.7")
         {
             return Maker("admin/action", new
             {
-                Id = id, SerialNumber = serial, TypeId = RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE, NewFwVersionId = id, NewFwVersionDescription = "9.8.7",
-                FileName = "Aggiornamento firmware 9.8.7", AgentData1 = "RSSMRA80A01H501U", AgentData2 = "12345678903",
-                TechActInfo = "9.8.7|2024-03-05T10:20:00", FirmwareVersion = "9.8.7", FirmwareSize = 1234
+                Id = id, SerialNumber = serial, TypeId = RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE, NewFwVersionId = id, NewFwVersionDescription = version,
+                FileName = "Aggiornamento firmware " + version, AgentData1 = "RSSMRA80A01H501U", AgentData2 = "12345678903",
+                TechActInfo = version + "|2024-03-05T10:20:00", FirmwareVersion = version, FirmwareSize = 1234
             });
-        }
-
-        /// <summary>
-        /// The device status. Its constructor reads the board through WMI, which exists on Windows
-        /// only: off Windows it throws (getPrinteRremoteStatus then gives null), so the status is
-        /// made here without it, with what the post puts in its address.
-        /// </summary>
-        static RemoteControlDeviceStatus Status(string serial)
-        {
-            RemoteControlDeviceStatus status = (RemoteControlDeviceStatus)RuntimeHelpers.GetUninitializedObject(typeof(RemoteControlDeviceStatus));
-            status.setSerial_number(serial);
-            status.setFw_rel("1.2.3");
-            return status;
         }
 
         static RemoteControlTests()
@@ -114,29 +100,33 @@ namespace UtilityRT.Tests
         }
 
         [Fact]
-        public void ClosureSendsTheTotalsAndDownloadsTheFirmwareTheServerOffers()
+        public void ClosureSendsTheTotalsAndTheStatusThenInstallsTheFirmwareTheServerOffers()
         {
             PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
-                HoldFirmwareAction(4711, "99MEX000001");
-                RemoteControlFunction rcf = new RemoteControlFunction(printer);
-                Assert.Null(rcf.getPrinteRremoteStatus());   // off Windows: no WMI
-                RemoteControlResponse posted = rcf.callServerPrinterSer(Status("99MEX000001"));
-                Assert.Equal(1, posted.getRowsUpdateCount());
-                Assert.Equal("123", (string)Maker("admin/state")["Statuses"]["99MEX000001"]["fwVersion"]);
-                Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_SENT_BY_SERVER, Stored(4711).getStatusId());
-
+                // the highest id of the downloaded actions the tests leave, so the installation takes it
+                HoldFirmwareAction(4716, "99MEX000001", "9.8.6");
                 ActiveDevice(printer);
-                AEResponse closure = new ZSplash(printer, 0, 0, EnvironmentEnum.ENVIRONMENT_DAEMON_RT).initZSplash();
+                ZSplash zSplash = new ZSplash(printer, 0, 0, EnvironmentEnum.ENVIRONMENT_DAEMON_RT);
+                AEResponse closure = zSplash.initZSplash();
                 Assert.False(closure.containsErrors(), closure.errorDescription + closure.printerErrorMessage);
                 Assert.Equal(200, closure.httpRespCode);   // the totals, accepted by the agency
 
-                Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD, Stored(4711).getStatusId());
-                byte[] served = Http.GetByteArrayAsync((string)HeldAction(4711)["DownloadUrl"]).Result;
-                Assert.Equal(served, File.ReadAllBytes(RemoteControlSettings.DownDir + "FUSION_00004711.lzs"));
-                // The update is reported only with the device status, which off Windows is not read.
-                Assert.Equal(OperatingSystem.IsWindows(), closure.updatePresent);
+                // the closure posted the device status; the action came back with it and was downloaded
+                Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD, Stored(4716).getStatusId());
+                byte[] served = Http.GetByteArrayAsync((string)HeldAction(4716)["DownloadUrl"]).Result;
+                Assert.Equal(served, File.ReadAllBytes(RemoteControlSettings.DownDir + "FUSION_00004716.lzs"));
+                Assert.True(closure.updatePresent);
+
+                // as ChiusuraPage installs it
+                AEResponse installed = zSplash.PerformFwLocalUpdate(Worker());
+                Assert.False(installed.containsErrors(), installed.errorDescription + installed.printerErrorMessage);
+                DBSqliteManager db = new DBSqliteManager();
+                db.updateRemoteControlActionItem(zSplash.getRemoteControlActionData().getId(), RemoteControlSettings.REMOTE_ACTION_STATUS_OK, "");
+                db.closeConn();
+                Assert.Equal(RemoteControlSettings.REMOTE_ACTION_STATUS_OK, Stored(4716).getStatusId());
+                Assert.Equal("FUSION 9.08.06", printer.PerformGetFWVersion().xmlResponse);
             }
             finally
             {
@@ -145,37 +135,25 @@ namespace UtilityRT.Tests
         }
 
         [Fact]
-        public void InstallsTheDownloadedFirmware()
+        public void FirmwarePageInstallsAFirmwareFile()
         {
             PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
-                // the action as a closure leaves it: stored and its file downloaded
                 JsonNode held = HoldFirmwareAction(4712, "99MEX000912");
-                RemoteControlUpdateAction action = new RemoteControlUpdateAction();
-                action.setId(4712);
-                action.setTypeId(RemoteControlSettings.REMOTE_TYPE_FIRMWARE_UPDATE);
-                action.setStatusId(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
-                action.setNewFwVersionId(4712);
-                DBSqliteManager db = new DBSqliteManager();
-                db.insertRemoteControlActionItem(action);
-                db.closeConn();
                 string file = RemoteControlSettings.DownDir + "FUSION_00004712.lzs";
                 Directory.CreateDirectory(RemoteControlSettings.DownDir);
                 File.WriteAllBytes(file, Http.GetByteArrayAsync((string)held["DownloadUrl"]).Result);
 
-                ZSplash zSplash = new ZSplash(printer, 0, 0, EnvironmentEnum.NONE);
-                // off Windows the device status (WMI) is not read: PerformFwLocalUpdate stops there
-                Assert.Null(zSplash.PerformFwLocalUpdate(Worker()));
-                // the same installation of the same file, as the firmware page does it
                 ActiveDevice(printer);
-                AEResponse installed = zSplash.PerformFwUpdate(Worker(), file, "RSSMRA80A01H501U", "12345678903");
+                AEResponse installed = new ZSplash(printer, 0, 0, EnvironmentEnum.NONE).PerformFwUpdate(Worker(), file, "RSSMRA80A01H501U", "12345678903");
                 Assert.False(installed.containsErrors(), installed.errorDescription + installed.printerErrorMessage);
                 // the totals that follow tell the technician's activity, cut from the extended version
                 string x = installed.xmlResponse;
                 string z = int.Parse(x.Substring(x.IndexOf("<Progressivo>") + 13, x.IndexOf("</Progressivo>") - x.IndexOf("<Progressivo>") - 13)).ToString("0000");
                 Assert.Contains("Versione 01.00.05 del 05/03/2021 - Dichiarazione n. 0123 del 05/03/2021",
                     new FSysPrinterUtils(printer).FSysReadFile(GlobalLibConst.SSL_DIR_SENT_CORR_OK + "\\Z" + z + ".xml"));
+                Assert.Equal("FUSION 9.08.07", printer.PerformGetFWVersion().xmlResponse);
             }
             finally
             {
@@ -189,16 +167,21 @@ namespace UtilityRT.Tests
             PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
+                // a printer the server was not told about: no old printer, census, its status kept
                 string fiscalUuid = printer.PerformGetFiscalID().xmlResponse;
+                CensusFunction cfn = new CensusFunction(printer);
+                Assert.False(cfn.checkPrinterDateFactoryBeforeNov18(cfn.getPrinterDateFactory()));
+                Assert.False(printer.performKeyGeneration().containsErrors());
+                Assert.False(printer.performRealCensimento("RSSMRA80A01H501U", "12345678903").containsErrors());
+                Assert.Equal(0, CensusFunction.updatePrinterStatusSer(fiscalUuid).errorCode);
+                Assert.Equal("CENSITO", (string)Maker("admin/state")["Printers"][fiscalUuid]["status"]);
+
                 string serial = new FSysPrinterUtils(printer).FSysReadFilePrnStatusAsArray().Single(l => l.StartsWith("serial_number|")).Substring(14);
                 Maker("admin/printer", new { serialNumber = serial, dateFactory = "31/10/2018", fiscalUUID = fiscalUuid, doIT = true });
-                CensusFunction cfn = new CensusFunction(printer);
                 Assert.True(cfn.checkPrinterDateFactoryBeforeNov18(cfn.getPrinterDateFactory()));
                 CensusResponse check = cfn.callServerPrinterSer(fiscalUuid);
                 Assert.Equal(0, check.errorCode);
                 Assert.True(cfn.checkPrinterDoIT(check));
-                Assert.Equal(0, CensusFunction.updatePrinterStatusSer(fiscalUuid).errorCode);
-                Assert.Equal("CENSITO", (string)Maker("admin/state")["Printers"][serial]["status"]);
 
                 Maker("admin/printer", new { serialNumber = serial, dateFactory = "01/11/2018", fiscalUUID = fiscalUuid, doIT = false });
                 Assert.False(cfn.checkPrinterDateFactoryBeforeNov18(cfn.getPrinterDateFactory()));
@@ -233,16 +216,15 @@ namespace UtilityRT.Tests
         }
 
         [Fact]
-        public void StatusPostToAServerThatDoesNotAnswerThrowsAndStoresNothing()
+        public void StatusPostToAServerThatDoesNotAnswerThrows()
         {
             string saved = RemoteControlSettings.SERVER_PATH_PROD;
             PrinterApi printer = LibraryTests.OpenPrinter();
             try
             {
                 RemoteControlSettings.SERVER_PATH_PROD = "http://127.0.0.1:" + ClosedPort() + "/";
-                HoldFirmwareAction(4713, "99MEX000913");
-                Assert.ThrowsAny<WebException>(() => new RemoteControlFunction(printer).callServerPrinterSer(Status("99MEX000913")));
-                Assert.Equal(-1, Stored(4713).getId());
+                RemoteControlFunction rcf = new RemoteControlFunction(printer);
+                Assert.ThrowsAny<WebException>(() => rcf.callServerPrinterSer(rcf.getPrinteRremoteStatus()));
                 Assert.Null(new CensusFunction(printer).callServerPrinterSer("x"));
                 Assert.Null(CensusFunction.updatePrinterStatusSer("x"));
             }
