@@ -123,17 +123,24 @@ namespace Custom.GarraTo
         internal bool Connect()
         {
             bool isOpen = false;
-            // A new client is made on every attempt, replacing any earlier one without closing it.
+            // A new client is made on every attempt; the earlier one is closed first.
+            if (clientSocket != null)
+            {
+                clientSocket.Close();
+            }
             clientSocket = new TcpClient();
             try
             {
                 // Accepts only a literal IP address, not a host name, and a bad one is caught and
                 // logged as a failure.
                 IPAddress ipAddress = IPAddress.Parse(_ipAdress);
-                Ping pinger = new Ping();
-                // The TCP connect is tried only when the host answers a ping, so a device that
-                // blocks ICMP can never be opened.
-                PingReply reply = pinger.Send(ipAddress);
+                PingReply reply;
+                using (Ping pinger = new Ping())
+                {
+                    // The TCP connect is tried only when the host answers a ping, so a device that
+                    // blocks ICMP can never be opened.
+                    reply = pinger.Send(ipAddress);
+                }
                 if (reply.Status == IPStatus.Success)
                 {
                     clientSocket.Connect(ipAddress, _port);
@@ -154,6 +161,10 @@ namespace Custom.GarraTo
             {
                 AppLog.LogMessageOnFile(ex);
             }
+            if (!isOpen)
+            {
+                clientSocket.Close();
+            }
 
             return isOpen;
         }
@@ -167,12 +178,9 @@ namespace Custom.GarraTo
             bool isClosed = false;
             try
             {
-                // Reports success and raises Closed even when the socket was already disconnected.
-                // Throws and returns false if Connect was never called.
-                if (clientSocket.Connected)
-                {
-                    clientSocket.Close();
-                }
+                // Closes, reports success and raises Closed even when the socket was already
+                // disconnected. Throws and returns false if Connect was never called.
+                clientSocket.Close();
                 isClosed = true;
                 OnPortStatusChangedEvent(new PortStatusEventArgs(PortStatusEventArgs.StatusType.Closed));
             }
@@ -263,7 +271,7 @@ namespace Custom.GarraTo
             }
 
             // This timeout applies to the wait for the first byte and, below, to the time since
-            // the first byte rather than to the gap between bytes.
+            // the first byte; in the Custom protocol, to the time since the last byte.
             DateTime lastSuccessRead = DateTime.Now;
             //Wait First Character or Timeout
             while (!netStream.DataAvailable && DateTime.Now.Subtract(lastSuccessRead).TotalMilliseconds < timeoutMilliseconds)
@@ -308,6 +316,7 @@ namespace Custom.GarraTo
                     {
                         int newChar = CustomEncoding.GetIntFromByte(netStream.ReadByte());      //read 1 character.
                         returnQueue.Add(Convert.ToByte(newChar));
+                        lastSuccessRead = DateTime.Now;
                         if (newChar == 0x03)
                         {
                             fullCharsRead = true;

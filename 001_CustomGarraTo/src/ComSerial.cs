@@ -390,7 +390,8 @@ namespace Custom.GarraTo
             }
 
             // The clock restarts, so the rest of the reply gets its own full TIMEOUT. That period
-            // covers the whole remainder, not each byte.
+            // covers the whole remainder, not each byte, except in Custom framing, where each byte
+            // restarts it.
             timeStart = DateTime.Now;
 
             // Custom framing reads until ETX. The ETX byte is included in the result, and a
@@ -411,6 +412,7 @@ namespace Custom.GarraTo
                     {
                         int thisByte = PrinterCodePages.CustomEncoding.GetIntFromByte(comPort.ReadByte());
                         buffRead.Add(Convert.ToByte(thisByte));
+                        timeStart = DateTime.Now;
                         if (thisByte == (int)PrinterCodePages.RXPROTOCOLCODES.ETX)
                             protocolFinised = true;
                     }

@@ -248,6 +248,7 @@ namespace Custom.GarraTo
                     {
                         int thisByte = CustomEncoding.GetIntFromByte(ReadByte());
                         buffRead.Add(Convert.ToByte(thisByte));
+                        timeStart = DateTime.Now;
                         if (thisByte == (int)RXPROTOCOLCODES.ETX)
                             protocolFinised = true;
                     }

@@ -378,12 +378,9 @@ namespace Custom.GarraTo.ProtocolCommands
                         line = line.Trim ( new char[] { ' ' , '\t' } );
                     }
 
-                    // This pattern also accepts an empty token, but the string.IsNullOrEmpty test
-                    // and the earlier trim mean the token always has at least one letter.
-                    // Convert.ToBoolean accepts only "true" or "false", ignoring case. Any other
-                    // word, such as "yes", throws FormatException. Since this runs from the static
-                    // constructor, the whole class would then fail to initialise.
-                    rx = new Regex ( @"^[a-zA-Z]*$" );
+                    // Only "true" or "false", ignoring case, as Convert.ToBoolean accepts. Any
+                    // other word, such as "yes", is left in place.
+                    rx = new Regex ( @"^(true|false)$" , RegexOptions.IgnoreCase );
                     if ( (string.IsNullOrEmpty ( line ) == false )
                         && ( rx.IsMatch ( line.Substring ( 0 , TokenEnd ( line ) ) ) == true ) )
                     {

@@ -589,7 +589,7 @@ namespace Custom.GarraTo
         /// </summary>
         /// <param name="command"> Command request to be used for response time evaluation</param>
         /// <param name="commandResponse"> Response received as string from port</param>
-        /// <param name="rxTimeout"> Custom timeout for the full buffer reception</param>
+        /// <param name="rxTimeout"> Custom timeout for the full buffer reception; in the Custom protocol, for each byte of it</param>
         /// <returns>Error code, 0 if the response has been received</returns>
         public int CEFRead(string command, out string commandResponse, int rxTimeout)
         {

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Custom.GarraTo;
 using Custom.GarraTo.Enums;
 using Custom.GarraTo.PrinterCodePages;
+using Custom.GarraTo.ProtocolCommands;
 using Xunit;
 
 // One printer stand-in, one serial port and a code page shared by every GarraTo: tests run one at a time.
@@ -172,6 +174,61 @@ namespace UtilityRT.Tests
                 g.CEFClose();
                 Assert.Equal(new string('x', 36), text);
             }
+        }
+
+        [Fact]
+        public void CustomReplyStreamingPastTheTimeoutIsReadWhole()
+        {
+            // a byte every 10 ms for about 1 s, against a 300 ms timeout
+            Action<NetworkStream> reply = s =>
+            {
+                s.WriteByte(6);
+                for (int i = 0; i < 100; i++)
+                {
+                    Thread.Sleep(10);
+                    s.WriteByte((byte)'x');
+                }
+                s.WriteByte(3);
+            };
+            using (FakeDevice device = new FakeDevice(reply))
+            {
+                GarraTo g = new GarraTo { CurrentProtocol = ProtocolTypeEnum.Custom };
+                g.CEFOpenEthUnSafe("127.0.0.1", device.Port);
+                g.CEFWrite("1512");
+                string text;
+                Assert.Equal(ErrorCodesEnum.NO_ERROR, g.CEFRead("1512", out text, 300));
+                g.CEFClose();
+                Assert.Equal(new string('x', 100), text);
+            }
+        }
+
+        [Fact]
+        public void OpeningAgainClosesTheEarlierConnection()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            GarraTo g = new GarraTo();
+            g.CEFOpenEthUnSafe("127.0.0.1", port);
+            using (TcpClient first = listener.AcceptTcpClient())
+            {
+                Assert.Equal(ErrorCodesEnum.NO_ERROR, g.CEFOpenEthUnSafe("127.0.0.1", port));
+                first.ReceiveTimeout = 2000;
+                Assert.Equal(-1, first.GetStream().ReadByte());
+            }
+            g.CEFClose();
+            listener.Stop();
+        }
+
+        [Fact]
+        public void CommandFileLineWithAnotherWordForTheFlagIsTakenWithoutIt()
+        {
+            // the parser of the Command.cfg lines, which the static constructor runs once per process
+            MethodInfo build = typeof(ProtocolCommandList).GetMethod("BuildPotocolCommand", BindingFlags.NonPublic | BindingFlags.Static);
+            ProtocolCommand pc = (ProtocolCommand)build.Invoke(null, new object[] { "1002 36 yes 7" });
+            Assert.Equal("1002", pc.Command);
+            Assert.Equal(36, pc.ResponseLength);
+            Assert.False(pc.ResponseOnTimeout);
         }
 
         /// <summary>
