@@ -501,13 +501,13 @@ namespace UtilityRT
 
 					if (ConfigurazioneLotteriaBtnContainer.Visibility == Visibility.Collapsed)
 					{
+						EsercenteBtnFunctions.RowDefinitions.Insert(4, new RowDefinition { Height = new GridLength(40) });
 						ConfigurazioneLotteriaBtnContainer.Visibility = Visibility.Visible;                         
 					}
 				}   else {
-					// In this branch and the one below, the lottery test row is removed only when
-					// the configuration entry is still visible. That entry's visibility is what
-					// marks the lottery items as being shown.
-					if (ConfigurazioneLotteriaBtnContainer.Visibility != Visibility.Collapsed) {
+					// In this branch and the one below, the lottery test row is removed only while
+					// the test button is visible, since row 11 is there exactly then.
+					if (TestLotteriaButtonContainer.Visibility != Visibility.Collapsed) {
 						TestLotteriaButtonContainer.Visibility = Visibility.Collapsed;
 						TecnicoBtnFunctions.RowDefinitions.RemoveAt(11);
 					}
@@ -519,7 +519,7 @@ namespace UtilityRT
             }
             else
             {
-                if (ConfigurazioneLotteriaBtnContainer.Visibility != Visibility.Collapsed)
+                if (TestLotteriaButtonContainer.Visibility != Visibility.Collapsed)
                 {
                     TestLotteriaButtonContainer.Visibility = Visibility.Collapsed;
                     TecnicoBtnFunctions.RowDefinitions.RemoveAt(11);

@@ -39,6 +39,11 @@ namespace UtilityRT.Pages
                 waitOperation.DisposeDialog();
                 this.Focus();//Per scatenare evento LostFocus sul textbox
                 //Qui ho finito
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore Stampante", ea.Error.Message, "");
+                    return;
+                }
                 UtilityRTLib.Utils.AEResponse res = ea.Result as UtilityRTLib.Utils.AEResponse;
                 if (res.containsErrors())
                 {

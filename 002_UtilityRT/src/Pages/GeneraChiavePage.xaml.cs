@@ -43,19 +43,24 @@ namespace UtilityRT.Pages
                 waitOperation.DisposeDialog();
                 this.Focus();//Per scatenare evento LostFocus sul textbox
                 //Qui ho finito
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore Stampante", ea.Error.Message, "");
+                    return;
+                }
                 UtilityRTLib.Utils.AEResponse res = ea.Result as UtilityRTLib.Utils.AEResponse;
                 if (res.containsErrors())
                 {
                     string errorDescription;
                     string errorCode;
 
-                    // A message containing "ERR" is treated as ERR followed by a number, and the
-                    // first three characters are cut off. For example, "ERR12" gives code "12",
-                    // and its description is looked up in Errors. int.Parse throws if the rest of
-                    // the message is not numeric.
-                    if (res.printerErrorMessage.Contains("ERR"))
+                    // A message of ERR followed by a number has its first three characters cut off.
+                    // For example, "ERR12" gives code "12", and its description is looked up in
+                    // Errors.
+                    int code;
+                    if (res.printerErrorMessage.StartsWith("ERR") && int.TryParse(res.printerErrorMessage.Substring(3), out code))
                     {
-                        errorDescription = UtilityRTLib.Errors.getErrorDesc(int.Parse(res.printerErrorMessage.Substring(3)));
+                        errorDescription = UtilityRTLib.Errors.getErrorDesc(code);
                         errorCode = res.printerErrorMessage.Substring(3);
                     }
                     else
@@ -102,6 +107,11 @@ namespace UtilityRT.Pages
                 waitOperation.DisposeDialog();
                 this.Focus();//Per scatenare evento LostFocus sul textbox
                 //Qui ho finito
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Sincronizzazione fallita", ea.Error.Message, "");
+                    return;
+                }
                 UtilityRTLib.Utils.AEResponse res = ea.Result as UtilityRTLib.Utils.AEResponse;
                 if (res.containsErrors())
                 {

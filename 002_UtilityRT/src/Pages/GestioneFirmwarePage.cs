@@ -225,7 +225,11 @@ namespace UtilityRT.Pages
                         arr = new byte[numBytes];
                         arr = File.ReadAllBytes(dlg.FileName);
                     }
-                    catch (Exception ea) { }                    
+                    catch (Exception ea)
+                    {
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.Error, "Errore", "Impossibile effettuare l'aggiornamento", ea.Message, "");
+                        return;
+                    }
 
                     // The version packs three two-digit parts as v1*10000 + v2*100 + v3, e.g.
                     // 10203 gives 01.02.03.
@@ -266,6 +270,11 @@ namespace UtilityRT.Pages
                         lo.Close();
                         this.Focus();
 
+                        if (ea.Error != null)
+                        {
+                            CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Impossibile effettuare l'aggiornamento", ea.Error.Message, "");
+                            return;
+                        }
                         AEResponse performUpdate1 = (ea.Result as AEResponse);
                         performUpdate1.signatureValid = true;
 

@@ -44,6 +44,11 @@ namespace UtilityRT.Pages
                 wo.CloseDialog();
                 wo.DisposeDialog();
                 this.Focus();
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Procedura di messa in servizio Fallita", ea.Error.Message, "");
+                    return;
+                }
                 AEResponse resp_ = (ea.Result as AEResponse);
 
                 if (resp_.containsErrors())

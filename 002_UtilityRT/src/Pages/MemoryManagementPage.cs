@@ -38,7 +38,7 @@ namespace UtilityRT.Pages
                 res = GlobalConst.printer.sendCommandAndResponse(UtilityRTLib.CommandList.CMD_DISACTIVATE_MEMORY_ACCESS);
             else
                 res = GlobalConst.printer.sendCommandAndResponse(UtilityRTLib.CommandList.CMD_ACTIVATE_MEMORY_ACCESS);
-            if (!res.printerResponse.Contains("ERR"))
+            if (res.errorCode == 0 && !res.printerResponse.Contains("ERR"))
             {
                 memoryAccessFree = !memoryAccessFree;
                 // The label names the action the next click will perform, the opposite of the
@@ -74,8 +74,8 @@ namespace UtilityRT.Pages
                 String text = "DISABILITA ACCESSO\nALLE MEMORIE";
                 APIReadResponse res = GlobalConst.printer.sendCommandAndResponse(UtilityRTLib.CommandList.CMD_CHECK_MEMORY_ACCESS);
                 // Only an 8-character response ending in "0" counts as access disabled. Anything
-                // else leaves memoryAccessFree unchanged, so a value set to false earlier is not
-                // reset here.
+                // else counts as access enabled, matching the label.
+                memoryAccessFree = true;
                 if (res.printerResponse.Length == 8 && res.printerResponse.Substring(7).Equals("0"))
                 {
                     text = "ABILITA ACCESSO\nALLE MEMORIE";

@@ -133,7 +133,7 @@ namespace UtilityRT.Pages
                 {
                     Message.CustomMessage.Show(Window.GetWindow(this),
                         Message.CustomMessage.CUSTOM_MESSAGE_ERR, "Errore", "Errore Stampante",
-                        ae.printerErrorCommand, ae.errorCode);
+                        ae.printerErrorMessage, ae.errorCode);
                 }
             };
 

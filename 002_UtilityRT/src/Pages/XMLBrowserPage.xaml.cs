@@ -105,7 +105,10 @@ namespace UtilityRT.Pages
                 System.IO.Directory.CreateDirectory(@GlobalConst.USER_EXPORT_FILES);
                 File.WriteAllText(@GlobalConst.USER_EXPORT_FILES + "\\" + fileName, content);
             }
-            catch (Exception) { }
+            catch (Exception exc)
+            {
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Esportazione Fallita", exc.Message, "");
+            }
         }
 
         private void refreshList(String path)
@@ -142,8 +145,7 @@ namespace UtilityRT.Pages
             }
             else
             {
-                // When response itself is null, reading printerErrorMessage here throws.
-                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore stampante", response.printerErrorMessage, response.errorCode);
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore stampante", response?.printerErrorMessage, response?.errorCode);
             }
         }
 

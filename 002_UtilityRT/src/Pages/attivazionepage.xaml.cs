@@ -68,9 +68,8 @@ namespace UtilityRT.Pages
 
             if (checkTelematico.IsChecked == true)
             {
-                // Anchored only at the end, so "x12/03/2024" matches. It checks the shape, not the
-                // calendar, so "31/02/2024" passes.
-                Regex reg = new Regex(@"[0-9]{2}[/][0-9]{2}[/][0-9]{4}$");
+                // It checks the shape, not the calendar, so "31/02/2024" passes.
+                Regex reg = new Regex(@"^[0-9]{2}[/][0-9]{2}[/][0-9]{4}$");
                 okFormat = reg.IsMatch(DataMessaInServizio);
             }
             else
@@ -100,9 +99,8 @@ namespace UtilityRT.Pages
                     risultato = GlobalConst.printer.PerformAttivazione(CFTecnico, PIvaLab, CFisEsercente, DataMessaInServizio, ForzaAttivazione);
                     if(!risultato.containsErrors())
                     {
-                        // Shop data is saved only after the device reports no errors.
-                        // toAttivazione swallows its own failures, so success is still reported if
-                        // saving fails.
+                        // Shop data is saved only after the device reports no errors; a failed
+                        // save throws, so the completed handler shows it instead of success.
                         toAttivazione(CFisEsercente, NPuntoVendita, PIVAConcessionario, DescPuntoVendita, CAPPuntoVendita, NazionePuntoVendita);
                     }
                     ea.Result = risultato;
@@ -117,8 +115,11 @@ namespace UtilityRT.Pages
                     WW.DisposeDialog();
                     this.Focus();
 
-                    // If DoWork threw, reading ea.Result rethrows that exception wrapped in a
-                    // TargetInvocationException.
+                    if (ea.Error != null)
+                    {
+                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Attivazione Fallita", ea.Error.Message, "");
+                        return;
+                    }
                     AEResponse ritorno = ea.Result as AEResponse;
                     if (!ritorno.containsErrors())
                     {
@@ -157,7 +158,7 @@ namespace UtilityRT.Pages
 
             }catch(Exception exc)
             {
-
+                throw new Exception("Dati del punto vendita non salvati: " + exc.Message, exc);
             }
         }
     }
