@@ -82,7 +82,7 @@ namespace UtilityRT
 
             this.Loaded += Page_Loader;
             // These subscriptions keep the toast centered near the owner's bottom while the owner
-            // moves or resizes.
+            // moves or resizes; they are removed when the toast closes.
             owner.LocationChanged += LocationChanged_Owner;
             owner.SizeChanged += SizeChanged_Owner;
 
@@ -108,6 +108,8 @@ namespace UtilityRT
             };
             bw.RunWorkerCompleted += (snd, ae) =>
             {
+                owner.LocationChanged -= LocationChanged_Owner;
+                owner.SizeChanged -= SizeChanged_Owner;
                 this.Close();
             };
             bw.RunWorkerAsync();

@@ -229,12 +229,12 @@ namespace UtilityRTLib
     /// </summary>
     private void printTicket(string message, string subtitle, string thirdLine) {
       this.printer.sendCommand(CommandList.CMD_OPEN_NF_COUPON);
-      // Text over 44 characters is sent in 43-character chunks with length field "44"; the rest
-      // goes with its own two-digit length, e.g. 50 characters give one 43-character row and a row
-      // of length "07".
+      // Text over 44 characters is sent in 44-character chunks with length field "44"; the rest
+      // goes with its own two-digit length, e.g. 50 characters give one 44-character row and a row
+      // of length "06".
       while (message.Length > 44) {
-        string str = message.Substring(0, 43);
-        message = message.Substring(43);
+        string str = message.Substring(0, 44);
+        message = message.Substring(44);
         // The leading digit of the row command differs between the title ("4") and the other lines
         // ("1").
         this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "444" + str);
@@ -244,8 +244,8 @@ namespace UtilityRTLib
       this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
       Thread.Sleep(50);
       while (subtitle.Length > 44) {
-        string str = subtitle.Substring(0, 43);
-        subtitle = subtitle.Substring(43);
+        string str = subtitle.Substring(0, 44);
+        subtitle = subtitle.Substring(44);
         this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + str);
       }
       this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", (object) subtitle.Length) + subtitle);
@@ -254,8 +254,8 @@ namespace UtilityRTLib
       if (!thirdLine.Equals("")) {
         Thread.Sleep(50);
         while (thirdLine.Length > 44) {
-          string str = thirdLine.Substring(0, 43);
-          thirdLine = thirdLine.Substring(43);
+          string str = thirdLine.Substring(0, 44);
+          thirdLine = thirdLine.Substring(44);
           this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + str);
         }
         this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", (object) thirdLine.Length) + thirdLine);

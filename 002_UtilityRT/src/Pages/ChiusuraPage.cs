@@ -106,6 +106,12 @@ namespace UtilityRT.Pages
                 wo.CloseDialog();
                 wo.DisposeDialog();
                 this.Focus();
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Chiusura Fallita", ea.Error.Message, "");
+                    closing = false;
+                    return;
+                }
                 AEResponse resp = ea.Result as AEResponse;
                 if (resp.containsErrors())
                     CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Chiusura Fallita\nCi sono " + resp.spoolCounter + " Chiusure in coda", resp.errorDescription, resp.errorCode);
@@ -230,13 +236,13 @@ namespace UtilityRT.Pages
         {
 
             GlobalConst.printer.sendCommand(CommandList.CMD_OPEN_NF_COUPON);
-            // Long text is sent in chunks of 43 characters tagged with length 44; the remainder,
+            // Long text is sent in chunks of 44 characters tagged with length 44; the remainder,
             // up to 44 characters, is sent with its real length as two digits, e.g. 50 characters
-            // give one 43-character row plus a row tagged 07.
+            // give one 44-character row plus a row tagged 06.
             while (message.Length > 44)
             {
-                string morsel = message.Substring(0, 43);
-                message = message.Substring(43);
+                string morsel = message.Substring(0, 44);
+                message = message.Substring(44);
                 GlobalConst.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "444" + morsel);
             }
 
@@ -248,8 +254,8 @@ namespace UtilityRT.Pages
 
             while (subtitle.Length > 44)
             {
-                string morsel = subtitle.Substring(0, 43);
-                subtitle = subtitle.Substring(43);
+                string morsel = subtitle.Substring(0, 44);
+                subtitle = subtitle.Substring(44);
                 GlobalConst.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + morsel);
             }
 

@@ -34,12 +34,11 @@ namespace UtilityRT.Pages
 
         private void initLottery()
         {
-            // The lottery object and the checkbox state are set up only while the printer is
-            // connected. If it is not, lottery keeps whatever value it had before, which is null
-            // on first load.
+            // The lottery object is always created, since the buttons use it once the printer is
+            // reachable; the checkbox state is set up only while the printer is connected.
+            lottery = new LotterySplash(GlobalConst.printer, 0);
             if (GlobalConst.printer.isConnected())
             {
-                lottery = new LotterySplash(GlobalConst.printer, 0);
                 db = new DBSqliteManager();
                 cbCloseSend.IsChecked = db.getLotterySendAfter();
                 db.closeConn();
@@ -95,20 +94,26 @@ namespace UtilityRT.Pages
                         updateLotteryActivationCommad();
                         return;
                     }
-                    // The checkbox decides between immediate and scheduled activation, and the
-                    // same state picks the toast text after success.
-                    if (cbAttProg.IsChecked == false)
+                    // Confirming an already scheduled activation activates now; otherwise the
+                    // checkbox decides between immediate and scheduled activation. The same
+                    // choice picks the toast text after success.
+                    bool activateNow = isProgrammed == true || cbAttProg.IsChecked == false;
+                    if (activateNow)
                         res = lottery.LotteryActivation();
                     else {
                         // The printer takes the scheduled date as "ddMMyy", so 5 March 2024 is
-                        // sent as "050324". With no date picked, GetValueOrDefault gives
-                        // DateTime.MinValue, which is sent as "010101".
-                        string date = dpAttProg.SelectedDate.GetValueOrDefault().ToString("ddMMyy");
+                        // sent as "050324". With no date picked the user is asked for one.
+                        if (dpAttProg.SelectedDate == null)
+                        {
+                            CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "Selezionare la data di attivazione");
+                            return;
+                        }
+                        string date = dpAttProg.SelectedDate.Value.ToString("ddMMyy");
                         res = lottery.lotteryActivationDate(date);
                     }
                     if (res.errorCode == 0)
                     {
-                        if (cbAttProg.IsChecked == false)
+                        if (activateNow)
                         {
                             Toast.Show(Window.GetWindow(this), "Servizi della lotteria dello scontrino ATTIVATI", 3000);
                         }
@@ -182,7 +187,7 @@ namespace UtilityRT.Pages
                 BackgroundWorker backgroundWorker = new BackgroundWorker();
                 // forceSend runs on the worker thread so the UI stays responsive while the wait
                 // dialog is open. Its result is kept in the response field, and the completion
-                // handler does not inspect it.
+                // handler reports a failed send.
                 backgroundWorker.DoWork += (snd, ea) =>
                 {
                     response = new AEResponse();
@@ -193,6 +198,14 @@ namespace UtilityRT.Pages
                     wo.CloseDialog();
                     wo.DisposeDialog();
                     this.Focus();
+                    if (ea.Error != null)
+                    {
+                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Invio fallito", ea.Error.Message, "");
+                        return;
+                    }
+                    AEResponse resp = response as AEResponse;
+                    if (resp.containsErrors())
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Invio fallito", resp.errorDescription, resp.errorCode);
                 };
                 backgroundWorker.RunWorkerAsync();
                 // The wait dialog is shown after the worker starts, and RunWorkerCompleted closes
@@ -460,10 +473,12 @@ namespace UtilityRT.Pages
                             wo.DisposeDialog();
                             this.Focus();
                             // The success toast appears only when the worker raised no exception
-                            // and exportPending returned true. A false result or an error closes
-                            // the dialog with no message.
+                            // and exportPending returned true. A false result or an error shows
+                            // the failure.
                             if (ea.Error == null && ea.Result is bool && (bool)ea.Result)
                                 Toast.Show(Window.GetWindow(this ), "Scontrini Pendenti Esportati correttamente", 3000);
+                            else
+                                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Esportazione fallita");
                         };
 
                         backgroundWorker.RunWorkerAsync();

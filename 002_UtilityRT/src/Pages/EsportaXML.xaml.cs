@@ -141,11 +141,12 @@ namespace UtilityRT.Pages
                     FileViewer viewer = new FileViewer(response.xmlResponse, null);
                     viewer.Show();
 
-                    // The viewer gets the XML before it is written to disk. saveFile swallows its
-                    // own errors, so the success toast appears even if nothing was saved.
-                    saveFile(file_path, response.xmlResponse);
-
-                    Toast.Show(Window.GetWindow(this), "Esportazione completata", 3000);
+                    // The viewer gets the XML before it is written to disk. The success toast
+                    // appears only if the file was saved.
+                    if (saveFile(file_path, response.xmlResponse))
+                        Toast.Show(Window.GetWindow(this), "Esportazione completata", 3000);
+                    else
+                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore salvataggio file");
                 }
                 else
                 {
@@ -153,8 +154,8 @@ namespace UtilityRT.Pages
                                        0,
                                        "Errore",
                                        "Errore esportazione file",
-                                       response.printerErrorMessage,
-                                       response.errorCode);
+                                       response?.printerErrorMessage,
+                                       response?.errorCode);
                 }
 
             };
@@ -194,9 +195,10 @@ namespace UtilityRT.Pages
                     FileViewer viewer = new FileViewer(response.xmlResponse, null);
                     viewer.Show();
 
-                    saveFile(file_path, response.xmlResponse);
-
-                    Toast.Show(Window.GetWindow(this), "Esportazione completata", 3000);
+                    if (saveFile(file_path, response.xmlResponse))
+                        Toast.Show(Window.GetWindow(this), "Esportazione completata", 3000);
+                    else
+                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore salvataggio file");
                 }
                 else
                 {
@@ -204,8 +206,8 @@ namespace UtilityRT.Pages
                                        0, 
                                        "Errore", 
                                        "Errore esportazione file", 
-                                       response.printerErrorMessage, 
-                                       response.errorCode);
+                                       response?.printerErrorMessage, 
+                                       response?.errorCode);
                 }
 
             };
@@ -215,18 +217,19 @@ namespace UtilityRT.Pages
 
         /// <summary>
         /// Creates the export folder if it does not exist, then overwrites any file with the same
-        /// name. Every exception is ignored, so callers get no signal when a write fails.
+        /// name. Returns false when the write fails.
         /// </summary>
-        private void saveFile(string fileName, string content)
+        private bool saveFile(string fileName, string content)
         {
             try
             {
                 Directory.CreateDirectory(GlobalConst.USER_EXPORT_FILES);
                 File.WriteAllText(GlobalConst.USER_EXPORT_FILES + "\\" + fileName, content);
+                return true;
             }
             catch (Exception ex)
             {
-                // Do Nothing
+                return false;
             }
         }
 

@@ -139,6 +139,11 @@ namespace UtilityRT.Pages
                 // Moves focus to the page so a focused TextBox raises LostFocus.
                 this.Focus();//Per scatenare evento LostFocus sul textbox
                 //Qui ho finito
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore Stampante", ea.Error.Message, "");
+                    return;
+                }
                 UtilityRTLib.Utils.AEResponse response = ea.Result as UtilityRTLib.Utils.AEResponse;
                 if (response.containsErrors())
                 {

@@ -85,7 +85,7 @@ namespace UtilityRT.Pages
 
 
         /// <summary>
-        /// The flag flips before the printer call and stays set even when the call returns errors.
+        /// The flag flips before the printer call and is flipped back when the call returns errors.
         /// </summary>
         private void InizioProcedura_Click(object sender, RoutedEventArgs e)
         {
@@ -110,6 +110,9 @@ namespace UtilityRT.Pages
                     {
                         CustomMessage.Show(Window.GetWindow(this),
                             CustomMessageType.Error, "Errore", "Errore Stampante", response.printerErrorMessage, response.errorCode);                        
+                        proceduraActive = !proceduraActive;
+                        StartProcedureBtn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.whiteColor));
+                        StopProcedureBtn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.customGrey));
                     }
                     else
                     {
@@ -182,6 +185,12 @@ namespace UtilityRT.Pages
                         wo.CloseDialog();
                         wo.DisposeDialog();
                         this.Focus();
+                        if (ea.Error != null)
+                        {
+                            CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Intervento tecnico fallito", ea.Error.Message, "");
+                            SetEnabledDisabledGraphicalObjects();
+                            return;
+                        }
 
                         AEResponse toRet = (ea.Result as AEResponse);
                         

@@ -30,8 +30,8 @@ namespace UtilityRT.Pages
         }
 
         /// <summary>
-        /// Prints one test receipt; the result is stored in the response field and the page does
-        /// not check it.
+        /// Prints one test receipt; the result is stored in the response field and a failure is
+        /// reported.
         /// </summary>
         private void TestLottery(object sender, RoutedEventArgs e)
         {
@@ -52,6 +52,14 @@ namespace UtilityRT.Pages
                 wo.DisposeDialog();
 
                 this.Focus();
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", ea.Error.Message, "");
+                    return;
+                }
+                AEResponse resp = response as AEResponse;
+                if (resp.containsErrors())
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", resp.errorDescription + resp.printerErrorMessage, resp.errorCode);
             };
 
 			bw.RunWorkerAsync();
@@ -95,6 +103,23 @@ namespace UtilityRT.Pages
                 wo.DisposeDialog();
 
                 this.Focus();
+
+                // A failed receipt stops the run and is reported instead of being counted.
+                if (ea.Error != null)
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", ea.Error.Message, "");
+                    count = 0;
+                    counter.Text = "0";
+                    return;
+                }
+                AEResponse resp = response as AEResponse;
+                if (resp.containsErrors())
+                {
+                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", resp.errorDescription + resp.printerErrorMessage, resp.errorCode);
+                    count = 0;
+                    counter.Text = "0";
+                    return;
+                }
 
                 // count is the loop position; the counter TextBlock is only the on-screen copy.
                 count++;

@@ -62,9 +62,7 @@ namespace UtilityRT.Pages
             if (GlobalConst.printer.isConnected())
             {
                 var responseEAC = GlobalConst.printer.sendCommandAndResponse(commandSetArrMode);
-                // The flag flips whether or not the response contains ERR. The label is updated
-                // only on success.
-                arrActive = !arrActive;
+                // The flag and the label are updated only on success.
                 if(responseEAC.printerResponse.Contains("ERR"))
                 {
                     responseEAC.errorDesc = "60000053";
@@ -72,6 +70,7 @@ namespace UtilityRT.Pages
                 }
                 else
                 {
+                    arrActive = !arrActive;
                     Toast.Show(Window.GetWindow(this), "Arrotondamento " + ((arrActive) ? "Attivato" : "Disattivato"), 3000);
                     this.txtArrotondamento.Text = ((arrActive) ? "DISATTIVA" : "ATTIVA");
                 }
