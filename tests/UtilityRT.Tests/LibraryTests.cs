@@ -85,6 +85,13 @@ namespace UtilityRT.Tests
                 // a missing source stops the copy at its first step
                 Assert.Equal(3, fs.FSysCopyFile(dir + "\\a.xml", dir + "\\c.xml"));
                 Assert.Equal("", fs.FSysReadFile(dir + "\\a.xml"));
+
+                // a hex block the printer refuses (no file open) is not a written file
+                Assert.False(fs.FSysWriteFileRawByteHex(dir + "\\c.bin", new byte[] { 1 }, 0, false, false));
+                // block announcements the closed link does not take: a full block, a shorter tail
+                printer.CloseConnection();
+                Assert.False(fs.FSysWriteFileBlock(dir + "\\c.bin", new byte[1024], false, false));
+                Assert.False(fs.FSysWriteFileBlock(dir + "\\c.bin", new byte[10], false, false));
             }
             finally
             {
@@ -104,6 +111,11 @@ namespace UtilityRT.Tests
                 Assert.Equal(certificate, fs.FMReadBuffer(1024));
                 Assert.True(fs.FMClearAll());
                 Assert.Empty(fs.FMReadBuffer(1024));
+
+                // sections the closed link does not answer are a failed read, not zeros
+                printer.CloseConnection();
+                Assert.Null(fs.FMReadBufferRaw(1024, 64));
+                Assert.Null(fs.FMReadBufferRaw(1024, 4));
             }
             finally
             {

@@ -174,6 +174,12 @@ namespace UtilityRT.Tests
             Assert.False(printer.verifyUpgFileSignature(file.Take(50).ToArray()));
         }
         [Fact]
+        public void NumberAlreadyAsWideAsAskedIsKept()
+        {
+            Assert.Equal("123", GeneralFunctions.getNumberNChars("123", 3));
+        }
+
+        [Fact]
         public void CheckDayOpenFollowsThePrinter()
         {
             Run(printer =>

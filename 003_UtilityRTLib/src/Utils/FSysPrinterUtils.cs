@@ -1650,13 +1650,17 @@ namespace UtilityRTLib.Utils
                     {
                         sCommand = String.Format("{0}{1:000}{2}", CommandList.CMD_FILE_WRITE, lastDataBlock, data.Substring(writtenDataBlocks * 120, lastDataBlock));
                         responseRead = printer.sendCommandAndResponse(sCommand);
+                        if (responseRead.printerResponse == null || responseRead.printerResponse.Contains("ERR"))
+                        {
+                            isDone = false;
+                        }
                     }
                 }
 
             }
             catch (Exception)
             {
-
+                isDone = false;
             }
             // The close is outside the try, so it is sent even when the open or a write threw. The
             // file is never left open by this method.
@@ -1713,7 +1717,7 @@ namespace UtilityRTLib.Utils
                     sCommand = String.Format("7400" + "00" + "{0}{1:D3}{2}", modeFileOpen, lengthFile, fileName);
 
                     apiRes = printer.sendCommandAndResponse(sCommand);
-                    if (apiRes == null || apiRes.errorCode != 0)
+                    if (apiRes == null || apiRes.errorCode != 0 || apiRes.printerResponse.Contains("ERR"))
                     {
                         fail = true;
                     }
@@ -1758,13 +1762,18 @@ namespace UtilityRTLib.Utils
 
                         apiRes = printer.sendCommandAndResponse(sCommand);
                         System.Threading.Thread.Sleep(100);
-                        if (apiRes.errorCode == 0)
+                        if (apiRes.errorCode == 0 && !apiRes.printerResponse.Contains("ERR"))
                         {
 
 
 
                             // Raw bytes are sent only when the announcement was accepted.
                             printer.sendCommandRaw(data_tosend);
+                        }
+                        else
+                        {
+                            fail = true;
+                            break;
                         }
                     }
 
@@ -1778,10 +1787,17 @@ namespace UtilityRTLib.Utils
 
                         int _tosending = data_tosend.Length;
                         sCommand = string.Format("7406{0:D4}", _tosending);
-                        printer.sendCommand(sCommand);
+                        apiRes = printer.sendCommandAndResponse(sCommand);
                         System.Threading.Thread.Sleep(50);
 
-                        printer.sendCommandRaw(data_tosend);
+                        if (apiRes.errorCode == 0 && !apiRes.printerResponse.Contains("ERR"))
+                        {
+                            printer.sendCommandRaw(data_tosend);
+                        }
+                        else
+                        {
+                            fail = true;
+                        }
                     }
                 }
 
@@ -2201,7 +2217,7 @@ namespace UtilityRTLib.Utils
                     sCommand = String.Format("740000{0}{1:D3}{2}", modeFileOpen, lengthFile, fileName);
                     apiResponse = printer.sendCommandAndResponse(sCommand);
                     if (apiResponse == null ||
-                          apiResponse.errorCode != 0)
+                          apiResponse.errorCode != 0 || apiResponse.printerResponse.Contains("ERR"))
                     {
                         fail = true;
                     }
@@ -2231,7 +2247,7 @@ namespace UtilityRTLib.Utils
 
                         apiResponse = printer.sendCommandAndResponse(sCommand);
 
-                        if (apiResponse == null || (apiResponse.errorCode != 0))
+                        if (apiResponse == null || (apiResponse.errorCode != 0) || apiResponse.printerResponse.Contains("ERR"))
                         {
                             fail = true;
                         }
@@ -2260,7 +2276,7 @@ namespace UtilityRTLib.Utils
                         sCommand = string.Format("7405{0:D3}{1}", last_write_block, encodedSecondoLive);
                         apiResponse = printer.sendCommandAndResponse(sCommand);
 
-                        if (apiResponse == null || (apiResponse.errorCode != 0))
+                        if (apiResponse == null || (apiResponse.errorCode != 0) || apiResponse.printerResponse.Contains("ERR"))
                         {
                             fail = true;
                         }
@@ -2271,7 +2287,7 @@ namespace UtilityRTLib.Utils
             }
             catch (Exception)
             {
-
+                fail = true;
             }
             finally
             {

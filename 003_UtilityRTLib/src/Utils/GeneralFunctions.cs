@@ -183,9 +183,9 @@ namespace UtilityRTLib.Utils
 			string str = "";
 			int lvalue = val.Length;
 
-			// Returns "-1" when val already has nBytes or more characters, so the result is never
-			// cut. Example: ("7", 3) gives "007", while ("123", 3) gives "-1".
-			if (nBytes - lvalue <= 0)
+			// Returns "-1" when val has more than nBytes characters, so the result is never
+			// cut. Example: ("7", 3) gives "007", ("123", 3) gives "123", while ("1234", 3) gives "-1".
+			if (nBytes - lvalue < 0)
 			{
 				return "-1";
 			}
