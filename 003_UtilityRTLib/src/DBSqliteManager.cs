@@ -19,13 +19,14 @@ namespace UtilityRTLib
         static SQLiteConnection sqlite_conn;
         static SQLiteCommand sqlite_cmd;
         static SQLiteDataReader sqlite_datareader;
+        static readonly object connLock = new object();
 
         string dbConnection;
 
         /// <summary>
         /// Formats for DateTimeRA, tried in order by ParseExact. Leading fields may have lost a
-        /// zero, so "5301410062024" (13 digits) matches "smmHHddMMyyyy". The shortest, "ddMMyyyy",
-        /// carries the date only.
+        /// zero, so the stored text is padded back to 14 digits first: "5301410062024" (13 digits)
+        /// is read as "05301410062024". The shortest, "ddMMyyyy", carries the date only.
         /// </summary>
         private string[] dateFormats = new string[]{ "ssmmHHddMMyyyy","smmHHddMMyyyy", "mmHHddMMyyyy", "mHHddMMyyyy", "HHddMMyyyy","HddMMyyyy", "ddMMyyyy"};
 
@@ -52,16 +53,18 @@ namespace UtilityRTLib
         public static void openConn()
         {
             // Busy-wait on a process-wide flag: the loop only exits when closeConn on another
-            // instance clears it, and it burns a CPU core while waiting.
-            while (GlobalLibConst.dbOccupied)
+            // instance clears it, and it burns a CPU core while waiting. The lock makes the wait
+            // and the set one step, so only one of two threads that see the flag false proceeds.
+            lock (connLock)
             {
+                while (GlobalLibConst.dbOccupied)
+                {
+                }
+                GlobalLibConst.dbOccupied = true;
             }
-            // The flag is set after the wait with no atomic step between them, so two threads that
-            // both see it false can both proceed.
-            GlobalLibConst.dbOccupied = true;
 
-            // The connection, command and reader are static, so every instance shares them and a
-            // second openConn replaces the previous connection.
+            // The connection, command and reader are static, so every instance shares them;
+            // closeConn closes the connection before the next openConn replaces it.
             sqlite_conn = new SQLiteConnection("Data Source=" + GlobalLibConst.USER_DATA_FILES + "\\" + DB_NAME + "; PRAGMA journal_mode = WAL;");
             sqlite_conn.Open();
         }
@@ -72,9 +75,12 @@ namespace UtilityRTLib
             {
                 sqlite_datareader.Close();
             }
-            // Throws if no command was ever created on this instance, because sqlite_cmd is only
-            // assigned by query methods.
-            sqlite_cmd.Dispose();
+            // sqlite_cmd is only assigned by query methods, so it is null before the first query.
+            if (sqlite_cmd != null)
+            {
+                sqlite_cmd.Dispose();
+            }
+            sqlite_conn.Close();
 
             // Releases the flag that openConn spins on; skipping closeConn leaves every later
             // openConn waiting forever.
@@ -107,7 +113,7 @@ namespace UtilityRTLib
             int outcome = -1;
             try
             {
-                sqlite_cmd = sqlite_conn.CreateCommand();
+                sqlite_cmd = newCommand();
                 sqlite_cmd.CommandText = query;
                 // Parameters are added to a freshly created command, so names can repeat across
                 // calls without clashing.
@@ -122,6 +128,24 @@ namespace UtilityRTLib
 
             }
             return outcome;
+        }
+
+        /// <summary>
+        /// A command for the next query. The previous query's reader is closed and its command
+        /// disposed first, so replacing them leaves no statement or lock open and closeConn can
+        /// close the connection.
+        /// </summary>
+        private static SQLiteCommand newCommand()
+        {
+            if (sqlite_datareader != null)
+            {
+                sqlite_datareader.Close();
+            }
+            if (sqlite_cmd != null)
+            {
+                sqlite_cmd.Dispose();
+            }
+            return sqlite_conn.CreateCommand();
         }
 
         /// <summary>
@@ -143,7 +167,7 @@ namespace UtilityRTLib
         {
             string query = "SELECT Value FROM Preferences WHERE Key='DbVer'";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
             // Assumes a DbVer row exists; the reads throw if the table is empty or the value is
@@ -195,7 +219,7 @@ namespace UtilityRTLib
         {
             string query = "SELECT Value FROM Preferences WHERE Key=@key";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_cmd.Parameters.Add(textParam("@key", key));
             sqlite_datareader = sqlite_cmd.ExecuteReader();
@@ -212,7 +236,7 @@ namespace UtilityRTLib
         {
             string query = "SELECT Value FROM Preferences WHERE Key=@key";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_cmd.Parameters.Add(textParam("@key", key));
             sqlite_datareader = sqlite_cmd.ExecuteReader();
@@ -270,7 +294,7 @@ namespace UtilityRTLib
                 " TechActInfo " +
                 " FROM RemoteControlAction WHERE Id = " + id;
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -366,7 +390,7 @@ namespace UtilityRTLib
                 " TechActInfo " +
                 " FROM RemoteControlAction WHERE StatusId = " + status;
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -460,7 +484,7 @@ namespace UtilityRTLib
                 " WHERE TypeId = " + TypeId +
                 " AND StatusId=" + statusId;
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -539,7 +563,7 @@ namespace UtilityRTLib
 
             string query = "SELECT * FROM RemoteServicePreferences";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -699,7 +723,7 @@ namespace UtilityRTLib
         public bool getLotterySendAfter()
         {
             string query = "SELECT Value FROM RemoteServicePreferences WHERE Key='LotterySendAfter'";
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
             sqlite_datareader.Read();
@@ -715,7 +739,7 @@ namespace UtilityRTLib
         public bool existLotterySendAfter()
         {
             string query = "SELECT Key FROM RemoteServicePreferences WHERE Key='LotterySendAfter'";
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -789,7 +813,7 @@ namespace UtilityRTLib
         public long getLastInsertID()
         {
             string query = "SELECT max(Id) FROM LotteryRemoteSpool";
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
             sqlite_datareader.Read();
@@ -876,7 +900,7 @@ namespace UtilityRTLib
                 "RowFile FROM LotteryRemoteSpool " + customWHERE +
                 "ORDER BY Id";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -919,7 +943,7 @@ namespace UtilityRTLib
                 item.setDateTimeRA(
                     !sqlite_datareader.GetString(16).Equals("") ?
                     DateTime.ParseExact(
-                    sqlite_datareader.GetString(16),                    
+                    sqlite_datareader.GetString(16).PadLeft(14, '0'),
                     dateFormats,
                     System.Globalization.CultureInfo.InvariantCulture,
                     System.Globalization.DateTimeStyles.None) :
@@ -950,16 +974,15 @@ namespace UtilityRTLib
 
         /// <summary>
         /// Returns where the next record starts in the file: the largest RowFile plus 216, the
-        /// record length. With MAX(RowFile) 432 and several rows the result is 648. A table with
-        /// one row or none gives 0.
+        /// record length. With MAX(RowFile) 432 the result is 648. An empty table gives 0.
         /// </summary>
         public int getNextRowLotteryRemoteSpool()
         {
             int maxFileLen = 0;
-            int count = 1;
+            int count = 0;
             string customWHERE = "";
             string query = "SELECT MAX(RowFile), count(Id) FROM LotteryRemoteSpool " + customWHERE;
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -979,9 +1002,7 @@ namespace UtilityRTLib
                 sqlite_datareader.Close();
             }
 
-            // With exactly one row, 0 is returned even though row 0 is taken;
-            // getNextIndexRowLotteryRemoteSpool returns 216 in that case.
-            if(count==1)
+            if(count==0)
                 maxFileLen = 0;
             else
                 maxFileLen += 216;
@@ -1022,7 +1043,7 @@ namespace UtilityRTLib
                 "FROM LotteryRemoteSpool " + customWHERE +
                 "ORDER BY Id";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();             
 
@@ -1051,7 +1072,7 @@ namespace UtilityRTLib
                 "SELECT count(*) FROM LotteryRemoteSpool " +
                 "WHERE (Status = 2 OR Status = 4)");
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1220,7 +1241,7 @@ namespace UtilityRTLib
 
             try
             {
-                sqlite_cmd = sqlite_conn.CreateCommand();
+                sqlite_cmd = newCommand();
                 sqlite_cmd.CommandText = query;
                 outcome = sqlite_cmd.ExecuteNonQuery();
             }
@@ -1232,7 +1253,10 @@ namespace UtilityRTLib
             return outcome;
         }
 
-        public void insertRemoteControlActionItem(RemoteControlUpdateAction item)
+        /// <summary>
+        /// Returns the rows inserted, or -1 when the insert failed, e.g. on an Id already stored.
+        /// </summary>
+        public int insertRemoteControlActionItem(RemoteControlUpdateAction item)
         {
             // Values go in by position, so the order must follow the table columns with
             // TechActInfo last; an insert before updateDB has added that column fails.
@@ -1257,7 +1281,7 @@ namespace UtilityRTLib
                 "@techActInfo" +
                 ")";
             
-            executeQuery(query,
+            return executeQuery(query,
                 textParam("@creationTimestamp", item.getCreationTimestamp()),
                 textParam("@executionTimestamp", item.getExecutionTimestamp()),
                 textParam("@note", item.getNote()),
@@ -1279,7 +1303,7 @@ namespace UtilityRTLib
             // The ids are returned in ascending order.
             string query = "SELECT Id FROM RemoteControlAction WHERE StatusId IN(1,2,5,7,9) ORDER BY Id";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1298,7 +1322,7 @@ namespace UtilityRTLib
 
             string query = "SELECT Id FROM RemoteControlAction WHERE StatusId = " + statusId + " ORDER BY Id";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1317,7 +1341,7 @@ namespace UtilityRTLib
 
             string query = "SELECT Id FROM RemoteControlAction WHERE SentToServer = 0 ORDER BY Id";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1340,7 +1364,7 @@ namespace UtilityRTLib
 
             string query = "SELECT * FROM RemoteControlAction";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1404,7 +1428,7 @@ namespace UtilityRTLib
 
             string query = "SELECT Value from RemoteServicePreferences where Key='RetailerVATL'";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1439,7 +1463,7 @@ namespace UtilityRTLib
 
 
         /// <summary>
-        /// Like getNextRowLotteryRemoteSpool, but only an empty table returns 0; with one row at
+        /// Like getNextRowLotteryRemoteSpool: only an empty table returns 0; with one row at
         /// RowFile 0 the result is 216.
         /// </summary>
         public int getNextIndexRowLotteryRemoteSpool()
@@ -1448,7 +1472,7 @@ namespace UtilityRTLib
             int count = 0;
             string customWHERE = "";
             string query = "SELECT MAX(RowFile), count(Id) FROM LotteryRemoteSpool " + customWHERE;
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 
@@ -1481,7 +1505,7 @@ namespace UtilityRTLib
         {
             string query = "SELECT Value FROM Preferences WHERE Key = 'MemoryPasswd'";
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
             string memoryPasswd = "";
@@ -1513,7 +1537,7 @@ namespace UtilityRTLib
 
             string query = "SELECT Id FROM LotteryRemoteSpool " + customWHERE;
 
-            sqlite_cmd = sqlite_conn.CreateCommand();
+            sqlite_cmd = newCommand();
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
 

@@ -165,7 +165,8 @@ namespace UtilityRTLib
               // "FUSION_00000123.lzs"; the install methods rebuild this same name to find the
               // file.
               string local_filename = string.Format("FUSION_{0:00000000}.lzs", (object) fw_actions[i].getNewFwVersionId());
-              new WebClient().DownloadFile(downloadUrl, RemoteControlSettings.DownDir + local_filename);
+              using (WebClient webClient = new WebClient())
+                webClient.DownloadFile(downloadUrl, RemoteControlSettings.DownDir + local_filename);
               DBSqliteManager db = new DBSqliteManager();
               db.updateRemoteControlActionItem(fw_actions[i].getId(), RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD, "Aggiornamento Firmware Scaricato");
               db.closeConn();

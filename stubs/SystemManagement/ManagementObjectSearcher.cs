@@ -2,13 +2,14 @@
 // UtilityRTLib compiles this file in its place off Windows (UtilityRTLib.csproj); on Windows it takes
 // the real package. Only what RemoteControlDeviceStatus calls: a Win32_BaseBoard query answers this
 // machine's main board, Manufacturer and SerialNumber read from /sys/class/dmi/id/board_vendor and
-// board_serial; when they can't be read it finds no object. Any other query finds none.
+// board_serial; when they can't be read it finds no object. Any other query finds none. Disposing
+// the searcher, its results or an object releases nothing here.
 using System.Collections.Generic;
 using System.IO;
 
 namespace System.Management
 {
-    internal class ManagementObjectSearcher
+    internal class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -21,9 +22,9 @@ namespace System.Management
         {
         }
 
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
-            List<ManagementObject> found = new List<ManagementObject>();
+            ManagementObjectCollection found = new ManagementObjectCollection();
             if (query.Contains("Win32_BaseBoard", StringComparison.OrdinalIgnoreCase))
             {
                 try
@@ -39,9 +40,20 @@ namespace System.Management
             }
             return found;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    internal class ManagementObject
+    internal class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    internal class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties;
 
@@ -58,6 +70,10 @@ namespace System.Management
         public object this[string propertyName]
         {
             get { return GetPropertyValue(propertyName); }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

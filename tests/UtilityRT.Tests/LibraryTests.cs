@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -150,7 +151,8 @@ namespace UtilityRT.Tests
                 action.setStatusId(2);
                 action.setNewFwVersionId(12);
                 action.setTechActInfo("1.02|2021-03-05");
-                db.insertRemoteControlActionItem(action);
+                Assert.Equal(1, db.insertRemoteControlActionItem(action));
+                Assert.Equal(-1, db.insertRemoteControlActionItem(action));   // its Id is taken
                 Assert.Equal(new[] { 7 }, db.getRemoteControlPendingActionIdList());
                 db.updateRemoteControlActionItem(7, 4, "fatto");
                 RemoteControlUpdateAction stored = db.getRemoteControlActionList().Single();
@@ -167,6 +169,25 @@ namespace UtilityRT.Tests
                 LotterySpoolItem spooled = db.getLotteryRemoteSpool(0, LotterySpoolItem.TO_SEND).Single();
                 Assert.Equal("12", spooled.getNumTicket());
                 Assert.Equal(LotteryTicketType.REFUND, spooled.getOperationType());
+                // the one record is at row 0 of the file, the next one goes after it
+                Assert.Equal(216, db.getNextRowLotteryRemoteSpool());
+                db.closeConn();
+                db = null;
+
+                // a reference date stored with its leading zero dropped
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + GlobalLibConst.USER_DATA_FILES + "\\" + DBSqliteManager.DB_NAME))
+                {
+                    conn.Open();
+                    using (SQLiteCommand cmd = new SQLiteCommand("UPDATE LotteryRemoteSpool SET DateTimeRA='5301410062024'", conn))
+                        cmd.ExecuteNonQuery();
+                }
+                db = new DBSqliteManager();
+                Assert.Equal("05301410062024", db.getLotteryRemoteSpool(0, LotterySpoolItem.TO_SEND).Single().getDateTimeRAString());
+                db.closeConn();
+                db = null;
+                // closed, the database file is no longer held open
+                Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget),
+                    target => target != null && target.StartsWith(GlobalLibConst.USER_DATA_FILES));
             }
             finally
             {

@@ -236,6 +236,29 @@ namespace UtilityRT.Tests
         }
 
         [Fact]
+        public void StatusPostCarriesAccentedRetailerText()
+        {
+            PrinterApi printer = LibraryTests.OpenPrinter();
+            DBSqliteManager db = new DBSqliteManager();
+            db.updateRemoteServicePreferencesValue("RetailerDescription", "Caff\u00e8 Citt\u00e0");
+            db.closeConn();
+            try
+            {
+                RemoteControlFunction rcf = new RemoteControlFunction(printer);
+                RemoteControlDeviceStatus status = rcf.getPrinteRremoteStatus();
+                rcf.callServerPrinterSer(status);
+                Assert.Equal("Caff\u00e8 Citt\u00e0", (string)Maker("admin/state")["Statuses"][status.getSerial_number()]["retailer_description"]);
+            }
+            finally
+            {
+                db = new DBSqliteManager();
+                db.updateRemoteServicePreferencesValue("RetailerDescription", "");
+                db.closeConn();
+                printer.CloseConnection();
+            }
+        }
+
+        [Fact]
         public void OutcomesOfTheActionsGoToTheServerInTheBackground()
         {
             HoldFirmwareAction(4714, "99MEX000914");

@@ -187,21 +187,38 @@ namespace UtilityRTLib.Utils
 
             // If several baseboard objects are returned, the last one wins. A failing property
             // read is ignored, so the name stays "Unknown" or keeps the previous object's value.
-            foreach (ManagementObject wmi_HD in mos.Get())
+            // The searchers, their results and each object are disposed once read.
+            using (mos)
+            using (ManagementObjectCollection boards = mos.Get())
             {
-                try
+                foreach (ManagementObject wmi_HD in boards)
                 {
-                    brandName = wmi_HD.GetPropertyValue("Manufacturer").ToString();
+                    using (wmi_HD)
+                    {
+                        try
+                        {
+                            brandName = wmi_HD.GetPropertyValue("Manufacturer").ToString();
+                        }
+                        catch { }
+                    }
                 }
-                catch { }
             }
 
             ManagementObjectSearcher query = new ManagementObjectSearcher("Select * From Win32_BaseBoard");
 
+            // A board that reports no serial number, as on many virtual machines, keeps "Unknown".
             string MotherboardSerialNumber = "Unknown";
-            foreach (ManagementObject mo in query.Get())
+            using (query)
+            using (ManagementObjectCollection boards = query.Get())
             {
-                MotherboardSerialNumber = mo["SerialNumber"].ToString();
+                foreach (ManagementObject mo in boards)
+                {
+                    using (mo)
+                    {
+                        if (mo["SerialNumber"] != null)
+                            MotherboardSerialNumber = mo["SerialNumber"].ToString();
+                    }
+                }
             }
 
             // Joins manufacturer, machine name and board serial with underscores, for example
@@ -472,13 +489,28 @@ namespace UtilityRTLib.Utils
             // Each query uses its own connection, which is closed right after, so no connection
             // stays open while the lists are processed.
             DBSqliteManager dbs = new DBSqliteManager();
-            List<KeyValueGeneric> list = dbs.getRemoteServicePreferences();
-            dbs.closeConn();
+            List<KeyValueGeneric> list;
+            try
+            {
+                list = dbs.getRemoteServicePreferences();
+            }
+            finally
+            {
+                dbs.closeConn();
+            }
             dbs = new DBSqliteManager();
             // The "SelectedAgency" preference must hold text that bool.Parse accepts, such as
-            // "True" or "False". Otherwise the constructor throws here, outside any try block.
-            var isAgency = bool.Parse(dbs.getPreference("SelectedAgency"));
-            dbs.closeConn();
+            // "True" or "False". Otherwise the constructor throws here, after the connection is
+            // closed.
+            bool isAgency;
+            try
+            {
+                isAgency = bool.Parse(dbs.getPreference("SelectedAgency"));
+            }
+            finally
+            {
+                dbs.closeConn();
+            }
             try
             {
                 // Only these six keys are used and other preferences are ignored. Each one

@@ -89,14 +89,27 @@ namespace UtilityRTLib.Utils
                         // such actions are inserted, with status 2, so repeated replies never
                         // duplicate or reset existing actions.
                         DBSqliteManager dbs = new DBSqliteManager();
-                        var action = dbs.getRemoteControlUpdateActionById(actions[i].getId());
-                        dbs.closeConn();
+                        RemoteControlUpdateAction action;
+                        try
+                        {
+                            action = dbs.getRemoteControlUpdateActionById(actions[i].getId());
+                        }
+                        finally
+                        {
+                            dbs.closeConn();
+                        }
                         if (action.getId() == -1)
                         {
                             actions[i].setStatusId(2);
                             dbs = new DBSqliteManager();
-                            dbs.insertRemoteControlActionItem(actions[i]);
-                            dbs.closeConn();
+                            try
+                            {
+                                dbs.insertRemoteControlActionItem(actions[i]);
+                            }
+                            finally
+                            {
+                                dbs.closeConn();
+                            }
                         }
                     }
                 }
@@ -111,9 +124,9 @@ namespace UtilityRTLib.Utils
         internal static String postRequest(string url, string postData)
         {
             HttpWebRequest httpWReq = (HttpWebRequest)WebRequest.Create(url);
-            // The JSON is encoded as ASCII, so any non-ASCII character, for example in retailer
-            // text, is sent as '?'.
-            var byteData = Encoding.ASCII.GetBytes(postData);
+            // The JSON is sent as UTF-8, so non-ASCII characters, for example in retailer text,
+            // reach the server as they are.
+            var byteData = Encoding.UTF8.GetBytes(postData);
             var base64Key = System.Convert.ToBase64String(System.Text.ASCIIEncoding.ASCII.GetBytes(RemoteControlSettings.BASIC_AUTH_USR + ":" + RemoteControlSettings.BASIC_AUTH_PWD));
 
             httpWReq.Method = "POST";
@@ -129,11 +142,13 @@ namespace UtilityRTLib.Utils
             }
 
             // A non-success HTTP status throws a WebException to the caller.
-            var response = (HttpWebResponse)httpWReq.GetResponse();
+            using (var response = (HttpWebResponse)httpWReq.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                var responseString = reader.ReadToEnd();
 
-            var responseString = new StreamReader(response.GetResponseStream()).ReadToEnd();
-
-            return responseString;
+                return responseString;
+            }
         }
     }
 }

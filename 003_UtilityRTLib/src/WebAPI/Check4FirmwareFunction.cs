@@ -63,7 +63,9 @@ namespace UtilityRTLib.WebAPI
       httpWebRequest.Headers.Add("Authorization", "Basic " + str);
       using (Stream requestStream = httpWebRequest.GetRequestStream())
         requestStream.Write(bytes, 0, bytes.Length);
-      return new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+      using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())
+      using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+        return reader.ReadToEnd();
     }
   }
 }
