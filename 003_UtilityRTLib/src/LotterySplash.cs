@@ -330,7 +330,6 @@ namespace UtilityRTLib
 
             db = new DBSqliteManager();
             res.spoolCounter = db.getCountLotteryPending();
-            // its query's reader stays open until closeConn: the last one before it
             db.removeSuccessData();
             db.closeConn();
         }
