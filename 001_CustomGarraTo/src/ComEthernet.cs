@@ -285,7 +285,7 @@ namespace Custom.GarraTo
                 returnQueue.Add(Convert.ToByte(newChar));
                 // A first byte of 0x06 marks an acknowledgement and decides how much is read in
                 // the Cashlogy branch.
-                if (newChar == 0x06)
+                if (newChar == (int)RXPROTOCOLCODES.ACK)
                 {
                     isAck = true;
                 }
@@ -317,7 +317,7 @@ namespace Custom.GarraTo
                         int newChar = CustomEncoding.GetIntFromByte(netStream.ReadByte());      //read 1 character.
                         returnQueue.Add(Convert.ToByte(newChar));
                         lastSuccessRead = DateTime.Now;
-                        if (newChar == 0x03)
+                        if (newChar == (int)RXPROTOCOLCODES.ETX)
                         {
                             fullCharsRead = true;
                         }

@@ -191,13 +191,13 @@ namespace Custom.GarraTo
         {
             // Frame layout is STX, two-digit counter, '0', message, two-digit checksum, ETX.
             var cheksum = 0;
-            var cSTX = Convert.ToChar(0x02); // 2
-            var cETX = Convert.ToChar(0x03); // 3
+            var cSTX = (char)ProtocolCommand.STX;
+            var cETX = (char)ProtocolCommand.ETX;
             var cZERO = Convert.ToChar(0x30); // 48
             // Pads single digits so the counter field is always two characters, e.g. counter 7
             // becomes "07".
             counter = counter.PadLeft(2, '0');
-            var counterChars = counter.ToString().ToCharArray();
+            var counterChars = counter.ToCharArray();
             var messageChars = message.ToCharArray();
             // The checksum covers the '0', the counter digits and the message bytes, but not STX
             // or ETX.
@@ -621,7 +621,7 @@ namespace Custom.GarraTo
                     result = ErrorCodesEnum.ERROR_CHANNELNOTINIT;
                     AppLog.LogMessageOnFile(string.Format("CEFRead returned {0} and exit with value {1}", commandResponse,
                                                           result));
-                    return result; ;
+                    return result;
                 }
             }
             catch(TimeoutException ex)
@@ -633,7 +633,7 @@ namespace Custom.GarraTo
                 result = ErrorCodesEnum.ERROR_TIMEOUTRECEPTION;
                 AppLog.LogMessageOnFile(ex);
                 AppLog.LogMessageOnFile("CEFRead returned TimeoutException");
-                return result; ;
+                return result;
             }
             catch(Exception ex)
             {
@@ -643,7 +643,7 @@ namespace Custom.GarraTo
                 AppLog.LogMessageOnFile(ex);
                 AppLog.LogMessageOnFile(string.Format("CEFRead returned {0} and exit with value {1}", commandResponse,
                                                           result));
-                return result; ;
+                return result;
             }
             // An empty or null buffer still counts as success and gives an empty response.
             if (commQueue != null && commQueue.Length > 0)
