@@ -24,8 +24,8 @@ namespace UtilityRTLib.Log
     {
       
       LogPath = GlobalLibConst.USER_DATA_FILES + "\\Log\\";
-      fileName = LogPath + "UtilityRTLib_Log.txt";
-      fileNameOLD = LogPath + "UtilityRTLib_Log_OLD.txt";
+      fileName = LogPath + LOG_FILENAME + LOG_FILEEXT;
+      fileNameOLD = LogPath + LOG_FILENAME + "_OLD" + LOG_FILEEXT;
       try
       {
         DirectoryInfo directoryInfo = new DirectoryInfo(AppLog.LogPath);
@@ -52,7 +52,7 @@ namespace UtilityRTLib.Log
 
     public static void LogMessageOnFile(string message)
     {
-      message = string.Format("{0} -> {1}{2}", (object) DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fffff"), (object) message, (object) Environment.NewLine);
+      message = string.Format("{0} -> {1}{2}", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fffff"), message, Environment.NewLine);
       try
       {
         // At 1 MiB the current log replaces the previous OLD file, so at most about 2 MiB of log

@@ -31,10 +31,10 @@ namespace UtilityRTLib.WebAPI
       {
         // The production or test server is chosen from the global environment, not from a
         // parameter.
-        string str1 = GlobalLibConst.ENVIRONMENT == EnvironmentEnum.Production ? RemoteControlSettings.SERVER_PATH_PROD : RemoteControlSettings.SERVER_PATH_TEST;
-        string str2 = status.getserial_number();
-        string str3 = status.getfw_class_law();
-        Check4FirmwareResponse response = JsonConvert.DeserializeObject<Check4FirmwareResponse>(this.postRequest(str1 + "RemoteControl/Check4FirmwareClass?serialNumber=" + str2 + "&fwTargetClass=" + str3, ""));
+        string host = GlobalLibConst.ENVIRONMENT == EnvironmentEnum.Production ? RemoteControlSettings.SERVER_PATH_PROD : RemoteControlSettings.SERVER_PATH_TEST;
+        string serialNumber = status.getserial_number();
+        string fwTargetClass = status.getfw_class_law();
+        Check4FirmwareResponse response = JsonConvert.DeserializeObject<Check4FirmwareResponse>(this.postRequest(host + "RemoteControl/Check4FirmwareClass?serialNumber=" + serialNumber + "&fwTargetClass=" + fwTargetClass, ""));
         int errorCode = response.getErrorCode();
         if (errorCode == 0)
         {
@@ -45,7 +45,7 @@ namespace UtilityRTLib.WebAPI
           this.printer.PerformFwLicenceSet(0);
         return response;
       }
-      return (Check4FirmwareResponse)null;
+      return null;
     }
 
     /// <summary>
@@ -56,11 +56,11 @@ namespace UtilityRTLib.WebAPI
     {
       HttpWebRequest httpWebRequest = (HttpWebRequest) WebRequest.Create(url);
       byte[] bytes = Encoding.ASCII.GetBytes(postData);
-      string str = Convert.ToBase64String(Encoding.ASCII.GetBytes(RemoteControlSettings.BASIC_AUTH_USR + ":" + RemoteControlSettings.BASIC_AUTH_PWD));
+      string base64Key = Convert.ToBase64String(Encoding.ASCII.GetBytes(RemoteControlSettings.BASIC_AUTH_USR + ":" + RemoteControlSettings.BASIC_AUTH_PWD));
       httpWebRequest.Method = "POST";
       httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-      httpWebRequest.ContentLength = (long) bytes.Length;
-      httpWebRequest.Headers.Add("Authorization", "Basic " + str);
+      httpWebRequest.ContentLength = bytes.Length;
+      httpWebRequest.Headers.Add("Authorization", "Basic " + base64Key);
       using (Stream requestStream = httpWebRequest.GetRequestStream())
         requestStream.Write(bytes, 0, bytes.Length);
       using (HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse())

@@ -22,7 +22,7 @@ namespace UtilityRTLib.WebAPI.dao
     {
       this.setErrorCode(0);
       this.setErrorDescription("");
-      this.Value = (RemoteControllableFirmwareTargetClass) null;
+      this.Value = null;
     }
 
     public int getErrorCode()
