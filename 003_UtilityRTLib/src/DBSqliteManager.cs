@@ -727,7 +727,6 @@ namespace UtilityRTLib
             sqlite_cmd.CommandText = query;
             sqlite_datareader = sqlite_cmd.ExecuteReader();
             sqlite_datareader.Read();
-            String val = sqlite_datareader.GetString(0);
             if (!sqlite_datareader.GetString(0).Equals("1"))
                 return false;
             else
@@ -1005,7 +1004,7 @@ namespace UtilityRTLib
             if(count==0)
                 maxFileLen = 0;
             else
-                maxFileLen += 216;
+                maxFileLen += LotterySplash.ROW_LENGTH;
 
             return maxFileLen;
         }
@@ -1424,7 +1423,7 @@ namespace UtilityRTLib
         /// </summary>
         public String getRetailerVATL()
         {
-             String color = null;
+             String retailerVATL = null;
 
             string query = "SELECT Value from RemoteServicePreferences where Key='RetailerVATL'";
 
@@ -1434,13 +1433,13 @@ namespace UtilityRTLib
 
             while (sqlite_datareader.Read())
             {
-                color = sqlite_datareader.GetValue(0).ToString();
+                retailerVATL = sqlite_datareader.GetValue(0).ToString();
             }
             if (sqlite_datareader != null && !sqlite_datareader.IsClosed)
             {
                 sqlite_datareader.Close();
             }
-            return color;
+            return retailerVATL;
 
         }
 
@@ -1493,7 +1492,7 @@ namespace UtilityRTLib
             if (count == 0)
                 maxFileLen = 0;
             else
-                maxFileLen += 216;
+                maxFileLen += LotterySplash.ROW_LENGTH;
 
             return maxFileLen;
         }

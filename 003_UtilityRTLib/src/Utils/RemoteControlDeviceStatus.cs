@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Management;
 using System.Reflection;
+using UtilityRTLib.Db;
 using UtilityRTLib.Enum;
 using UtilityRTLib.Log;
 
@@ -191,13 +192,13 @@ namespace UtilityRTLib.Utils
             using (mos)
             using (ManagementObjectCollection boards = mos.Get())
             {
-                foreach (ManagementObject wmi_HD in boards)
+                foreach (ManagementObject board in boards)
                 {
-                    using (wmi_HD)
+                    using (board)
                     {
                         try
                         {
-                            brandName = wmi_HD.GetPropertyValue("Manufacturer").ToString();
+                            brandName = board.GetPropertyValue("Manufacturer").ToString();
                         }
                         catch { }
                     }
@@ -505,7 +506,7 @@ namespace UtilityRTLib.Utils
             bool isAgency;
             try
             {
-                isAgency = bool.Parse(dbs.getPreference("SelectedAgency"));
+                isAgency = bool.Parse(dbs.getPreference(DBPreferences.SelectedAgency));
             }
             finally
             {

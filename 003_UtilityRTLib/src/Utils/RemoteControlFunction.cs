@@ -86,7 +86,7 @@ namespace UtilityRTLib.Utils
                     for (int i = 0; i < actions.Length; i++)
                     {
                         // An id of -1 from the lookup means the action is not yet stored. Only
-                        // such actions are inserted, with status 2, so repeated replies never
+                        // such actions are inserted, as sent by the server, so repeated replies never
                         // duplicate or reset existing actions.
                         DBSqliteManager dbs = new DBSqliteManager();
                         RemoteControlUpdateAction action;
@@ -100,7 +100,7 @@ namespace UtilityRTLib.Utils
                         }
                         if (action.getId() == -1)
                         {
-                            actions[i].setStatusId(2);
+                            actions[i].setStatusId(RemoteControlSettings.REMOTE_ACTION_STATUS_SENT_BY_SERVER);
                             dbs = new DBSqliteManager();
                             try
                             {
