@@ -178,7 +178,7 @@ namespace UtilityRTLib.Utils
             // This stays true while no VAT rate, Natura or ventilation section has nonzero totals.
             // NATURA_06 then emits a Riepilogo even with all-zero amounts, so DatiRT is never left
             // without a summary. This relies on NATURA_06 coming after those sections in the file.
-            bool outferMixVatTotals = true;
+            bool allTotalsZero = true;
 
             String corrSimulationXml = "";
             String corrModoDemoXml = "";
@@ -319,7 +319,7 @@ namespace UtilityRTLib.Utils
                     // against "0.00", so "0" or "0.0" counts as nonzero.
                     if (!strAux3.Equals("0.00") || !strAux4.Equals("0.00") || !strAux5.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<IVA>" + "<AliquotaIVA>" + strAux1 + "</AliquotaIVA>" + "<Imposta>" + strAux2 + "</Imposta>" + "</IVA>" + "<Ammontare>" + strAux3 + "</Ammontare>");
 
@@ -388,7 +388,7 @@ namespace UtilityRTLib.Utils
                     {
                         strBuilderDatiRT.Append("<Riepilogo>" + "<IVA>" + "<AliquotaIVA>" + strAux1 + "</AliquotaIVA>" + "<Imposta>" + strAux2 + "</Imposta>" + "</IVA>" + "<Ammontare>" + strAux3 + "</Ammontare>");
 
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
                         if (GlobalLibConst.versioneCorr == 7)
                         {
                             strAux6 = fileZ.getStrProperty(sectionName, "IMPORTOPARZIALE");
@@ -451,7 +451,7 @@ namespace UtilityRTLib.Utils
                     strAux5 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux3.Equals("0.00") || !strAux4.Equals("0.00") || !strAux5.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
                         strBuilderDatiRT.Append("<Riepilogo>" + "<IVA>" + "<AliquotaIVA>" + strAux1 + "</AliquotaIVA>" + "<Imposta>" + strAux2 + "</Imposta>" + "</IVA>" + "<Ammontare>" + strAux3 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
                         {
@@ -515,7 +515,7 @@ namespace UtilityRTLib.Utils
                     strAux5 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux3.Equals("0.00") || !strAux4.Equals("0.00") || !strAux5.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<IVA>" + "<AliquotaIVA>" + strAux1 + "</AliquotaIVA>" + "<Imposta>" + strAux2 + "</Imposta>" + "</IVA>" + "<Ammontare>" + strAux3 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -580,7 +580,7 @@ namespace UtilityRTLib.Utils
                     strAux5 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux3.Equals("0.00") || !strAux4.Equals("0.00") || !strAux5.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<IVA>" + "<AliquotaIVA>" + strAux1 + "</AliquotaIVA>" + "<Imposta>" + strAux2 + "</Imposta>" + "</IVA>" + "<Ammontare>" + strAux3 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -643,7 +643,7 @@ namespace UtilityRTLib.Utils
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<Natura>N1</Natura>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -707,7 +707,7 @@ namespace UtilityRTLib.Utils
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<Natura>N2</Natura>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -770,7 +770,7 @@ namespace UtilityRTLib.Utils
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<Natura>N3</Natura>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -834,7 +834,7 @@ namespace UtilityRTLib.Utils
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<Natura>N4</Natura>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -897,7 +897,7 @@ namespace UtilityRTLib.Utils
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<Natura>N5</Natura>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -959,9 +959,9 @@ namespace UtilityRTLib.Utils
                     strAux2 = fileZ.getStrProperty(sectionName, "RESI");
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     // Unlike the other Natura sections, this one also opens when
-                    // outferMixVatTotals is still true. The closing test at the end repeats that
+                    // allTotalsZero is still true. The closing test at the end repeats that
                     // extra condition.
-                    if ((!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00")) || outferMixVatTotals)
+                    if ((!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00")) || allTotalsZero)
                     {
                         strBuilderDatiRT.Append("<Riepilogo>" + "<Natura>N6</Natura>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -1013,7 +1013,7 @@ namespace UtilityRTLib.Utils
                             strBuilderDatiRT.Append("<NonRiscossoOmaggio>" + strAux10 + "</NonRiscossoOmaggio>");
                         }
                     }
-                    if ((!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00")) || outferMixVatTotals)
+                    if ((!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00")) || allTotalsZero)
                     {
                         strBuilderDatiRT.Append("</Riepilogo>");
                     }
@@ -1026,7 +1026,7 @@ namespace UtilityRTLib.Utils
                     strAux3 = fileZ.getStrProperty(sectionName, "ANNULLI");
                     if (!strAux1.Equals("0.00") || !strAux2.Equals("0.00") || !strAux3.Equals("0.00"))
                     {
-                        outferMixVatTotals = false;
+                        allTotalsZero = false;
 
                         strBuilderDatiRT.Append("<Riepilogo>" + "<VentilazioneIVA>" + "SI" + "</VentilazioneIVA>" + "<Ammontare>" + strAux1 + "</Ammontare>");
                         if (GlobalLibConst.versioneCorr == 7)
@@ -1714,7 +1714,7 @@ namespace UtilityRTLib.Utils
                 {
                     // Mode "04" opens for writing and "06" for appending. The name length is 3
                     // digits.
-                    sCommand = String.Format("7400" + "00" + "{0}{1:D3}{2}", modeFileOpen, lengthFile, fileName);
+                    sCommand = String.Format(CommandList.CMD_FILE_OPEN + "00" + "{0}{1:D3}{2}", modeFileOpen, lengthFile, fileName);
 
                     apiRes = printer.sendCommandAndResponse(sCommand);
                     if (apiRes == null || apiRes.errorCode != 0 || apiRes.printerResponse.Contains("ERR"))
@@ -1811,7 +1811,7 @@ namespace UtilityRTLib.Utils
             {
                 // The close command runs in finally, so the file is closed whether the writes
                 // succeeded or threw.
-                sCommand = "7408";
+                sCommand = CommandList.CMD_FILE_CLOSE;
                 apiRes = printer.sendCommandAndResponse(sCommand);
             }
 
@@ -2076,7 +2076,7 @@ namespace UtilityRTLib.Utils
                     }
                 }
 
-                String sCommand = String.Format("7400" + "00" + "{0}{1:D3}{2}", open_mode, lengthFile, fileName);
+                String sCommand = String.Format(CommandList.CMD_FILE_OPEN + "00" + "{0}{1:D3}{2}", open_mode, lengthFile, fileName);
 
                 responseRead = printer.sendCommandAndResponse(sCommand);
 
@@ -2129,7 +2129,7 @@ namespace UtilityRTLib.Utils
             try
             {
 
-                string sCommand = "7403004";
+                string sCommand = CommandList.CMD_FILE_READ + "004";
 
                 // The 8 hex characters after the 3-character prefix decode to 4 bytes.
                 byte[] retCmd = GeneralFunctions.hexToBytes(printer.sendCommandAndResponse(sCommand).printerResponse.Substring(3, 8));
@@ -2154,7 +2154,7 @@ namespace UtilityRTLib.Utils
             finally
             {
                 // The file is closed in finally, although this method never opens it.
-                String sCommand = "7408";
+                String sCommand = CommandList.CMD_FILE_CLOSE;
                 responseRead = printer.sendCommandAndResponse(sCommand);
             }
 
@@ -2214,7 +2214,7 @@ namespace UtilityRTLib.Utils
 
                 if (open)
                 {
-                    sCommand = String.Format("740000{0}{1:D3}{2}", modeFileOpen, lengthFile, fileName);
+                    sCommand = String.Format(CommandList.CMD_FILE_OPEN + "00{0}{1:D3}{2}", modeFileOpen, lengthFile, fileName);
                     apiResponse = printer.sendCommandAndResponse(sCommand);
                     if (apiResponse == null ||
                           apiResponse.errorCode != 0 || apiResponse.printerResponse.Contains("ERR"))
@@ -2240,10 +2240,10 @@ namespace UtilityRTLib.Utils
                             sb.Append(string.Format("{0:X2}", buf[cnt * countBlock + j]));
                         }
 
-                        string encodedSecondoLive = sb.ToString();
+                        string encodedSectionLive = sb.ToString();
 
                         // The count is the hex length halved, so a full block always sends "060".
-                        sCommand = string.Format("7405{0:D3}{1}", encodedSecondoLive.Length / 2, encodedSecondoLive);
+                        sCommand = string.Format("7405{0:D3}{1}", encodedSectionLive.Length / 2, encodedSectionLive);
 
                         apiResponse = printer.sendCommandAndResponse(sCommand);
 
@@ -2270,10 +2270,10 @@ namespace UtilityRTLib.Utils
                             sb.Append(string.Format("{0:X2}", buf[writeblock * countBlock + j]));
                         }
 
-                        string encodedSecondoLive = sb.ToString();
+                        string encodedSectionLive = sb.ToString();
                         // The tail count is the byte count directly. For example, 130 bytes give
                         // two blocks of 60 and a tail "010" with 20 hex characters.
-                        sCommand = string.Format("7405{0:D3}{1}", last_write_block, encodedSecondoLive);
+                        sCommand = string.Format("7405{0:D3}{1}", last_write_block, encodedSectionLive);
                         apiResponse = printer.sendCommandAndResponse(sCommand);
 
                         if (apiResponse == null || (apiResponse.errorCode != 0) || apiResponse.printerResponse.Contains("ERR"))
@@ -2293,7 +2293,7 @@ namespace UtilityRTLib.Utils
             {
                 // The file is closed in finally even if opening or writing failed; its reply is read,
                 // or the next command would take it for its own.
-                sCommand = "7408";
+                sCommand = CommandList.CMD_FILE_CLOSE;
                 printer.sendCommandAndResponse(sCommand);
             }
 
