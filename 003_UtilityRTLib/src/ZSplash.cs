@@ -45,16 +45,16 @@ namespace UtilityRTLib
       if (GlobalLibConst.fwModelVersionForceCkeck) {
         ar = PerformDoProtocolCommand(1);
         bool version_detected = false;
-        string v = "***";
+        string version = "***";
         try {
           // Takes the first space-separated token containing a dot as the version, else the second
           // token; a null response or fewer than two tokens throws and leaves the version
           // undetected.
-          string[] s = ar.xmlResponse.Split(' ');
-          v = s[1];
-          for (int i = 0; i < s.Length; i++) {
-            if (s[i].Contains(".")) {
-              v = s[i];
+          string[] tokens = ar.xmlResponse.Split(' ');
+          version = tokens[1];
+          for (int i = 0; i < tokens.Length; i++) {
+            if (tokens[i].Contains(".")) {
+              version = tokens[i];
               break;
             }
           }
@@ -141,7 +141,7 @@ namespace UtilityRTLib
 
       AEResponse ar = new AEResponse();
       ar = this.printer.performCorrispettivi(null, env, "", false);
-      bool flag1;
+      bool printCloseTicket;
 
         RemoteControlFunction rcfunc = new RemoteControlFunction(this.printer);
         RemoteControlDeviceStatus dstatus = rcfunc.getPrinteRremoteStatus();
@@ -164,7 +164,7 @@ namespace UtilityRTLib
               // The local name is the version id zero-padded to eight digits, e.g. id 123 gives
               // "FUSION_00000123.lzs"; the install methods rebuild this same name to find the
               // file.
-              string local_filename = string.Format("FUSION_{0:00000000}.lzs", (object) fw_actions[i].getNewFwVersionId());
+              string local_filename = string.Format("FUSION_{0:00000000}.lzs", fw_actions[i].getNewFwVersionId());
               using (WebClient webClient = new WebClient())
                 webClient.DownloadFile(downloadUrl, RemoteControlSettings.DownDir + local_filename);
               DBSqliteManager db = new DBSqliteManager();
@@ -209,9 +209,9 @@ namespace UtilityRTLib
         }
       }
       DBSqliteManager dbMan2 = new DBSqliteManager();
-      flag1 = dbMan2.getPreferenceBool(DBPreferences.DllCloseTicket);
+      printCloseTicket = dbMan2.getPreferenceBool(DBPreferences.DllCloseTicket);
       dbMan2.closeConn();
-      if (flag1) {
+      if (printCloseTicket) {
         if (ar.containsErrors())
           this.printTicket("CHIUSURA FISCALE - ERRORE", "La chiusura fiscale non e' andata a buon fine a causa di un errore", "Errore: " + ar.errorDescription);
         else
@@ -240,7 +240,7 @@ namespace UtilityRTLib
         // ("1").
         this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "444" + str);
       }
-      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "4" + string.Format("{0:D2}", (object) message.Length) + message);
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "4" + string.Format("{0:D2}", message.Length) + message);
       Thread.Sleep(50);
       this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
       Thread.Sleep(50);
@@ -249,7 +249,7 @@ namespace UtilityRTLib
         subtitle = subtitle.Substring(44);
         this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + str);
       }
-      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", (object) subtitle.Length) + subtitle);
+      this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", subtitle.Length) + subtitle);
       Thread.Sleep(50);
       this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
       if (!thirdLine.Equals("")) {
@@ -259,7 +259,7 @@ namespace UtilityRTLib
           thirdLine = thirdLine.Substring(44);
           this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "144" + str);
         }
-        this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", (object) thirdLine.Length) + thirdLine);
+        this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "1" + string.Format("{0:D2}", thirdLine.Length) + thirdLine);
       }
       Thread.Sleep(50);
       this.printer.sendCommand(CommandList.CMD_PRINT_NF_ROW + "100");
@@ -281,7 +281,7 @@ namespace UtilityRTLib
     public AEResponse PerformFwLocalUpdate(BackgroundWorker bw)
     {
       int progressCount = 0;
-      AEResponse aeResponse1 = (AEResponse) null;
+      AEResponse response = null;
       bw.ReportProgress(progressCount);
       RemoteControlFunction rcfunc = new RemoteControlFunction(this.printer);
       RemoteControlDeviceStatus dstatus = rcfunc.getPrinteRremoteStatus();
@@ -298,42 +298,38 @@ namespace UtilityRTLib
         // Kept so callers can read the installed action through getRemoteControlActionData after
         // the update.
         this.actionData = fw_action;
-        bool flag1 = false;
-        string path2_1;
-        string path1_1 = path2_1 = "";
-        string local_filename = string.Format("FUSION_{0:00000000}.lzs", (object) this.actionData.getNewFwVersionId());
+        bool fileFound = false;
+        string local_filename = string.Format("FUSION_{0:00000000}.lzs", this.actionData.getNewFwVersionId());
         string fw_to_update_file = RemoteControlSettings.DownDir + local_filename;
         if (File.Exists(fw_to_update_file))
         {
-          path2_1 = fw_to_update_file;
-          path1_1 = path2_1;
-          flag1 = true;
+          fileFound = true;
         }
-        if (flag1)
+        if (fileFound)
         {
-          byte[] buffer1 = (byte[]) null;
-          byte[] buffer2 = (byte[]) null;
-          long length = new FileInfo(path1_1).Length;
+          byte[] fileBytes = null;
+          byte[] firmwareBody = null;
+          long length = new FileInfo(fw_to_update_file).Length;
           try
           {
-            buffer1 = new byte[length];
-            buffer1 = File.ReadAllBytes(path1_1);
+            fileBytes = new byte[length];
+            fileBytes = File.ReadAllBytes(fw_to_update_file);
           }
           catch (Exception ex)
           {
           }
           // The signature is checked over the whole file, header included; only the part after the
           // header is sent.
-          if (this.printer.verifyUpgFileSignature(buffer1))
+          if (this.printer.verifyUpgFileSignature(fileBytes))
           {
-            buffer2 = new byte[buffer1.Length - GlobalLibConst.LZS_HEADER_LENGTH];
-            Array.Copy((Array) buffer1, GlobalLibConst.LZS_HEADER_LENGTH, (Array) buffer2, 0, buffer2.Length);
+            firmwareBody = new byte[fileBytes.Length - GlobalLibConst.LZS_HEADER_LENGTH];
+            Array.Copy(fileBytes, GlobalLibConst.LZS_HEADER_LENGTH, firmwareBody, 0, firmwareBody.Length);
             long checksum = 0;
             // Progress rises by one for each fifth of the bytes summed, then by one for each
             // ninetieth of the blocks sent, ending with fixed steps 98, 99 and 100.
-            int factor1 = buffer2.Length / 5;
+            int factor1 = firmwareBody.Length / 5;
             int progMin1 = factor1;
-            for (int index = 0; index < buffer2.Length; ++index)
+            for (int index = 0; index < firmwareBody.Length; ++index)
             {
               if (index > progMin1)
               {
@@ -341,24 +337,24 @@ namespace UtilityRTLib
                 bw.ReportProgress(progressCount);
                 progMin1 += factor1;
               }
-              checksum += (long) GeneralFunctions.byteToInteger(buffer2[index]);
+              checksum += GeneralFunctions.byteToInteger(firmwareBody[index]);
             }
             // The checksum is the plain sum of the byte values, cut to 32 bits for the close
             // command.
-            long checksumValue = checksum & (long) uint.MaxValue;
+            long checksumValue = checksum & uint.MaxValue;
             int sendBytecount = 50;
             // Full 50-byte blocks go in the loop and any remainder in one last shorter block, e.g.
             // 1234 bytes give 24 blocks of 50 and one of 34.
-            int num1 = buffer2.Length / sendBytecount;
-            int num2 = buffer2.Length % sendBytecount;
-            aeResponse1 = this.printer.PerformFwLocalUpdateOpenFile(buffer2.Length);
-            int factor2 = num1 / 90;
+            int blockCount = firmwareBody.Length / sendBytecount;
+            int lastBlockLength = firmwareBody.Length % sendBytecount;
+            response = this.printer.PerformFwLocalUpdateOpenFile(firmwareBody.Length);
+            int factor2 = blockCount / 90;
             int progMin2 = factor2;
             // The loop stops at the first block the printer rejects; the remainder block is then
             // skipped too.
-            for (int index = 0; index < num1; ++index)
+            for (int index = 0; index < blockCount; ++index)
             {
-              if (!aeResponse1.containsErrors())
+              if (!response.containsErrors())
               {
                 if (index > progMin2)
                 {
@@ -366,25 +362,25 @@ namespace UtilityRTLib
                   bw.ReportProgress(progressCount);
                   progMin2 += factor2;
                 }
-                aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, index * sendBytecount), (index + 1) * sendBytecount - index * sendBytecount)), sendBytecount);
+                response = this.printer.PerformFwLocalUpdateSendFile(firmwareBody.Skip(index * sendBytecount).Take((index + 1) * sendBytecount - index * sendBytecount).ToArray(), sendBytecount);
               }
               else
                 break;
             }
             bw.ReportProgress(98);
-            if (!aeResponse1.containsErrors() && num2 > 0)
-              aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, num1 * sendBytecount), num2)), num2);
+            if (!response.containsErrors() && lastBlockLength > 0)
+              response = this.printer.PerformFwLocalUpdateSendFile(firmwareBody.Skip(blockCount * sendBytecount).Take(lastBlockLength).ToArray(), lastBlockLength);
             // Close is sent even after a failed transfer and its response replaces the earlier
             // error.
-            aeResponse1 = this.printer.PerformFwLocalUpdateCloseFile(checksumValue);
+            response = this.printer.PerformFwLocalUpdateCloseFile(checksumValue);
             try {
               Thread.Sleep(250);
             }
             catch (Exception ex) {
             }
-            if (!aeResponse1.containsErrors())
-              aeResponse1 = this.printer.PerformFwLocalUpdateLoadFirmware();
-            if (!aeResponse1.containsErrors())
+            if (!response.containsErrors())
+              response = this.printer.PerformFwLocalUpdateLoadFirmware();
+            if (!response.containsErrors())
             {
               try {
                 // Waits while the printer restarts on the new firmware, then polls the version up
@@ -394,12 +390,12 @@ namespace UtilityRTLib
               catch (Exception ex) {
               }
 
-              bool stt = true;
-              AEResponse aeResponse2;
-              for (int index = 0; stt && index < 30; ++index) {
-                aeResponse2 = this.printer.PerformGetFWVersion();
-                if (!aeResponse2.containsErrors() && aeResponse2.xmlResponsePresent && aeResponse2.xmlResponse.Length > 0)
-                  stt = false;
+              bool waitingForVersion = true;
+              AEResponse versionResponse;
+              for (int index = 0; waitingForVersion && index < 30; ++index) {
+                versionResponse = this.printer.PerformGetFWVersion();
+                if (!versionResponse.containsErrors() && versionResponse.xmlResponsePresent && versionResponse.xmlResponse.Length > 0)
+                  waitingForVersion = false;
                 try {
                   Thread.Sleep(1000);
                 }
@@ -409,10 +405,8 @@ namespace UtilityRTLib
               try
               {
                 byte[] fwBuffer = new byte[12];
-                Array.Copy((Array) buffer1, 28, (Array) fwBuffer, 0, 12);
-                string str1 = "aaaa/nnnnnn";
-                string str2 = "aaaa-mm-gg";
-                string.Format("Aggiornamento del Firmware Fiscale - Versione {0} del 20{1}{2}-{3}{4}-{5}{6} - Provvedimento n.{7} del {8}", (object) this.actionData.getNewFwVersionDescription(), (object) fwBuffer[6], (object) fwBuffer[7], (object) fwBuffer[3], (object) fwBuffer[4], (object) fwBuffer[0], (object) fwBuffer[1], (object) str1, (object) str2);
+                Array.Copy(fileBytes, 28, fwBuffer, 0, 12);
+                string.Format("Aggiornamento del Firmware Fiscale - Versione {0} del 20{1}{2}-{3}{4}-{5}{6} - Provvedimento n.{7} del {8}", this.actionData.getNewFwVersionDescription(), fwBuffer[6], fwBuffer[7], fwBuffer[3], fwBuffer[4], fwBuffer[0], fwBuffer[1], "aaaa/nnnnnn", "aaaa-mm-gg");
               }
               catch (Exception ex) {
               }
@@ -440,21 +434,21 @@ namespace UtilityRTLib
               Thread.Sleep(2000);
               // The new firmware is recorded by sending totals with the technician activity; if
               // this fails the message states the update is still installed.
-              aeResponse1 = this.printer.performCorrispettivi(aetechActivity, EnvironmentEnum.nothing, "", true);
-              if (aeResponse1.containsErrors())
-                aeResponse1.errorDescription = "Errore Invio corrispettivi\nL'aggiornamento è comunque correttamente installato";
+              response = this.printer.performCorrispettivi(aetechActivity, EnvironmentEnum.nothing, "", true);
+              if (response.containsErrors())
+                response.errorDescription = "Errore Invio corrispettivi\nL'aggiornamento è comunque correttamente installato";
             }
             bw.ReportProgress(100);
           }
           else
           {
-            aeResponse1 = new AEResponse();
-            aeResponse1.printerError = true;
-            aeResponse1.printerErrorMessage = "_file_not_valid";
+            response = new AEResponse();
+            response.printerError = true;
+            response.printerErrorMessage = "_file_not_valid";
           }
         }
       }
-      return aeResponse1;
+      return response;
     }
 
     /// <summary>
@@ -465,40 +459,35 @@ namespace UtilityRTLib
     public AEResponse PerformFwUpdate(BackgroundWorker bw, string path, string fCode, string pIva)
     {
       int progressCount = 0;
-      AEResponse aeResponse1 = (AEResponse) null;
+      AEResponse response = null;
       bw.ReportProgress(progressCount);
       progressCount = 2;
       bw.ReportProgress(progressCount);
-      bool flag1 = false;
-      string path1_1;
-      string path2_1 = path1_1 = "";
-      string str = path;
-      if (File.Exists(str)) {
-        path1_1 = str;
-        path2_1 = path1_1;
-        flag1 = true;
+      bool fileFound = false;
+      if (File.Exists(path)) {
+        fileFound = true;
       }
-      if (flag1)
+      if (fileFound)
       {
-        byte[] buffer1 = (byte[]) null;
-        byte[] buffer2 = (byte[]) null;
-        long length = new FileInfo(path2_1).Length;
+        byte[] fileBytes = null;
+        byte[] firmwareBody = null;
+        long length = new FileInfo(path).Length;
         try
         {
-          buffer1 = new byte[length];
-          buffer1 = File.ReadAllBytes(path2_1);
+          fileBytes = new byte[length];
+          fileBytes = File.ReadAllBytes(path);
         }
         catch (Exception ex)
         {
         }
-        if (this.printer.verifyUpgFileSignature(buffer1))
+        if (this.printer.verifyUpgFileSignature(fileBytes))
         {
-          buffer2 = new byte[buffer1.Length - GlobalLibConst.LZS_HEADER_LENGTH];
-          Array.Copy((Array) buffer1, GlobalLibConst.LZS_HEADER_LENGTH, (Array) buffer2, 0, buffer2.Length);
+          firmwareBody = new byte[fileBytes.Length - GlobalLibConst.LZS_HEADER_LENGTH];
+          Array.Copy(fileBytes, GlobalLibConst.LZS_HEADER_LENGTH, firmwareBody, 0, firmwareBody.Length);
           long checksum = 0;
-          int factor1 = buffer2.Length / 5;
+          int factor1 = firmwareBody.Length / 5;
           int progMin1 = factor1;
-          for (int index = 0; index < buffer2.Length; ++index)
+          for (int index = 0; index < firmwareBody.Length; ++index)
           {
             if (index > progMin1)
             {
@@ -506,18 +495,18 @@ namespace UtilityRTLib
               bw.ReportProgress(progressCount);
               progMin1 += factor1;
             }
-            checksum += (long) GeneralFunctions.byteToInteger(buffer2[index]);
+            checksum += GeneralFunctions.byteToInteger(firmwareBody[index]);
           }
-          long checksumValue = checksum & (long) uint.MaxValue;
+          long checksumValue = checksum & uint.MaxValue;
           int sendBytecount = 50;
-          int num1 = buffer2.Length / sendBytecount;
-          int num2 = buffer2.Length % sendBytecount;
-          aeResponse1 = this.printer.PerformFwLocalUpdateOpenFile(buffer2.Length);
-          int factor2 = num1 / 90;
+          int blockCount = firmwareBody.Length / sendBytecount;
+          int lastBlockLength = firmwareBody.Length % sendBytecount;
+          response = this.printer.PerformFwLocalUpdateOpenFile(firmwareBody.Length);
+          int factor2 = blockCount / 90;
           int progMin2 = factor2;
-          for (int index = 0; index < num1; ++index)
+          for (int index = 0; index < blockCount; ++index)
           {
-            if (!aeResponse1.containsErrors())
+            if (!response.containsErrors())
             {
               if (index > progMin2)
               {
@@ -525,35 +514,35 @@ namespace UtilityRTLib
                 bw.ReportProgress(progressCount);
                 progMin2 += factor2;
               }
-              aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, index * sendBytecount), (index + 1) * sendBytecount - index * sendBytecount)), sendBytecount);
+              response = this.printer.PerformFwLocalUpdateSendFile(firmwareBody.Skip(index * sendBytecount).Take((index + 1) * sendBytecount - index * sendBytecount).ToArray(), sendBytecount);
             }
             else
               break;
           }
           bw.ReportProgress(98);
-          if (!aeResponse1.containsErrors() && num2 > 0)
-            aeResponse1 = this.printer.PerformFwLocalUpdateSendFile(Enumerable.ToArray<byte>(Enumerable.Take<byte>(Enumerable.Skip<byte>((IEnumerable<byte>) buffer2, num1 * sendBytecount), num2)), num2);
-          aeResponse1 = this.printer.PerformFwLocalUpdateCloseFile(checksumValue);
+          if (!response.containsErrors() && lastBlockLength > 0)
+            response = this.printer.PerformFwLocalUpdateSendFile(firmwareBody.Skip(blockCount * sendBytecount).Take(lastBlockLength).ToArray(), lastBlockLength);
+          response = this.printer.PerformFwLocalUpdateCloseFile(checksumValue);
           try {
             Thread.Sleep(250);
           }
           catch (Exception ex) {
           }
-          if (!aeResponse1.containsErrors())
-            aeResponse1 = this.printer.PerformFwLocalUpdateLoadFirmware();
-          if (!aeResponse1.containsErrors())
+          if (!response.containsErrors())
+            response = this.printer.PerformFwLocalUpdateLoadFirmware();
+          if (!response.containsErrors())
           {
             try {
               Thread.Sleep(25000);
             }
             catch (Exception ex) {
             }
-            bool stt = true;
-            AEResponse aeResponse2;
-            for (int index = 0; stt && index < 30; ++index) {
-              aeResponse2 = this.printer.PerformGetFWVersion();
-              if (!aeResponse2.containsErrors() && aeResponse2.xmlResponsePresent && aeResponse2.xmlResponse.Length > 0)
-                stt = false;
+            bool waitingForVersion = true;
+            AEResponse versionResponse;
+            for (int index = 0; waitingForVersion && index < 30; ++index) {
+              versionResponse = this.printer.PerformGetFWVersion();
+              if (!versionResponse.containsErrors() && versionResponse.xmlResponsePresent && versionResponse.xmlResponse.Length > 0)
+                waitingForVersion = false;
               try {
                 Thread.Sleep(1000);
               }
@@ -563,7 +552,7 @@ namespace UtilityRTLib
             try
             {
               byte[] fwBuffer = new byte[12];
-              Array.Copy((Array) buffer1, 28, (Array) fwBuffer, 0, 12);
+              Array.Copy(fileBytes, 28, fwBuffer, 0, 12);
             }
             catch (Exception ex)
             {
@@ -586,33 +575,29 @@ namespace UtilityRTLib
               // The release date is rewritten in ISO form with 'T' between date and time, e.g.
               // "2021-03-05T10:20:00".
               DateTime dateTime = DateTime.Parse(swVersion.Split(' ')[1]);
-              string str1 = dateTime.ToString("yyyy-MM-dd HH:mm:ss");
-              string str2 = " ";
-              string newValue = "T";
-              string str3 = str1.Replace(str2, newValue);
-              aetechActivity.setdRelease(str3);
+              aetechActivity.setdRelease(dateTime.ToString("yyyy-MM-dd HH:mm:ss").Replace(" ", "T"));
             }
             aetechActivity.setCFTecnico(fCode);
             aetechActivity.setPIVALaboratorio(pIva);
             // The description is cut from fixed positions of the extended version response; its
             // layout has to keep these offsets.
-            aetechActivity.setDescription(string.Format("Aggiornamento del Software Non Fiscale - Versione {0} del {1}/{2}/20{3} - Dichiarazione n. {4} del {5}", (object) swVersion.Split(' ')[0], (object) swVersion.Split(' ')[1].Substring(0, 2), (object) swVersion.Split(' ')[1].Substring(3, 2), (object) swVersion.Split(' ')[1].Substring(6, 2), (object) xmlResponse.Substring(73, 4), (object) xmlResponse.Substring(79, 10)));
+            aetechActivity.setDescription(string.Format("Aggiornamento del Software Non Fiscale - Versione {0} del {1}/{2}/20{3} - Dichiarazione n. {4} del {5}", swVersion.Split(' ')[0], swVersion.Split(' ')[1].Substring(0, 2), swVersion.Split(' ')[1].Substring(3, 2), swVersion.Split(' ')[1].Substring(6, 2), xmlResponse.Substring(73, 4), xmlResponse.Substring(79, 10)));
             aetechActivity.setUserDescriptionRequired(true);
             Thread.Sleep(2000);
-            aeResponse1 = this.printer.performCorrispettivi(aetechActivity, EnvironmentEnum.nothing, "", true);
-            if (aeResponse1.containsErrors())
-              aeResponse1.errorDescription = "Errore Invio corrispettivi\nL'aggiornamento è comunque correttamente installato";
+            response = this.printer.performCorrispettivi(aetechActivity, EnvironmentEnum.nothing, "", true);
+            if (response.containsErrors())
+              response.errorDescription = "Errore Invio corrispettivi\nL'aggiornamento è comunque correttamente installato";
           }
           bw.ReportProgress(100);
         }
         else
         {
-          aeResponse1 = new AEResponse();
-          aeResponse1.printerError = true;
-          aeResponse1.printerErrorMessage = "_file_not_valid";
+          response = new AEResponse();
+          response.printerError = true;
+          response.printerErrorMessage = "_file_not_valid";
         }
       }
-      return aeResponse1;
+      return response;
     }
   }
 }
