@@ -9,7 +9,6 @@ using UtilityRT.Utils;
 using UtilityRTLib;
 using UtilityRTLib.Db;
 using UtilityRTLib.Enum;
-using UtilityRTLib.Exceptions;
 using UtilityRTLib.RemoteControl;
 using UtilityRTLib.Utils;
 

@@ -7,12 +7,10 @@ using UtilityRT.Message;
 using System.ComponentModel;
 using UtilityRT.Utils;
 using UtilityRTLib.Utils;
-using UtilityRTLib.Exceptions;
 using UtilityRTLib;
 using UtilityRT.Pages;
 using UtilityRTLib.Enum;
 using System.Windows.Media.Animation;
-using UtilityRTLib.Printer;
 
 
 namespace UtilityRT.Pages

@@ -1,14 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using UtilityRTLib.Model;
 using UtilityRT.Utils;
 using UtilityRT.Message;
 
 // Librerie esportazione xml file
 using System.IO;
 using UtilityRTLib.Eventi;
-using UtilityRTLib.Libri;
 using System.Globalization;
 using UtilityRTLib.Enum;
 using System;

@@ -15,8 +15,6 @@ using UtilityRT.Utils;
 using UtilityRTLib;
 
 using UtilityRTLib.Utils;
-using UtilityRTLib.DataTypes;
-using UtilityRTLib.Printer;
 using UtilityRTLib.RemoteControl;
 using Microsoft.Win32;
 

@@ -6,7 +6,6 @@ using UtilityRTLib.Utils;
 using UtilityRT.Message;
 using UtilityRT.Log;
 using UtilityRT.Utils;
-using UtilityRTLib.DataTypes;
 
 namespace UtilityRT.Pages
 {

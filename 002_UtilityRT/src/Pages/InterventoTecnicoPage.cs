@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using UtilityRT.Utils;
 using UtilityRT.Message;
 using UtilityRT.Log;
-using UtilityRTLib.PrinterUtilities.PrinterUtilities;
 using System.Windows.Ink;
 using UtilityRTLib.Utils;
 using System.Net;

@@ -12,7 +12,6 @@ using UtilityRT.Log;
 
 using UtilityRTLib.ResponseApi;
 using System.Windows.Interop;
-using UtilityRTLib.DataTypes;
 
 namespace UtilityRT.Pages
 {
