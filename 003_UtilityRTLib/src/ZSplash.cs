@@ -144,7 +144,7 @@ namespace UtilityRTLib
       bool printCloseTicket;
 
         RemoteControlFunction rcfunc = new RemoteControlFunction(this.printer);
-        RemoteControlDeviceStatus dstatus = rcfunc.getPrinteRremoteStatus();
+        RemoteControlDeviceStatus dstatus = rcfunc.getPrinterRemoteStatus();
         try {
         // Any exception from here on is caught below and only sets the description if no error was
         // already recorded, so the ticket still prints.
@@ -284,7 +284,7 @@ namespace UtilityRTLib
       AEResponse response = null;
       bw.ReportProgress(progressCount);
       RemoteControlFunction rcfunc = new RemoteControlFunction(this.printer);
-      RemoteControlDeviceStatus dstatus = rcfunc.getPrinteRremoteStatus();
+      RemoteControlDeviceStatus dstatus = rcfunc.getPrinterRemoteStatus();
       DBSqliteManager dbman1 = new DBSqliteManager();
       List<int> actionIdList = dbman1.getRemoteControlActionIdList(RemoteControlSettings.REMOTE_ACTION_STATUS_FWDOWNLOAD);
       dbman1.closeConn();

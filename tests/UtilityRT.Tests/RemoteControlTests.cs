@@ -224,7 +224,7 @@ namespace UtilityRT.Tests
             {
                 RemoteControlSettings.SERVER_PATH_PROD = "http://127.0.0.1:" + ClosedPort() + "/";
                 RemoteControlFunction rcf = new RemoteControlFunction(printer);
-                Assert.ThrowsAny<WebException>(() => rcf.callServerPrinterSer(rcf.getPrinteRremoteStatus()));
+                Assert.ThrowsAny<WebException>(() => rcf.callServerPrinterSer(rcf.getPrinterRemoteStatus()));
                 Assert.Null(new CensusFunction(printer).callServerPrinterSer("x"));
                 Assert.Null(CensusFunction.updatePrinterStatusSer("x"));
             }
@@ -245,7 +245,7 @@ namespace UtilityRT.Tests
             try
             {
                 RemoteControlFunction rcf = new RemoteControlFunction(printer);
-                RemoteControlDeviceStatus status = rcf.getPrinteRremoteStatus();
+                RemoteControlDeviceStatus status = rcf.getPrinterRemoteStatus();
                 rcf.callServerPrinterSer(status);
                 Assert.Equal("Caff\u00e8 Citt\u00e0", (string)Maker("admin/state")["Statuses"][status.getSerial_number()]["retailer_description"]);
             }

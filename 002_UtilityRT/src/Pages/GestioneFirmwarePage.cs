@@ -83,7 +83,7 @@ namespace UtilityRT.Pages
         private void Sincronizza_Click(object sender, RoutedEventArgs e)
         {
             RemoteControlFunction rcf = new RemoteControlFunction(GlobalConst.printer);
-            RemoteControlDeviceStatus actualStatus = rcf.getPrinteRremoteStatus();
+            RemoteControlDeviceStatus actualStatus = rcf.getPrinterRemoteStatus();
             PerformUpdateServerRTStatus(actualStatus);            
         }
 

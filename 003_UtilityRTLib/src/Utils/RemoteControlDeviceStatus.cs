@@ -598,7 +598,7 @@ namespace UtilityRTLib.Utils
             this.err_mkey_valid = value;
         }
 
-        public String gEterr_ej_full()
+        public String getErr_ej_full()
         {
             return err_ej_full;
         }

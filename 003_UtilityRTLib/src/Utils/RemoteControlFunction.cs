@@ -30,7 +30,7 @@ namespace UtilityRTLib.Utils
         /// Returns null when the status file yields no lines or when any exception occurs,
         /// including one thrown by the constructor. Callers must handle null.
         /// </summary>
-        public RemoteControlDeviceStatus getPrinteRremoteStatus()
+        public RemoteControlDeviceStatus getPrinterRemoteStatus()
         {
             RemoteControlDeviceStatus status = null;
             try
