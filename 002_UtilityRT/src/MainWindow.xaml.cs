@@ -103,7 +103,7 @@ namespace UtilityRT
                     // therefore attached to Loaded, so it appears with the window as its owner.
                     // The printer's error text and code are passed along for display.
                     this.Loaded += delegate (object snd, RoutedEventArgs ea) {
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore di connessione",
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore di connessione",
                                                "La stampante non è raggungibile.\nControllare i parametri di connessione.",response.errorDesc,response.errorCode.ToString());
                     };
                 }
@@ -121,7 +121,7 @@ namespace UtilityRT
                 // This is the same deferred message for an exception thrown during init or open.
                 // In this case no printer error description or code is available to show.
                 this.Loaded += delegate (object snd, RoutedEventArgs ea) {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore di connessione",
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore di connessione",
                                            "La stampante non è raggungibile.\nControllare i parametri di connessione.");
                 };
             }
@@ -245,7 +245,7 @@ namespace UtilityRT
                 }
                 else
                 {
-                    CustomMessage.Show(this, 0, "Errore", "Password non valida");
+                    CustomMessage.Show(this, CustomMessage.ERROR, "Errore", "Password non valida");
                 }
             }
             else
@@ -612,7 +612,7 @@ namespace UtilityRT
                     // be changed. A reply containing "ERR" stops the flow here.
                     if (GlobalConst.printer.sendCommandAndResponse(CommandList.CMD_CHECK_MEMORY_ACCESS).printerResponse.Contains("ERR"))
                     {
-                        CustomMessage.Show(this, 0, "Errore", "Impossibile modificare i dati di accesso alle memorie.\nVerificare il collegamento con la stampante o la presenza di aggiornamenti Firmware.");
+                        CustomMessage.Show(this, CustomMessage.ERROR, "Errore", "Impossibile modificare i dati di accesso alle memorie.\nVerificare il collegamento con la stampante o la presenza di aggiornamenti Firmware.");
                     }
                     else
                     {
@@ -640,7 +640,7 @@ namespace UtilityRT
                             }
                             else
                             {
-                                CustomMessage.Show(this, 0, "Errore", "Password non valida");
+                                CustomMessage.Show(this, CustomMessage.ERROR, "Errore", "Password non valida");
                             }
                         };
                         dlg.ShowDialog();
@@ -648,7 +648,7 @@ namespace UtilityRT
                 }
                 else
                 {
-                    CustomMessage.Show(this, 0, "ERRORE", "Impossibile raggiungere la stampante");
+                    CustomMessage.Show(this, CustomMessage.ERROR, "ERRORE", "Impossibile raggiungere la stampante");
                 }
 
             }

@@ -87,7 +87,7 @@ namespace UtilityRT
                     }
                     else
                     {
-                        CustomMessage.Show(this, 1, "Attenzione", "Le password inserite non coincidono");
+                        CustomMessage.Show(this, CustomMessage.WARNING, "Attenzione", "Le password inserite non coincidono");
                         // Red text stays on after a failed attempt. Nothing in this dialog resets
                         // it when the fields are corrected.
                         newPasswordField.Foreground = Brushes.Red;
@@ -96,12 +96,12 @@ namespace UtilityRT
                 }
                 else
                 {
-                    CustomMessage.Show(this, 0, "ERRORE", "La nuova password deve contenere almeno 6 caratteri");
+                    CustomMessage.Show(this, CustomMessage.ERROR, "ERRORE", "La nuova password deve contenere almeno 6 caratteri");
                 }
             }
             else
             {
-                CustomMessage.Show(this, 0, "ERRORE", "La Password inserita non è corretta");
+                CustomMessage.Show(this, CustomMessage.ERROR, "ERRORE", "La Password inserita non è corretta");
             }
         }
     }

@@ -136,7 +136,7 @@ namespace UtilityRT
                 // can be changed and retried.
                 if (connectMsg.errorCode != 0)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore di connessione", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore di connessione", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
                     return;
                 }
                 else

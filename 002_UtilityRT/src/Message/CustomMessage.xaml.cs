@@ -12,8 +12,6 @@ namespace UtilityRT.Message
     {
         public const int ERROR = 0;
         public const int WARNING = 1;
-        public const int CUSTOM_MESSAGE_ERR = ERROR;
-        public const int CUSTOM_MESSAGE_WARN = WARNING;
         private const int CHOOSE = 2;
 
         /// <summary>
@@ -91,7 +89,7 @@ namespace UtilityRT.Message
         {
             // ShowDialog returns true only through btYes_Click; closing the window any other way
             // counts as No.
-            if (new CustomMessage(owner, 2, Title, Message, null, null).ShowDialog() == true)
+            if (new CustomMessage(owner, CHOOSE, Title, Message, null, null).ShowDialog() == true)
                 return CustomMessageResult.Yes;
             else
                 return CustomMessageResult.No;

@@ -43,7 +43,7 @@ namespace UtilityRT.Pages
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Connessione alla stampante non disponibile");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Connessione alla stampante non disponibile");
             } 
         }
 
@@ -77,15 +77,15 @@ namespace UtilityRT.Pages
                     if (cfn.checkPrinterDoIT(serverResponse))
                         toCensimento(fiscalUuid, fiscalCode, vatNumber, cfn);
                     else
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore Stampante", Errors.err_census_1);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore Stampante", Errors.err_census_1);
                 }
                 else
                 {
                     if (serverResponse == null)
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore Stampante", Errors.err_census_2);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore Stampante", Errors.err_census_2);
                     else
                     {
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore Stampante", Errors.err_census_1, serverResponse.errorDescription, serverResponse.errorCode.ToString());
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore Stampante", Errors.err_census_1, serverResponse.errorDescription, serverResponse.errorCode.ToString());
                     }
                 }
             }
@@ -198,7 +198,7 @@ namespace UtilityRT.Pages
                         }
                     }
                     else
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Censimento Fallito", resp.errorDescription, resp.errorCode);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Censimento Fallito", resp.errorDescription, resp.errorCode);
                 }
                 else
                     Toast.Show(Window.GetWindow(this), "Censimento eseguito con successo", 3000);

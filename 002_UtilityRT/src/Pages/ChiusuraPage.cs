@@ -65,7 +65,7 @@ namespace UtilityRT.Pages
                 this.Focus();
                 AEResponse resp = ea.Result as AEResponse;
                 if (resp.containsErrors())
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test Connessione Fallito", resp.errorDescription, resp.errorCode);
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Test Connessione Fallito", resp.errorDescription, resp.errorCode);
                 else
                     Toast.Show(Window.GetWindow(this), "Test connessione eseguito con successo.", 3000);
 
@@ -107,13 +107,13 @@ namespace UtilityRT.Pages
                 this.Focus();
                 if (ea.Error != null)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Chiusura Fallita", ea.Error.Message, "");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Chiusura Fallita", ea.Error.Message, "");
                     closing = false;
                     return;
                 }
                 AEResponse resp = ea.Result as AEResponse;
                 if (resp.containsErrors())
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Chiusura Fallita\nCi sono " + resp.spoolCounter + " Chiusure in coda", resp.errorDescription, resp.errorCode);
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Chiusura Fallita\nCi sono " + resp.spoolCounter + " Chiusure in coda", resp.errorDescription, resp.errorCode);
                 else
                     Toast.Show(Window.GetWindow(this), "Chiusura eseguita con successo.", 3000);
 
@@ -180,7 +180,7 @@ namespace UtilityRT.Pages
                         dbSqliteManager.updateRemoteControlActionItem(zSplash.getRemoteControlActionData().getId(), RemoteControlSettings.REMOTE_ACTION_STATUS_WARNING, "");
                         dbSqliteManager.closeConn();
 
-                        CustomMessage.Show(Window.GetWindow(this), 1, "ATTENZIONE", "Aggiornamento non installato", resp.errorDescription, resp.errorCode);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "ATTENZIONE", "Aggiornamento non installato", resp.errorDescription, resp.errorCode);
                     }
                     else
                     {
@@ -194,7 +194,7 @@ namespace UtilityRT.Pages
                         dbSqliteManager.updateRemoteControlActionItem(zSplash.getRemoteControlActionData().getId(), RemoteControlSettings.REMOTE_ACTION_STATUS_ERROR, remoteErrorMessage);
                         dbSqliteManager.closeConn();
 
-                        CustomMessage.Show(Window.GetWindow(this), 0, "ERRORE", "Aggiornamento Fallito", resp.errorDescription, resp.errorCode);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "ERRORE", "Aggiornamento Fallito", resp.errorDescription, resp.errorCode);
                     }
 
                 }

@@ -122,7 +122,7 @@ namespace UtilityRT.Pages
 
                 if (aeResponsee.containsErrors())
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0,"Errore", "Errore Stampante", aeResponsee.printerErrorMessage,aeResponsee.errorCode);
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR,"Errore", "Errore Stampante", aeResponsee.printerErrorMessage,aeResponsee.errorCode);
                     return;
                 }
                 refreshVatStatusGraphics();
@@ -185,7 +185,7 @@ namespace UtilityRT.Pages
             // open, the change is refused and nothing is written to the database.
             if (GlobalConst.printer.checkDayOpen())
             {
-                UtilityRT.Message.CustomMessage.Show(Window.GetWindow(this), 1, "Attenzione", "E' necessario effettuare prima una chiusura");
+                UtilityRT.Message.CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "E' necessario effettuare prima una chiusura");
                 // The click has already flipped the checkbox. Inverting it here puts it back to
                 // the stored agency, so the screen never shows a choice that was not saved.
                 checkAgency.IsChecked = !checkAgency.IsChecked.GetValueOrDefault();

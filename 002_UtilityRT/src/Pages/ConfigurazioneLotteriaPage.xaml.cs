@@ -82,7 +82,7 @@ namespace UtilityRT.Pages
                 // shows an error instead of attempting activation.
                 if (isEnable == true)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "I servizi della lotteria dello scontrino risultano già attivi");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "I servizi della lotteria dello scontrino risultano già attivi");
                 }
                 else if (isEnable == false)
                 {
@@ -105,7 +105,7 @@ namespace UtilityRT.Pages
                         // sent as "050324". With no date picked the user is asked for one.
                         if (dpAttProg.SelectedDate == null)
                         {
-                            CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "Selezionare la data di attivazione");
+                            CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "Selezionare la data di attivazione");
                             return;
                         }
                         string date = dpAttProg.SelectedDate.Value.ToString("ddMMyy");
@@ -124,17 +124,17 @@ namespace UtilityRT.Pages
                     }
                     else
                     {
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Programmazione fallita", res.errorDesc, res.errorCode+"");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Programmazione fallita", res.errorDesc, res.errorCode+"");
                     }
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Non è stato possibile recuperare lo stato dei servizi della lotteria dello scontrino");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Non è stato possibile recuperare lo stato dei servizi della lotteria dello scontrino");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -160,21 +160,21 @@ namespace UtilityRT.Pages
                     }
                     else
                     {
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Disattivazione fallita", res.errorDesc, res.errorCode + "");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Disattivazione fallita", res.errorDesc, res.errorCode + "");
                     }
                 }
                 else if (isEnable == false && isProgrammed == false)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "I servizi della lotteria dello scontrino non risultano attivi");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "I servizi della lotteria dello scontrino non risultano attivi");
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Non è stato possibile recuperare lo stato dei servizi della lotteria dello scontrino");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Non è stato possibile recuperare lo stato dei servizi della lotteria dello scontrino");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -200,12 +200,12 @@ namespace UtilityRT.Pages
                     this.Focus();
                     if (ea.Error != null)
                     {
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Invio fallito", ea.Error.Message, "");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Invio fallito", ea.Error.Message, "");
                         return;
                     }
                     AEResponse resp = response as AEResponse;
                     if (resp.containsErrors())
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Invio fallito", resp.errorDescription, resp.errorCode);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Invio fallito", resp.errorDescription, resp.errorCode);
                 };
                 backgroundWorker.RunWorkerAsync();
                 // The wait dialog is shown after the worker starts, and RunWorkerCompleted closes
@@ -215,7 +215,7 @@ namespace UtilityRT.Pages
             }
             else
             {
-                CustomMessage.Show (Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show (Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -271,16 +271,16 @@ namespace UtilityRT.Pages
                     string cmd = String.Format("{0}{1:D4}{2:D4}{3:D4}{4:D4}", CommandList.CMD_LOTTERY_REPORT_ACCEPTED, fromClose, toClose, fromTicket, toTicket);
                     APIReadResponse res = GlobalConst.printer.sendCommandAndResponse(cmd);
                     if (res.errorCode != 0)
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "E' possibile inserire solo numeri");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "E' possibile inserire solo numeri");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -298,16 +298,16 @@ namespace UtilityRT.Pages
                     string cmd = String.Format("{0}{1:D4}{2:D4}{3:D4}{4:D4}", CommandList.CMD_LOTTERY_REPORT_SUSPENDED, fromClose, toClose, fromTicket, toTicket);
                     APIReadResponse res = GlobalConst.printer.sendCommandAndResponse(cmd);
                     if (res.errorCode != 0)
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "E' possibile inserire solo numeri");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "E' possibile inserire solo numeri");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -325,16 +325,16 @@ namespace UtilityRT.Pages
                     string cmd = String.Format("{0}{1:D4}{2:D4}{3:D4}{4:D4}", CommandList.CMD_LOTTERY_REPORT_REJECTED, fromClose, toClose, fromTicket, toTicket);
                     APIReadResponse res = GlobalConst.printer.sendCommandAndResponse(cmd);
                     if (res.errorCode != 0)
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "E' possibile inserire solo numeri");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "E' possibile inserire solo numeri");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -396,12 +396,12 @@ namespace UtilityRT.Pages
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "E' possibile inserire solo numeri");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "E' possibile inserire solo numeri");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -421,18 +421,18 @@ namespace UtilityRT.Pages
                     // Deletion shows a toast on success, unlike the report commands, which stay
                     // silent when they succeed.
                     if (res.errorCode != 0)
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore stampante", res.errorDesc, res.errorCode+"");
                     else
                         Toast.Show(Window.GetWindow(this), "Scontrini rifiutati correttamente eliminati", 3000);
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "E' possibile inserire solo numeri");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "E' possibile inserire solo numeri");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 
@@ -478,7 +478,7 @@ namespace UtilityRT.Pages
                             if (ea.Error == null && ea.Result is bool && (bool)ea.Result)
                                 Toast.Show(Window.GetWindow(this ), "Scontrini Pendenti Esportati correttamente", 3000);
                             else
-                                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "Esportazione fallita");
+                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Esportazione fallita");
                         };
 
                         backgroundWorker.RunWorkerAsync();
@@ -487,12 +487,12 @@ namespace UtilityRT.Pages
                 }
                 else
                 {
-                    CustomMessage.Show(Window.GetWindow(this), CustomMessageType.INFORMATION, "Attenzione", "Non ci sono scontrini pendenti da esportare");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "Non ci sono scontrini pendenti da esportare");
                 }
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "La stampante non è raggungibile.\nControllare i parametri di connessione.");
             }
         }
 

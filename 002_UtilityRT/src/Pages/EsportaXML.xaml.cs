@@ -53,7 +53,7 @@ namespace UtilityRT.Pages
                 if (resp.containsErrors())
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                                       0,
+                                       CustomMessage.ERROR,
                                        "Errore",
                                        "Esportazione Fallita",
                                        resp.printerErrorMessage,
@@ -102,7 +102,7 @@ namespace UtilityRT.Pages
             if (String.IsNullOrEmpty(prnStartDate) || String.IsNullOrEmpty(prnStopDate))
             {
                 CustomMessage.Show(Window.GetWindow(this),
-                                   1,
+                                   CustomMessage.WARNING,
                                    "Attenzione",
                                    "Dati in input non validi");
                 return;
@@ -144,12 +144,12 @@ namespace UtilityRT.Pages
                     if (saveFile(file_path, response.xmlResponse))
                         Toast.Show(Window.GetWindow(this), "Esportazione completata", 3000);
                     else
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore salvataggio file");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore salvataggio file");
                 }
                 else
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                                       0,
+                                       CustomMessage.ERROR,
                                        "Errore",
                                        "Errore esportazione file",
                                        response?.printerErrorMessage,
@@ -196,12 +196,12 @@ namespace UtilityRT.Pages
                     if (saveFile(file_path, response.xmlResponse))
                         Toast.Show(Window.GetWindow(this), "Esportazione completata", 3000);
                     else
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore salvataggio file");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore salvataggio file");
                 }
                 else
                 {
                     CustomMessage.Show(Window.GetWindow(this), 
-                                       0, 
+                                       CustomMessage.ERROR, 
                                        "Errore", 
                                        "Errore esportazione file", 
                                        response?.printerErrorMessage, 

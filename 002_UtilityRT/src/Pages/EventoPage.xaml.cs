@@ -85,7 +85,7 @@ namespace UtilityRT.Pages
             else
             {
                 CustomMessage.Show(Window.GetWindow(this),
-                                   1,
+                                   CustomMessage.WARNING,
                                    "Attenzione",
                                    "Necessari i campi Codice e Descrizione");
             }
@@ -141,14 +141,14 @@ namespace UtilityRT.Pages
                 //Qui ho finito
                 if (ea.Error != null)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore Stampante", ea.Error.Message, "");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore Stampante", ea.Error.Message, "");
                     return;
                 }
                 UtilityRTLib.Utils.AEResponse response = ea.Result as UtilityRTLib.Utils.AEResponse;
                 if (response.containsErrors())
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                                       0,
+                                       CustomMessage.ERROR,
                                        "Errore",
                                        "Errore Stampante",
                                        response.printerErrorMessage,

@@ -41,14 +41,14 @@ namespace UtilityRT.Pages
                 //Qui ho finito
                 if (ea.Error != null)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Errore Stampante", ea.Error.Message, "");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore Stampante", ea.Error.Message, "");
                     return;
                 }
                 UtilityRTLib.Utils.AEResponse res = ea.Result as UtilityRTLib.Utils.AEResponse;
                 if (res.containsErrors())
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                                       0,
+                                       CustomMessage.ERROR,
                                        "Errore",
                                        "Errore Stampante",
                                        res.errorDescription,

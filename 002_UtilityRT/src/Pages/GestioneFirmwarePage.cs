@@ -159,7 +159,7 @@ namespace UtilityRT.Pages
                 if (resp_stat.getErrorCode() != 0)
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                        CustomMessageType.Error, "Errore", "Errore di invio dello stato della stampante", resp_stat.getErrorDescription(), resp_stat.getErrorCode().ToString());
+                        CustomMessage.ERROR, "Errore", "Errore di invio dello stato della stampante", resp_stat.getErrorDescription(), resp_stat.getErrorCode().ToString());
                 }
 
                 // Codes from 8000 to 8099 still get the success toast and log line, after the
@@ -176,7 +176,7 @@ namespace UtilityRT.Pages
             else
             {
                 CustomMessage.Show(Window.GetWindow(this), 
-                        CustomMessageType.Error, "Errore", "Impossibile recuperare lo stato dalla stampante");
+                        CustomMessage.ERROR, "Errore", "Impossibile recuperare lo stato dalla stampante");
             }
         }
 
@@ -201,7 +201,7 @@ namespace UtilityRT.Pages
             if (dayOpen)
             {
                 CustomMessage.Show(Window.GetWindow(this),
-                    CustomMessageType.Info, "Attenzione", "E' necessario effettuare prima una chiusura");
+                    CustomMessage.WARNING, "Attenzione", "E' necessario effettuare prima una chiusura");
                 return;
             }
             else if (!dayOpen && (!fCode.Equals("")) && (!pIva.Equals("")))
@@ -225,7 +225,7 @@ namespace UtilityRT.Pages
                     }
                     catch (Exception ea)
                     {
-                        CustomMessage.Show(Window.GetWindow(this), CustomMessageType.Error, "Errore", "Impossibile effettuare l'aggiornamento", ea.Message, "");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Impossibile effettuare l'aggiornamento", ea.Message, "");
                         return;
                     }
 
@@ -270,7 +270,7 @@ namespace UtilityRT.Pages
 
                         if (ea.Error != null)
                         {
-                            CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Impossibile effettuare l'aggiornamento", ea.Error.Message, "");
+                            CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Impossibile effettuare l'aggiornamento", ea.Error.Message, "");
                             return;
                         }
                         AEResponse performUpdate1 = (ea.Result as AEResponse);
@@ -286,7 +286,7 @@ namespace UtilityRT.Pages
                             {
                                 String err_message = "warning_upgrade: ";
                                 err_message += performUpdate1.errorDescription;
-                                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.Error, "Errore", "Aggiornamento Fallito, connessione non riuscita", err_message, performUpdate1.httpRespCode.ToString());
+                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Aggiornamento Fallito, connessione non riuscita", err_message, performUpdate1.httpRespCode.ToString());
                             }
                             else
                             {
@@ -295,7 +295,7 @@ namespace UtilityRT.Pages
                                 {
                                     err_message = err_message + performUpdate1.printerErrorMessage;
                                 }
-                                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.Error, "Errore", "Impossibile effettuare l'aggiornamento", err_message, performUpdate1.httpRespCode.ToString());
+                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Impossibile effettuare l'aggiornamento", err_message, performUpdate1.httpRespCode.ToString());
                             }
                         }
                         else
@@ -328,7 +328,7 @@ namespace UtilityRT.Pages
             else
             {
                 CustomMessage.Show(Window.GetWindow(this),
-                    CustomMessageType.Info, "Attenzione", "E' necessario inserire il Codice fiscale del tecnico e la partita iva del laboratorio");
+                    CustomMessage.WARNING, "Attenzione", "E' necessario inserire il Codice fiscale del tecnico e la partita iva del laboratorio");
             }
         }
     }

@@ -45,7 +45,7 @@ namespace UtilityRT.Pages
                 this.Focus();
                 if (ea.Error != null)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Procedura di messa in servizio Fallita", ea.Error.Message, "");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Procedura di messa in servizio Fallita", ea.Error.Message, "");
                     return;
                 }
                 AEResponse resp_ = (ea.Result as AEResponse);
@@ -53,7 +53,7 @@ namespace UtilityRT.Pages
                 if (resp_.containsErrors())
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                        CustomMessageType.Error, "Errore", "Procedura di messa in servizio Fallita", resp_.printerErrorMessage, resp_.errorCode);
+                        CustomMessage.ERROR, "Errore", "Procedura di messa in servizio Fallita", resp_.printerErrorMessage, resp_.errorCode);
                 }
                 else
                 {

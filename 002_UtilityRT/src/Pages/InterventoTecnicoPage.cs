@@ -108,7 +108,7 @@ namespace UtilityRT.Pages
                     if (response.containsErrors())
                     {
                         CustomMessage.Show(Window.GetWindow(this),
-                            CustomMessageType.Error, "Errore", "Errore Stampante", response.printerErrorMessage, response.errorCode);                        
+                            CustomMessage.ERROR, "Errore", "Errore Stampante", response.printerErrorMessage, response.errorCode);                        
                         proceduraActive = !proceduraActive;
                         StartProcedureBtn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.whiteColor));
                         StopProcedureBtn.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.customGrey));
@@ -121,7 +121,7 @@ namespace UtilityRT.Pages
                 else
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                            CustomMessageType.Error, "Errore", "Per l'invio dell'intervento tecnico è necessario chiudere la giornata.");
+                            CustomMessage.ERROR, "Errore", "Per l'invio dell'intervento tecnico è necessario chiudere la giornata.");
                 }
             }
             SetEnabledDisabledGraphicalObjects();
@@ -156,12 +156,12 @@ namespace UtilityRT.Pages
                 if (CodiceIntervtecnico == "")
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                            CustomMessageType.Info, "Attenzione", "Codice intervento tecnico obbligatorio");
+                            CustomMessage.WARNING, "Attenzione", "Codice intervento tecnico obbligatorio");
                 }
                 else if (String.Compare(CodiceIntervtecnico, "6", StringComparison.OrdinalIgnoreCase) == 0 && note == "")
                 {
                     CustomMessage.Show(Window.GetWindow(this),
-                            CustomMessageType.Info, "Attenzione", "Campo Note obbligatorio");
+                            CustomMessage.WARNING, "Attenzione", "Campo Note obbligatorio");
                 }
                 else
                 {
@@ -186,7 +186,7 @@ namespace UtilityRT.Pages
                         this.Focus();
                         if (ea.Error != null)
                         {
-                            CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Intervento tecnico fallito", ea.Error.Message, "");
+                            CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Intervento tecnico fallito", ea.Error.Message, "");
                             SetEnabledDisabledGraphicalObjects();
                             return;
                         }
@@ -196,7 +196,7 @@ namespace UtilityRT.Pages
                         if (toRet.containsErrors())
                         {
                             CustomMessage.Show(Window.GetWindow(this),
-                                CustomMessageType.Error, "Errore", "Intervento tecnico fallito", toRet.printerErrorMessage, toRet.errorCode);            
+                                CustomMessage.ERROR, "Errore", "Intervento tecnico fallito", toRet.printerErrorMessage, toRet.errorCode);            
                         }
                         else
                         {

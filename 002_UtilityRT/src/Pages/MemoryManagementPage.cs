@@ -51,7 +51,7 @@ namespace UtilityRT.Pages
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), CustomMessageType.Error, "ERRORE", "Impossibile modificare l'accesso alle memorie", res.errorDesc, "Error Code: " + res.errorCode);
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "ERRORE", "Impossibile modificare l'accesso alle memorie", res.errorDesc, "Error Code: " + res.errorCode);
             }
         }
 

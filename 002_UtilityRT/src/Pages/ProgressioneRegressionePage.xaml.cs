@@ -46,7 +46,7 @@ namespace UtilityRT.Pages
                 if (ae.containsErrors())
                 {
                     Message.CustomMessage.Show(Window.GetWindow(this),
-                        Message.CustomMessage.CUSTOM_MESSAGE_ERR, "Errore", "Procedura di progressione Fallita",
+                        Message.CustomMessage.ERROR, "Errore", "Procedura di progressione Fallita",
                         ae.printerErrorMessage, ae.errorCode);
                     return;
                 }

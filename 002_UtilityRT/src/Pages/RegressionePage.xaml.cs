@@ -45,7 +45,7 @@ namespace UtilityRT.Pages
                 if (ae.containsErrors())
                 {
                     Message.CustomMessage.Show(Window.GetWindow(this),
-                        Message.CustomMessage.CUSTOM_MESSAGE_ERR, "Errore", "Procedura di regressione fallita",
+                        Message.CustomMessage.ERROR, "Errore", "Procedura di regressione fallita",
                         ae.printerErrorMessage, ae.errorCode);
                     return;
                 }

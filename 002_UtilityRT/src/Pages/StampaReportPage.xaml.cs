@@ -72,7 +72,7 @@ namespace UtilityRT.Pages
                 if (ae.containsErrors())
                 {
                     Message.CustomMessage.Show(Window.GetWindow(this),
-                        Message.CustomMessage.CUSTOM_MESSAGE_ERR, "Errore", "Errore Stampante",
+                        Message.CustomMessage.ERROR, "Errore", "Errore Stampante",
                         ae.printerErrorMessage, ae.errorCode);
                 }
             };
@@ -132,7 +132,7 @@ namespace UtilityRT.Pages
                 if (ae.containsErrors())
                 {
                     Message.CustomMessage.Show(Window.GetWindow(this),
-                        Message.CustomMessage.CUSTOM_MESSAGE_ERR, "Errore", "Errore Stampante",
+                        Message.CustomMessage.ERROR, "Errore", "Errore Stampante",
                         ae.printerErrorMessage, ae.errorCode);
                 }
             };
@@ -173,7 +173,7 @@ namespace UtilityRT.Pages
             if (string.IsNullOrEmpty(parsedStartDate) || string.IsNullOrEmpty(parsedStopDate))
             {
                 Message.CustomMessage.Show(Window.GetWindow(this),
-                        Message.CustomMessage.CUSTOM_MESSAGE_WARN, "Attenzione", 
+                        Message.CustomMessage.WARNING, "Attenzione", 
                         "Comando non valido.\nE' necessario inserire le date");
 
                 return;
@@ -203,7 +203,7 @@ namespace UtilityRT.Pages
                 if (ae.containsErrors())
                 {
                     Message.CustomMessage.Show(Window.GetWindow(this),
-                        Message.CustomMessage.CUSTOM_MESSAGE_ERR, "Errore", "Errore Stampante",
+                        Message.CustomMessage.ERROR, "Errore", "Errore Stampante",
                         ae.printerErrorMessage, ae.errorCode);
                 }
             };

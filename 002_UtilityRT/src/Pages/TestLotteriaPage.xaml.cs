@@ -54,12 +54,12 @@ namespace UtilityRT.Pages
                 this.Focus();
                 if (ea.Error != null)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", ea.Error.Message, "");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Test scontrino fallito", ea.Error.Message, "");
                     return;
                 }
                 AEResponse resp = response as AEResponse;
                 if (resp.containsErrors())
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", resp.errorDescription + resp.printerErrorMessage, resp.errorCode);
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Test scontrino fallito", resp.errorDescription + resp.printerErrorMessage, resp.errorCode);
             };
 
 			bw.RunWorkerAsync();
@@ -107,7 +107,7 @@ namespace UtilityRT.Pages
                 // A failed receipt stops the run and is reported instead of being counted.
                 if (ea.Error != null)
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", ea.Error.Message, "");
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Test scontrino fallito", ea.Error.Message, "");
                     count = 0;
                     counter.Text = "0";
                     return;
@@ -115,7 +115,7 @@ namespace UtilityRT.Pages
                 AEResponse resp = response as AEResponse;
                 if (resp.containsErrors())
                 {
-                    CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Test scontrino fallito", resp.errorDescription + resp.printerErrorMessage, resp.errorCode);
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Test scontrino fallito", resp.errorDescription + resp.printerErrorMessage, resp.errorCode);
                     count = 0;
                     counter.Text = "0";
                     return;

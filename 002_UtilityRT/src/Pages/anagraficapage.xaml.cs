@@ -72,7 +72,7 @@ namespace UtilityRT.Pages
             }
             else
             {
-                CustomMessage.Show(Window.GetWindow(this), (int)CustomMessageButtons.OK, "Errore", "Errore nel salvataggio del file");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore nel salvataggio del file");
             }
             
         }

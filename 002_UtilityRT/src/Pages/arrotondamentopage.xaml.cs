@@ -66,7 +66,7 @@ namespace UtilityRT.Pages
                 if(responseEAC.printerResponse.Contains("ERR"))
                 {
                     responseEAC.errorDesc = "60000053";
-                    CustomMessage.Show(Window.GetWindow(this), (int)CustomMessageButtons.OK, "Errore", "Errore Stampante", responseEAC.errorDesc, responseEAC.errorCode.ToString());
+                    CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Errore Stampante", responseEAC.errorDesc, responseEAC.errorCode.ToString());
                 }
                 else
                 {

@@ -117,7 +117,7 @@ namespace UtilityRT.Pages
 
                     if (ea.Error != null)
                     {
-                        CustomMessage.Show(Window.GetWindow(this), 0, "Errore", "Attivazione Fallita", ea.Error.Message, "");
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Attivazione Fallita", ea.Error.Message, "");
                         return;
                     }
                     AEResponse ritorno = ea.Result as AEResponse;
@@ -127,7 +127,7 @@ namespace UtilityRT.Pages
                     }
                     else
                     {
-                        CustomMessage.Show(Window.GetWindow(this), (int)CustomMessageButtons.OK, "Errore", "Attivazione Fallita", ritorno.errorDescription , ritorno.errorCode);
+                        CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Attivazione Fallita", ritorno.errorDescription , ritorno.errorCode);
                     }
                 });
 
@@ -135,7 +135,7 @@ namespace UtilityRT.Pages
                 WW.Show(win);   
             } else
             {
-                CustomMessage.Show(Window.GetWindow(this), (int)CustomMessageButtons.OKCancel, "Attenzione", "Dato non valido");
+                CustomMessage.Show(Window.GetWindow(this), CustomMessage.WARNING, "Attenzione", "Dato non valido");
             }
         }
 
