@@ -83,7 +83,7 @@ namespace UtilityRT
                 APIBaseResponse response = new APIBaseResponse();
                 
                 GlobalConst.printer.InitLibrary();
-                string portName = GlobalConf.ReadCustomAppSettings("DefaultComPortName");
+                string portName = GlobalConf.ReadCustomAppSettings(GlobalConf.NODE_SETTINGS_DEFAULT_COMNAME);
                 // A non-empty saved port name overrides the default and is also written back to
                 // GlobalConst.portName. Code that reads the global afterwards therefore sees the
                 // port actually in use.

@@ -39,7 +39,7 @@ namespace UtilityRT
         {
             // No check happens here. Whatever is typed, even an empty string, is passed to the
             // handlers, which decide whether it is correct.
-            password = passwordField.Password.ToString();
+            password = passwordField.Password;
             PasswordSetted(new PasswordEventArgs(password));
             this.Close();
         }

@@ -25,7 +25,7 @@ namespace UtilityRT
         {
             // Preselects the port saved in the configuration, compared ignoring case and
             // surrounding spaces, so "com3 " matches "COM3".
-            string selectedPort = GlobalConf.ReadCustomAppSettings("DefaultComPortName");
+            string selectedPort = GlobalConf.ReadCustomAppSettings(GlobalConf.NODE_SETTINGS_DEFAULT_COMNAME);
 
             string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
             // With no serial ports present the combo stays empty. Ok then does nothing and the
@@ -124,7 +124,7 @@ namespace UtilityRT
             {
                 // The port is saved before the connection is tested, so a port that fails to
                 // connect is still the default on the next start.
-                GlobalConf.UpdateCustomAppSettings("DefaultComPortName", port);
+                GlobalConf.UpdateCustomAppSettings(GlobalConf.NODE_SETTINGS_DEFAULT_COMNAME, port);
 
                 /** riapre la connessione */
                 GlobalConst.printer.CloseConnection();

@@ -43,10 +43,10 @@ namespace UtilityRT.Pages
             InitializeComponent();
 
             // Out-of-service is the default selection. This call fills the code and description
-            // fields and sets currentEvent, so the setEventoParamenter(0) that follows changes
+            // fields and sets currentEvent, so the setEventoParamenter call that follows changes
             // nothing.
             fuoriServizioActive();
-            setEventoParamenter(0);
+            setEventoParamenter(EVENTO_FUORI_SERVIZIO);
 
             // These read the defaults just written by fuoriServizioActive. RegistraEvento_Click
             // reads the fields again before sending.

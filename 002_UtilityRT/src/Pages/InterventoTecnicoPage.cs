@@ -39,7 +39,6 @@ namespace UtilityRT.Pages
         {
             if (this.IsVisible)
             {
-                AEResponse resp_ = new AEResponse();                
                 // Character 33 (index 32) of the status response equal to "1" means an
                 // intervention is in progress. Shorter responses make Substring throw.
                 if (GlobalConst.printer.performGetRTStatus(false).xmlResponse.Substring(32, 1).Equals("1"))
@@ -219,7 +218,6 @@ namespace UtilityRT.Pages
               
         private AEResponse toFineInterventoTecnico(string codiceIntervento, string codFiscaleTecnico, string partitaIvaLab, string note)
         {
-            AEResponse toRet = new AEResponse();
             // Takes the first entry from getTechActivity and sets code, technician and notes on it
             // before sending it with the receipts.
             AETechActivity techAct = AETechActivity.getTechActivity()[0];

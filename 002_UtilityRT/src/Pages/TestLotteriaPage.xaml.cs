@@ -42,7 +42,6 @@ namespace UtilityRT.Pages
 			BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += (snd, ea) =>
             {
-                AEResponse ae = new AEResponse();
                 response = lottery.testScontrino();
             };
 
@@ -93,7 +92,6 @@ namespace UtilityRT.Pages
 			BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += (snd, ea) =>
             {
-                AEResponse ae = new AEResponse();
                 response = lottery.testScontrino();
             };
 

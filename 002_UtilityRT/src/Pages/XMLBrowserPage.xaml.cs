@@ -67,8 +67,7 @@ namespace UtilityRT.Pages
             }
             else if(item[0] == 'F'){
                 String fileName = item.Replace("F:","").Trim();
-                String fullName = currentPath.Text.Trim() + "\\\\" + fileName + "";
-                String resultFileName = fileName.ToString();
+                String fullName = currentPath.Text.Trim() + "\\\\" + fileName;
                 AEResponse response = new AEResponse();
                 response = GlobalConst.printer.performReadFile(fullName);
                 if (response != null && response.xmlResponsePresent)
@@ -76,7 +75,7 @@ namespace UtilityRT.Pages
                     FileViewer win = new FileViewer(response.xmlResponse, this);
                     // The file is saved locally before the viewer opens, so the copy exists even
                     // if the window is closed at once.
-                    saveFile(resultFileName, response.xmlResponse);
+                    saveFile(fileName, response.xmlResponse);
                     win.ShowDialog();
                 }
                 else
@@ -102,8 +101,8 @@ namespace UtilityRT.Pages
         {
             try
             {
-                System.IO.Directory.CreateDirectory(@GlobalConst.USER_EXPORT_FILES);
-                File.WriteAllText(@GlobalConst.USER_EXPORT_FILES + "\\" + fileName, content);
+                System.IO.Directory.CreateDirectory(GlobalConst.USER_EXPORT_FILES);
+                File.WriteAllText(GlobalConst.USER_EXPORT_FILES + "\\" + fileName, content);
             }
             catch (Exception exc)
             {
