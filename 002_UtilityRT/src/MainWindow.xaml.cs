@@ -137,28 +137,28 @@ namespace UtilityRT
             // Every menu entry is reset to white and every page frame collapsed, so exactly one
             // page is visible after a click handler runs. A new entry or frame must also be added
             // here, or it will stay highlighted or visible.
-            Color registrationColor = (Color)ColorConverter.ConvertFromString(GlobalConst.whiteColor);
-            CloseBtnContainer.Background = new SolidColorBrush(registrationColor);
-            UtilityFunctionBtnContainer.Background = new SolidColorBrush(registrationColor);
-            MemoryBtnContainer.Background = new SolidColorBrush(registrationColor);
-            GenerateKeyBtnContainer.Background = new SolidColorBrush(registrationColor);
-            CensimentoBtnContainer.Background = new SolidColorBrush(registrationColor);
-            ActivationBtnContainer.Background = new SolidColorBrush(registrationColor);
-            InServizioBtnContainer.Background = new SolidColorBrush(registrationColor);
-            IntTecnicoBtnContainer.Background = new SolidColorBrush(registrationColor);
-            EventBtnContainer.Background = new SolidColorBrush(registrationColor);
-            XMLBrowserBtnContainer.Background = new SolidColorBrush(registrationColor);
-            ForzaInvioBtnContainer.Background = new SolidColorBrush(registrationColor);
-            ExportXMLBtnContainer.Background = new SolidColorBrush(registrationColor);
-            PrintReportBtnContainer.Background = new SolidColorBrush(registrationColor);
-            AnagraphicBtnContainer.Background = new SolidColorBrush(registrationColor);
-            RegressioneBtnContainer.Background = new SolidColorBrush(registrationColor);
-            ProgressioneBtnContainer.Background = new SolidColorBrush(registrationColor);
-            GestioneFirmwareBtnContainer.Background = new SolidColorBrush(registrationColor);
-            ConfigurazioneIvaBtnContainer.Background = new SolidColorBrush(registrationColor);
-            ConfigurazioneLotteriaBtnContainer.Background = new SolidColorBrush(registrationColor);
-            TestLotteriaButtonContainer.Background = new SolidColorBrush(registrationColor);
-            ArrotondamentoBtnContainer.Background = new SolidColorBrush(registrationColor);
+            Color menuItemColor = (Color)ColorConverter.ConvertFromString(GlobalConst.whiteColor);
+            CloseBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            UtilityFunctionBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            MemoryBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            GenerateKeyBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            CensimentoBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            ActivationBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            InServizioBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            IntTecnicoBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            EventBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            XMLBrowserBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            ForzaInvioBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            ExportXMLBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            PrintReportBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            AnagraphicBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            RegressioneBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            ProgressioneBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            GestioneFirmwareBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            ConfigurazioneIvaBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            ConfigurazioneLotteriaBtnContainer.Background = new SolidColorBrush(menuItemColor);
+            TestLotteriaButtonContainer.Background = new SolidColorBrush(menuItemColor);
+            ArrotondamentoBtnContainer.Background = new SolidColorBrush(menuItemColor);
 
             ChiusuraPage.Visibility = Visibility.Collapsed;
             UtilitaPage.Visibility = Visibility.Collapsed;
@@ -318,7 +318,7 @@ namespace UtilityRT
         /// <summary>
         /// Metodo per la gestione del click del menu per aprire il browser dei file XML
         /// </summary>
-        private void CMLBrowserBtn_Click(object sender, MouseButtonEventArgs e)
+        private void XMLBrowserBtn_Click(object sender, MouseButtonEventArgs e)
         {
             RemoveBackgroundMenuItems();
             XMLBrowserBtnContainer.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(GlobalConst.panelColor));

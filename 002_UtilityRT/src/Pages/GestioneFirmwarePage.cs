@@ -26,7 +26,7 @@ namespace UtilityRT.Pages
     public partial class GestioneFirmwarePage : Page
     {               
         /// <summary>
-        /// Never read or written by the code shown on this page.
+        /// Never read or written.
         /// </summary>
         private RemoteControlUpdateAction singleUpdate = new RemoteControlUpdateAction();
         public ObservableCollection<RemoteControlUpdateAction> UpgradeList = new ObservableCollection<RemoteControlUpdateAction>();
@@ -273,29 +273,29 @@ namespace UtilityRT.Pages
                             CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Impossibile effettuare l'aggiornamento", ea.Error.Message, "");
                             return;
                         }
-                        AEResponse performUpdate1 = (ea.Result as AEResponse);
-                        performUpdate1.signatureValid = true;
+                        AEResponse performUpdate = (ea.Result as AEResponse);
+                        performUpdate.signatureValid = true;
 
-                        if (performUpdate1.containsErrors())
+                        if (performUpdate.containsErrors())
                         {
                             // Host resolution and "Errore Invio corrispettivi" failures are shown
                             // as connection failures with the full error text; any other error
                             // shows only the printer message.
-                            if (performUpdate1.errorDescription.Contains("Unable to resolve host") || 
-                                performUpdate1.errorDescription.Contains("Errore Invio corrispettivi"))
+                            if (performUpdate.errorDescription.Contains("Unable to resolve host") || 
+                                performUpdate.errorDescription.Contains("Errore Invio corrispettivi"))
                             {
                                 String err_message = "warning_upgrade: ";
-                                err_message += performUpdate1.errorDescription;
-                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Aggiornamento Fallito, connessione non riuscita", err_message, performUpdate1.httpRespCode.ToString());
+                                err_message += performUpdate.errorDescription;
+                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Aggiornamento Fallito, connessione non riuscita", err_message, performUpdate.httpRespCode.ToString());
                             }
                             else
                             {
                                 String err_message = "errore_upgrade: ";
-                                if (performUpdate1 != null && performUpdate1.printerErrorMessage != null && !performUpdate1.printerErrorMessage.Equals(""))
+                                if (performUpdate != null && performUpdate.printerErrorMessage != null && !performUpdate.printerErrorMessage.Equals(""))
                                 {
-                                    err_message = err_message + performUpdate1.printerErrorMessage;
+                                    err_message = err_message + performUpdate.printerErrorMessage;
                                 }
-                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Impossibile effettuare l'aggiornamento", err_message, performUpdate1.httpRespCode.ToString());
+                                CustomMessage.Show(Window.GetWindow(this), CustomMessage.ERROR, "Errore", "Impossibile effettuare l'aggiornamento", err_message, performUpdate.httpRespCode.ToString());
                             }
                         }
                         else

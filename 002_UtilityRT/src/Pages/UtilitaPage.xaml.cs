@@ -125,8 +125,8 @@ namespace UtilityRT.Pages
             {
                 // Everything from character 7 onward is shown; a reply of seven characters or
                 // fewer throws here.
-                String time = responseRead.printerResponse.Substring(7);
-                Toast.Show(Window.GetWindow(this), time, 3000);
+                String version = responseRead.printerResponse.Substring(7);
+                Toast.Show(Window.GetWindow(this), version, 3000);
             }
             else
                 CustomMessage.Show(Window.GetWindow(this),
