@@ -101,17 +101,7 @@ namespace UtilityRT
             string port = "";
             try
             {
-                // The selected values are converted to text but the result is not kept. Only the
-                // port chosen here affects the connection.
-                if (comboSerialBaud.SelectedIndex != -1)
-                    comboSerialBaud.SelectedItem.ToString();
-                if (comboSerialDatabit.SelectedIndex != -1)
-                    comboSerialDatabit.SelectedItem.ToString();
-                if (comboSerialStopbit.SelectedIndex != -1)
-                    comboSerialStopbit.SelectedItem.ToString();
-                if (comboSerialParity.SelectedIndex != -1)
-                    comboSerialParity.SelectedItem.ToString();
-
+                // Only the port chosen here affects the connection.
                 port = comboSerialPortName.SelectedIndex != -1 ? comboSerialPortName.SelectedItem.ToString() : "";
             }
             catch (Exception ex)

@@ -29,8 +29,6 @@ namespace UtilityRT.Pages
         /// </summary>
         private void EsportaChiusureNonInviate_Click(object sender, RoutedEventArgs e)
         {
-            dateStart.Text.Trim();
-            dateEnd.Text.Trim();
             Window parentWindow = Window.GetWindow(this);
 
             WaitOperation waitOperation = new WaitOperation();
